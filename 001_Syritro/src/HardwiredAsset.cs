@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Also runs in the editor, outside play mode.
+/// </summary>
+[ExecuteInEditMode]
+public class HardwiredAsset : MonoBehaviour {
+	public UnityEngine.Material CubemapMaterial;
+
+	public Material SkyboxMaterial;
+
+	/// <summary>
+	/// Shown code never reads or writes this value.
+	/// </summary>
+	public Vector3 NodePosition;
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Assigns sequential integer ids to strings, starting at 0. The ids are meant to stay below MaxId
+/// so they fit the 4096-slot data array.
+/// </summary>
+public class ConversationStringMapper<T> {
+    public const int MaxId = 4096;
+    private readonly Func<int, T> _idCreator;
+
+    private int _nextIndex = 0;
+    private readonly Dictionary<string, int> _stringToIndex = new Dictionary<string, int>();
+    private readonly Dictionary<int, string> _indexToString = new Dictionary<int, string>();
+    
+    public ConversationStringMapper(Func<int, T> idCreator) {
+        _idCreator = idCreator;
+    }
+
+    public string GetString(int index) {
+        // Unknown indices return a placeholder string instead of throwing.
+        return _indexToString.TryGetValue(index, out var str) ? str : "StringNotFound";
+    }
+
+    public T this[string key] {
+        get {
+            // Uses double-checked locking: the lock is taken only when the key is new, and the key
+            // is checked again inside the lock before a new index is assigned.
+            if (!_stringToIndex.TryGetValue(key, out var index)) {
+                lock ( _stringToIndex ) {
+                    if (!_stringToIndex.TryGetValue(key, out index) ) {
+                        index = _nextIndex;
+                        ++_nextIndex;
+                        _stringToIndex.Add(key, index); 
+                        _indexToString.Add(index, key);
+                        // The key is recorded before this throws, so once MaxId is reached every
+                        // new name fails here.
+                        if (_nextIndex >= MaxId) {
+                            throw new Exception("Out Of String Ids");
+                        }
+                    }
+                }
+            }
+
+            return _idCreator(index);
+        }
+    }
+}

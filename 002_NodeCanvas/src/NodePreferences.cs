@@ -1,0 +1,10 @@
+using System;
+using Syritro;
+
+/// <summary>
+/// Preferences for customizing node behavior.
+/// </summary>
+[Serializable]
+public class NodePreferences : PrefScriptableObject
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no members. The scene uses its OnClick event and RemoveTool.
+/// </summary>
+public class SpinnerTool : HiddenTool
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// It has no members.
+/// </summary>
+public class WwiseSoundRecorder : MonoBehaviour
+{
+}
