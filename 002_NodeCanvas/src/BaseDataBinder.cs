@@ -143,9 +143,8 @@ public class BaseDataBinder : IChatDataBinder
 
         if (node == null)
         {
-            // No later node exists, so the new entry belongs at the end. AddFirst puts it at the
-            // head instead, which makes the order wrong when the list is not empty.
-            _dataTimeouts.AddFirst(new KeyValuePair<ChatVariableId, float>(id, f));
+            // No later node exists, so the new entry belongs at the end.
+            _dataTimeouts.AddLast(new KeyValuePair<ChatVariableId, float>(id, f));
         }
         else
         {

@@ -7,7 +7,7 @@ using UnityEngine;
 public class VKData : ScriptableObject
 {
     public VKTopicData[] Topics;
-    [HideInInspector] public CharacterType CharacterType;
+    [HideInInspector] public VKCharacterType CharacterType;
     [Tooltip("The number of responses that correlate with the character's type.")]
     public int IsResponses;
     [Tooltip("The number of responses that do not correlate with the character's type")]
@@ -42,10 +42,10 @@ public class VKData : ScriptableObject
     public void RandomizeCharacterType()
     {
         // Count the enum values
-        int typeEnumCount = System.Enum.GetValues(typeof(CharacterType)).Length;
+        int typeEnumCount = System.Enum.GetValues(typeof(VKCharacterType)).Length;
         // Pull back a random enum value as a index
         int randomType = Random.Range(0,typeEnumCount);
         // Assign the enum
-        this.CharacterType = (CharacterType)randomType;
+        this.CharacterType = (VKCharacterType)randomType;
     }
 }

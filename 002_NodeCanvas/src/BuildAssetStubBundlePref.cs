@@ -1,0 +1,7 @@
+/// <summary>
+/// A build preference of BuildPreferences.
+/// </summary>
+public enum BuildAssetStubBundlePref
+{
+    None
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The visual a gun hit shows where it lands.
+/// </summary>
+public enum HitType
+{
+    Default,
+    None,
+    Flesh
+}

@@ -1,0 +1,4 @@
+public interface IActor
+{
+    void SendMessage(string message);
+}

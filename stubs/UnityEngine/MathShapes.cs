@@ -1,0 +1,199 @@
+// Stand-in for UnityEngine's Rect, Bounds and Ray: real geometry, only the members the project and the other stand-ins call.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect
+    {
+        private float xMinValue;
+        private float yMinValue;
+        private float widthValue;
+        private float heightValue;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            xMinValue = x;
+            yMinValue = y;
+            widthValue = width;
+            heightValue = height;
+        }
+
+        public float x
+        {
+            get => xMinValue;
+            set => xMinValue = value;
+        }
+
+        public float y
+        {
+            get => yMinValue;
+            set => yMinValue = value;
+        }
+
+        public float width
+        {
+            get => widthValue;
+            set => widthValue = value;
+        }
+
+        public float height
+        {
+            get => heightValue;
+            set => heightValue = value;
+        }
+
+        public bool Contains(Vector2 point) =>
+            point.x >= xMinValue && point.x < xMinValue + widthValue &&
+            point.y >= yMinValue && point.y < yMinValue + heightValue;
+
+        public override string ToString() =>
+            "(x:" + Vector2.F(x) + ", y:" + Vector2.F(y) + ", width:" + Vector2.F(width) + ", height:" + Vector2.F(height) + ")";
+    }
+
+    [Serializable]
+    public struct Bounds
+    {
+        private Vector3 centerValue;
+        private Vector3 extentsValue;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            centerValue = center;
+            extentsValue = size * 0.5f;
+        }
+
+        public Vector3 center
+        {
+            get => centerValue;
+            set => centerValue = value;
+        }
+
+        public Vector3 extents
+        {
+            get => extentsValue;
+            set => extentsValue = value;
+        }
+
+        public Vector3 size
+        {
+            get => extentsValue * 2f;
+            set => extentsValue = value * 0.5f;
+        }
+
+        public Vector3 min => centerValue - extentsValue;
+
+        public Vector3 max => centerValue + extentsValue;
+
+        public void Expand(Vector3 amount)
+        {
+            extentsValue += amount * 0.5f;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            var lo = min;
+            var hi = max;
+            return point.x >= lo.x && point.x <= hi.x &&
+                   point.y >= lo.y && point.y <= hi.y &&
+                   point.z >= lo.z && point.z <= hi.z;
+        }
+
+        public void Encapsulate(Vector3 point)
+        {
+            var lo = min;
+            var hi = max;
+            SetMinMax(
+                new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
+                new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
+        }
+
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.min);
+            Encapsulate(bounds.max);
+        }
+
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
+
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            var o = ray.origin;
+            var d = ray.direction;
+            var lo = min;
+            var hi = max;
+            double near = double.NegativeInfinity;
+            double far = double.PositiveInfinity;
+            float[] os = { o.x, o.y, o.z };
+            float[] ds = { d.x, d.y, d.z };
+            float[] los = { lo.x, lo.y, lo.z };
+            float[] his = { hi.x, hi.y, hi.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(ds[i]) < 1e-12)
+                {
+                    if (os[i] < los[i] || os[i] > his[i])
+                    {
+                        distance = 0f;
+                        return false;
+                    }
+                    continue;
+                }
+                double t1 = (los[i] - os[i]) / (double)ds[i];
+                double t2 = (his[i] - os[i]) / (double)ds[i];
+                if (t1 > t2)
+                {
+                    double t = t1;
+                    t1 = t2;
+                    t2 = t;
+                }
+                if (t1 > near) near = t1;
+                if (t2 < far) far = t2;
+                if (near > far || far < 0)
+                {
+                    distance = 0f;
+                    return false;
+                }
+            }
+            distance = near > 0 ? (float)near : 0f;
+            return true;
+        }
+
+        public override string ToString() => "Center: " + centerValue + ", Extents: " + extentsValue;
+
+        private void SetMinMax(Vector3 lo, Vector3 hi)
+        {
+            extentsValue = (hi - lo) * 0.5f;
+            centerValue = lo + extentsValue;
+        }
+    }
+
+    [Serializable]
+    public struct Ray
+    {
+        private Vector3 originValue;
+        private Vector3 directionValue;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            originValue = origin;
+            directionValue = direction.normalized;
+        }
+
+        public Vector3 origin
+        {
+            get => originValue;
+            set => originValue = value;
+        }
+
+        public Vector3 direction
+        {
+            get => directionValue;
+            set => directionValue = value.normalized;
+        }
+
+        public Vector3 GetPoint(float distance) => originValue + directionValue * distance;
+
+        public override string ToString() => "Origin: " + originValue + ", Dir: " + directionValue;
+    }
+}
