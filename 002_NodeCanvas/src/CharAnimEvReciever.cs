@@ -6,7 +6,6 @@ using Syritro;
 using NodeCanvas.DialogueTrees;
 using NodeCanvas.BehaviourTrees;
 using ParadoxNotion;
-using DollyXR;
 
 /// <summary>
 /// Receives animation events by method name and forwards them to the CharController on the same

@@ -1,5 +1,3 @@
-using DollyXR;
-using DollyXR.BT;
 using Syritro;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;

@@ -863,11 +863,11 @@ public class CharacterTest : MonoBehaviour {
             _gazeAt = !_gazeAt;
             if(_gazeAt)
             {
-                _charController.GetComponent<CharacterBehaviour>().OnGazeEnter();
+                _charController.GetComponent<CharacterBehaviour>().OnGazeEnter(null);
             }
             else
             {
-                _charController.GetComponent<CharacterBehaviour>().OnGazeExit();
+                _charController.GetComponent<CharacterBehaviour>().OnGazeExit(null);
             }
         }
 

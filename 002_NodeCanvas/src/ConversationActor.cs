@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using Syritro;
 using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
+using App = DollyApp;
 
 [RequireComponent(typeof(TooltipObject))]
 public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler

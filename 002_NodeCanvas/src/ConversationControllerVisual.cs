@@ -56,7 +56,7 @@ public class ConversationControllerVisual : QuadButtonControllerVisual
 
         foreach (var option in options)
         {
-            if (option.UiPosition == UserChoice.Position.Dynamic)
+            if (option.UiPosition == UserChoice.Position.Unset)
             {
                 continue;
             }
@@ -68,7 +68,7 @@ public class ConversationControllerVisual : QuadButtonControllerVisual
 
         foreach (var option in options)
         {
-            if (option.UiPosition != UserChoice.Position.Dynamic)
+            if (option.UiPosition != UserChoice.Position.Unset)
             {
                 continue;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Framework.Persistance;
 using NodeCanvas.StateMachines;
 using Syritro;
 using UnityEngine;
@@ -220,7 +219,7 @@ public class CustomCharacter : MonoBehaviour
 		_movementSpeed = 1 * HeightScale;
 		Vector3[] curvePos = new Vector3[0];
 		Vector3[] curveDir = new Vector3[0];
-		if( trajectory && trajectory.GetLoResCurveSample( out curvePos, out curveDir ) )
+		if( trajectory && trajectory.GetLoResCurveSample( ref curvePos, ref curveDir ) )
 		{
 						
 
@@ -268,7 +267,7 @@ public class CustomCharacter : MonoBehaviour
 			
 			Vector3[] curvePos = new Vector3[0];
 			Vector3[] curveDir = new Vector3[0];
-			if ( trajectory == null || trajectory.GetLoResCurveSample(out curvePos, out curveDir) == false)
+			if ( trajectory == null || trajectory.GetLoResCurveSample(ref curvePos, ref curveDir) == false)
 			{
 				break;
 			}

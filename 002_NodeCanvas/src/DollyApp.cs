@@ -1,12 +1,5 @@
 using System;
-using Dly.Drafts;
-using Dly.Editor;
-using Dly.Events;
-using Dly.Playback;
-using Dly.Util;
-using Drafts;
 using Gvr.Internal;
-using Syritro.OD;
 using Syritro;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using App = DollyApp;
 
 /// <summary>
 /// Drives the in-headset menu. Opening shrinks the main camera's parent to zero scale while fading

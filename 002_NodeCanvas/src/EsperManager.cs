@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Eco;
-using Logger;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Syritro;
-using Eco;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -5,6 +5,7 @@ using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine.UI;
 using Syritro;
+using App = DollyApp;
 
 [Category("Syritro/SaveData")]
 public class GetSaveDataTask<T> : ActionTask where T : IConvertible

@@ -66,7 +66,7 @@ public class GunTool : PlayerTool, IEventOverrideHandler<IPointerDownHandler>,
     GameObject IEventOverrideHandler<IPointerDownHandler>.GetEventHandler<T>(GameObject target) {
         // Falls back to the gun itself so a press on empty space still reaches
         // OverrideExecuteEvent and fires a shot.
-        return ExecuteEvents.GetEventHandler<IGunToolPointerDownHandler>(target) ?? gameObject;
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IGunToolPointerDownHandler>(target) ?? gameObject;
     }
 
     void IEventOverrideHandler<IPointerDownHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
@@ -98,7 +98,7 @@ public class GunTool : PlayerTool, IEventOverrideHandler<IPointerDownHandler>,
     }
 
     GameObject IEventOverrideHandler<IPointerEnterHandler>.GetEventHandler<T>(GameObject target) {
-        return ExecuteEvents.GetEventHandler<IGunToolPointerEnterHandler>(target);
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IGunToolPointerEnterHandler>(target);
     }
 
     void IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
@@ -111,7 +111,7 @@ public class GunTool : PlayerTool, IEventOverrideHandler<IPointerDownHandler>,
     }
 
     GameObject IEventOverrideHandler<IPointerExitHandler>.GetEventHandler<T>(GameObject target) {
-        return ExecuteEvents.GetEventHandler<IGunToolPointerExitHandler>(target);
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IGunToolPointerExitHandler>(target);
     }
 
     void IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {

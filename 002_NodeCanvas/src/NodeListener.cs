@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Syritro;
 using UnityEngine;
 using UnityEngine.Events;
+using App = DollyApp;
 
 /// <summary>
 /// Forwards teleport events for the listed node names to its own UnityEvents, and fires the one
@@ -47,9 +48,9 @@ public class NodeListener : MonoBehaviour
 
     private void OnDestroy()
     {
-        if ( _isRegistered && Syritro.App.Instance && Syritro.App.Instance.NodeManager )
+        if ( _isRegistered && Syritro.App.Instance && App.Instance.NodeManager )
         {
-            Syritro.App.Instance.NodeManager.RemoveNodeListener( this );
+            App.Instance.NodeManager.RemoveNodeListener( this );
             _isRegistered = false;
         }
     }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Syritro;
 using UnityEngine;
+using App = DollyApp;
 
 /// <summary>
 /// Manager object that handles teleporting between nodes.

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using App = DollyApp;
 
 /// <summary>
 /// Enables its renderers only while the current node is in _visibleNodes; they start hidden.

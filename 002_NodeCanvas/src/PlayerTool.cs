@@ -9,22 +9,22 @@ using App = DollyApp;
 
 #region Types
 
-public interface IAppButtonClickHandler
+public interface IAppButtonClickHandler : IEventSystemHandler
 {
     void OnAppButtonClick(DollyPointerEventData eventData);
 }
 
-public interface ITouchDownHandler
+public interface ITouchDownHandler : IEventSystemHandler
 {
     void OnTouchDown(DollyPointerEventData eventData);
 }
 
-public interface ITouchDragHandler
+public interface ITouchDragHandler : IEventSystemHandler
 {
     void OnTouchDrag(DollyPointerEventData eventData);
 }
 
-public interface ITouchUpHandler
+public interface ITouchUpHandler : IEventSystemHandler
 {
     void OnTouchUp(DollyPointerEventData eventData);
 }

@@ -1,6 +1,7 @@
 using Syritro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using App = DollyApp;
 
 public class ProxyNode : MonoBehaviour, IPointerClickHandler
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using App = DollyApp;
 
 public class StartMenuLoader : MonoBehaviour, SceneInitializer
 {
@@ -38,7 +39,7 @@ public class StartMenuLoader : MonoBehaviour, SceneInitializer
             _asset.GetComponentInChildren<MeshRenderer>().sharedMaterial.shader = Shader.Find("GoogleVR/Softserve/CustomAlphaTested");
         }
         SceneInitialized = true;
-        Syritro.App.Instance.Player.PlayerFader.FadeToInvisible();
+        App.Instance.Player.PlayerFader.FadeToInvisible();
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Syritro;
-using Syritro.Player;
+using App = DollyApp;
 
 public class TestSubs : MonoBehaviour
 {

@@ -3,6 +3,7 @@ using Syritro;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using App = DollyApp;
 
 public class UserSettings : MonoBehaviour
 {

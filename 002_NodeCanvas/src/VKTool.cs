@@ -1,6 +1,7 @@
 using Syritro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using App = DollyApp;
 
 /// <summary>
 /// Player tool that reroutes pointer events to the VK-specific handler interfaces, so ordinary UI
@@ -20,17 +21,17 @@ public class VKTool : PlayerTool,
     /// </summary>
     GameObject IEventOverrideHandler<IPointerDownHandler>.GetEventHandler<T>(GameObject target)
     {
-        return ExecuteEvents.GetEventHandler<IVKToolPointerDownHandler>(target);
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IVKToolPointerDownHandler>(target);
     }
 
     GameObject IEventOverrideHandler<IPointerEnterHandler>.GetEventHandler<T>(GameObject target)
     {
-        return ExecuteEvents.GetEventHandler<IVKToolPointerEnterHandler>(target);
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IVKToolPointerEnterHandler>(target);
     }
 
     GameObject IEventOverrideHandler<IPointerExitHandler>.GetEventHandler<T>(GameObject target)
     {
-        return ExecuteEvents.GetEventHandler<IVKToolPointerExitHandler>(target);
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IVKToolPointerExitHandler>(target);
     }
 
     /// <summary>

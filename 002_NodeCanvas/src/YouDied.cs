@@ -1,6 +1,6 @@
 using UnityEngine;
 using Syritro;
-using Syritro.Player;
+using App = DollyApp;
 
 public class YouDied : MonoBehaviour
 {

@@ -66,9 +66,13 @@ namespace Syritro {
 			Write(Level.Error, tag, "{0}", new object[] { e });
 		}
 
+		/// <summary>
+		/// A failed assertion is logged as an error and stops the caller with an exception.
+		/// </summary>
 		public static void Assert(bool condition, string format, params object[] args) {
 			if (!condition) {
 				Write(Level.Error, "Assert", format, args);
+				throw new InvalidOperationException(args == null || args.Length == 0 ? format : string.Format(format, args));
 			}
 		}
 

@@ -26,8 +26,7 @@ namespace Syritro {
 		}
 
 		public PrefScriptableObject GetPreference(Type type) {
-			Log.Assert(_runtimePreferences != null, "Preferences read before InstantiateRuntimePrefs");
-			foreach (var preference in _runtimePreferences ?? _preferences) {
+			foreach (var preference in _runtimePreferences) {
 				if (type.IsInstanceOfType(preference)) {
 					return preference;
 				}

@@ -4,6 +4,7 @@ using Syritro;
 using System.Collections;
 using NodeCanvas.Tasks.Conditions;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {

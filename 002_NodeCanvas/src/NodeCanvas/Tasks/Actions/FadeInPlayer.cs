@@ -2,6 +2,7 @@ using System.Collections;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {
@@ -24,20 +25,20 @@ namespace NodeCanvas.Tasks.Actions
             yield return Syritro.App.IsReady();
             // When layer 0 of the fader animator is mid-transition, the fade is skipped and the
             // action ends, so fades never overlap.
-            if (Syritro.App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
+            if (App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
             {
                 Debug.LogWarning("Cancelling fade because player is mid fade.");
                 EndAction();
             }
             else if (EndActionOnPlay)
             {
-                Syritro.App.Instance.Player.PlayerFader.FadeToInvisible(FadeTime: FadeTime);
+                App.Instance.Player.PlayerFader.FadeToInvisible(overrideFadeTime: FadeTime);
                 EndAction();
             }
             else
             {
                 // The action ends only through the completion callback.
-                Syritro.App.Instance.Player.PlayerFader.FadeToInvisible(OnComplete, FadeTime);
+                App.Instance.Player.PlayerFader.FadeToInvisible(OnComplete, FadeTime);
             }
         }
 

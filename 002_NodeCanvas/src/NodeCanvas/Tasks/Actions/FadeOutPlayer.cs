@@ -2,6 +2,7 @@ using System.Collections;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {
@@ -23,14 +24,14 @@ namespace NodeCanvas.Tasks.Actions
             yield return Syritro.App.IsReady();
             // A fade already in transition on layer 0 cancels this one, and the action ends at
             // once.
-            if (Syritro.App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
+            if (App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
             {
                 Debug.LogWarning("Cancelling fade because player is mid fade.");
                 EndAction();
             }
             else
             {
-                Syritro.App.Instance.Player.PlayerFader.FadeToVisible(OnComplete, FadeTime);
+                App.Instance.Player.PlayerFader.FadeToVisible(OnComplete, FadeTime);
             }
         }
 

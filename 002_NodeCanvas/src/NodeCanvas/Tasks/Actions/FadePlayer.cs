@@ -1,6 +1,7 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {
@@ -15,7 +16,7 @@ namespace NodeCanvas.Tasks.Actions
         {
             // There is no readiness wait here, unlike the other fade actions, so App.Instance must
             // already exist.
-            if (Syritro.App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
+            if (App.Instance.Player.PlayerFader.FadeAnimator.IsInTransition(0))
             {
                 Debug.LogWarning("Cancelling fade because player is mid fade.");
                 EndAction();
@@ -25,18 +26,18 @@ namespace NodeCanvas.Tasks.Actions
             // the fade-out callback before the action ends.
             if (AnimatorControllerOverride != null)
             {
-                _originalController = Syritro.App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController;
-                Syritro.App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController = AnimatorControllerOverride;
+                _originalController = App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController;
+                App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController = AnimatorControllerOverride;
             }
             // Only the fade-out callback is passed, so the action ends when that callback fires.
-            Syritro.App.Instance.Player.PlayerFader.Fade(OnFadeOutComplete: OnFadeOutComplete);
+            App.Instance.Player.PlayerFader.Fade(onFadeOutComplete: OnFadeOutComplete);
         }
 
         private void OnFadeOutComplete()
         {
             if (AnimatorControllerOverride != null)
             {
-                Syritro.App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController = _originalController;
+                App.Instance.Player.PlayerFader.FadeAnimator.runtimeAnimatorController = _originalController;
             }
             EndAction();
         }

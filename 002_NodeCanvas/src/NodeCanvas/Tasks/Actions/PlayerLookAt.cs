@@ -1,6 +1,7 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {
@@ -18,7 +19,7 @@ namespace NodeCanvas.Tasks.Actions
         protected override string OnInit()
         {
             _camTrans = Camera.main.transform;
-            _playerTransform = Syritro.App.Instance.Player.transform;
+            _playerTransform = App.Instance.Player.transform;
             return null;
         }
 

@@ -1,6 +1,7 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Actions
 {
@@ -12,7 +13,7 @@ namespace NodeCanvas.Tasks.Actions
         protected override void OnExecute()
         {
             // Sets an absolute world rotation from Euler degrees, replacing the current one.
-            Syritro.App.Instance.Player.transform.rotation = Quaternion.Euler(NewRotation);
+            App.Instance.Player.transform.rotation = Quaternion.Euler(NewRotation);
             EndAction();
         }
     }

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using App = DollyApp;
 
 namespace NodeCanvas.Tasks.Conditions
 {

@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of answer a response gives away.
+/// </summary>
+public enum VKResponseType
+{
+    Human,
+    Replicant,
+    Neutral
+}

@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using Stubs;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The prefabs that the App's and the Player's assets hold, built in code with the components the
+/// code looks up or binds and the field values it reads.
+/// </summary>
+public class Prefabs
+{
+    public readonly DollyGvrLaserPointer Laser;
+    public readonly DefaultControllerVisual ControllerVisual;
+    public readonly Player Player;
+
+    public Prefabs()
+    {
+        Laser = Host.Prefab("Laser", BuildLaser).GetComponent<DollyGvrLaserPointer>();
+        ControllerVisual = Host.Prefab("ControllerVisual", BuildControllerVisual).GetComponent<DefaultControllerVisual>();
+        Player = Host.Prefab("Player", BuildPlayer).GetComponent<Player>();
+    }
+
+    public static T Child<T>(string name, Transform parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    public static AnimationCurve EaseCurve()
+    {
+        return new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+    }
+
+    public static Material NewMaterial(string name)
+    {
+        return new Material(Shader.Find("Unlit/Texture")) { name = name };
+    }
+
+    private static void BuildLaser(GameObject root)
+    {
+        var visual = root.AddComponent<DollyGvrLaserVisual>();
+        visual.reticle = Child<MeshRenderer>("Reticle", root.transform).transform;
+        root.AddComponent<DollyGvrLaserPointer>().Set("_laserVisual", visual);
+        root.AddComponent<DollyFollowControllerPose>().pose = DollyFollowControllerPose.DollyPose.PointerFromController;
+    }
+
+    public static ControllerButton Button(string name, Transform parent)
+    {
+        var button = Child<ControllerButton>(name, parent);
+        var tooltip = Child<DollyGvrTooltip>("Tooltip", button.transform);
+        tooltip.Set("_text", tooltip.gameObject.AddComponent<Text>());
+        return button.Set("_tooltip", tooltip);
+    }
+
+    private static void BuildControllerVisual(GameObject root)
+    {
+        root.AddComponent<DefaultControllerVisual>()
+            .Set("_touchpadButton", Button("TouchpadButton", root.transform))
+            .Set("_appButton", Button("AppButton", root.transform));
+    }
+
+    private void BuildPlayer(GameObject root)
+    {
+        var player = root.AddComponent<Player>();
+        player.Set("_rotater", root.AddComponent<RotatableObject>()
+            .Set("_rotationAngle", 30f)
+            .Set("_rotateTime", 0.25f)
+            .Set("_horizontal", true)
+            .Set("_animationCurve", EaseCurve()));
+        player.Set("_teleportAudioEventName", "Play_Teleport");
+
+        var head = new GameObject("CameraParent").transform;
+        head.SetParent(root.transform, false);
+        player.GvrRecenterOnlyController = head.gameObject.AddComponent<GvrRecenterOnlyController>();
+        var camera = Child<Camera>("Main Camera", head);
+        camera.tag = "MainCamera";
+        var raycaster = camera.gameObject.AddComponent<DollyGvrPointerPhysicsRaycaster>();
+
+        var controller = Child<DollyGvrTrackedController>("Controller", head);
+        var pose = controller.gameObject.AddComponent<DollyFollowControllerPose>();
+        pose.pose = DollyFollowControllerPose.DollyPose.ControllerFromHead;
+        controller.Set("_armModel", controller.gameObject.AddComponent<DollyGvrArmModel>()).Set("_followControllerPose", pose);
+        player.GvrController = controller;
+        player.GrabbableObjectOffsetTransform = new GameObject("GrabbableObjectOffset").transform;
+        player.GrabbableObjectOffsetTransform.SetParent(controller.transform, false);
+        player.InventoryTransform = new GameObject("Inventory").transform;
+        player.InventoryTransform.SetParent(controller.transform, false);
+
+        player.PlayerFader = BuildFader(camera.transform);
+        player.SubtitleManager = BuildSubtitles(head, camera.transform);
+        player.DollyMenu = BuildMenu(root.transform, raycaster);
+        player.GvrFps = BuildFps(head);
+    }
+
+    private static PlayerFader BuildFader(Transform camera)
+    {
+        var fader = Child<PlayerFader>("Fader", camera);
+        var animatorController = AnimationHost.Controller("Fader");
+        AnimationHost.AddState(animatorController, 0, "Invisible", 0.5f, speedParameter: "FadeToInvisibleSpeed");
+        AnimationHost.AddState(animatorController, 0, "Visible", 0.5f, speedParameter: "FadeToVisibleSpeed");
+        fader.FadeAnimator = fader.gameObject.AddComponent<Animator>();
+        fader.FadeAnimator.runtimeAnimatorController = animatorController;
+        var defaultMaterial = NewMaterial("Fade");
+        var quad = fader.gameObject.AddComponent<MeshRenderer>();
+        quad.sharedMaterial = defaultMaterial;
+        return fader
+            .Set("_text", Child<TextMeshPro>("Text", fader.transform))
+            .Set("_fadeRenderer", quad)
+            .Set("_defaultMaterial", defaultMaterial)
+            .Set("_damageMaterial", NewMaterial("Damage"));
+    }
+
+    private static SubtitleManager BuildSubtitles(Transform head, Transform camera)
+    {
+        var subtitles = Child<SubtitleManager>("Subtitles", head);
+        var behavior = subtitles.gameObject.AddComponent<SubtitleBehavior>();
+        behavior.subtitleCamera = camera;
+        return subtitles
+            .Set("_subtitles", new List<TextMeshPro> { Child<TextMeshPro>("Text", subtitles.transform) })
+            .Set("_behavior", behavior);
+    }
+
+    private DollyMenu BuildMenu(Transform root, DollyGvrPointerPhysicsRaycaster raycaster)
+    {
+        var menu = Child<DollyMenu>("Menu", root);
+        var panel = new GameObject("MenuPanel");
+        panel.layer = 8;
+        panel.transform.SetParent(menu.transform, false);
+        var background = Child<MeshRenderer>("Background", menu.transform);
+        background.sharedMaterial = NewMaterial("MenuBackground");
+        var menuCamera = Child<Camera>("MenuCamera", new GameObject("MenuCameraParent").transform);
+        menuCamera.transform.parent.SetParent(menu.transform, false);
+        menu.MenuTool = Child<MenuTool>("MenuTool", menu.transform)
+            .Set("_menuToolControllerPrefab", ControllerVisual)
+            .Set("_menuLaserPointerPrefab", Laser);
+        return menu
+            .Set("_menu", panel)
+            .Set("_animator", menu.gameObject.AddComponent<Animator>())
+            .Set("_backgroundRenderer", background)
+            .Set("_menuCamera", menuCamera)
+            .Set("_raycaster", raycaster);
+    }
+
+    private static SyritroFPS BuildFps(Transform head)
+    {
+        var fps = Child<SyritroFPS>("FPS", head);
+        fps.gameObject.SetActive(false);
+        return fps
+            .Set("_textFieldHundreds", Child<TextMesh>("Hundreds", fps.transform))
+            .Set("_textFieldTens", Child<TextMesh>("Tens", fps.transform))
+            .Set("_textFieldOnes", Child<TextMesh>("Ones", fps.transform));
+    }
+}
