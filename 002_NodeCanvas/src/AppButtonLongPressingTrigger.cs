@@ -1,16 +1,9 @@
 using UnityEngine;
 
-/// <summary>
-/// Has empty Start and Update and no handler interface, so it never fires anything.
-/// </summary>
-public class AppButtonLongPressingTrigger : MonoBehaviour
+public class AppButtonLongPressingTrigger : DollyEventTrigger, IAppButtonLongPressingHandler
 {
-    void Start()
+    public virtual void OnAppButtonLongPressing(DollyPointerEventData eventData)
     {
+        Trigger.Invoke(eventData);
     }
-
-    void Update()
-    {
-    }
-
 }

@@ -45,6 +45,11 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
         // Add tool to stack.
         LinkedListNode<PlayerTool> tool = new LinkedListNode<PlayerTool>(playerTool);
         LinkedListNode<PlayerTool> firstTool = _playerTools.First;
+        // Setting the current tool again keeps it as it is, enabled.
+        if (firstTool != null && firstTool.Value == playerTool)
+        {
+            return;
+        }
 
         // Disable current tool and enable tool if not the menu tool.
         if (App.Instance != null && firstTool != null && firstTool.Value == App.Instance.Player.DollyMenu.MenuTool)
