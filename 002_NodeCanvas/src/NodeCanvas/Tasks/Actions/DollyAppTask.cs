@@ -139,7 +139,8 @@ namespace NodeCanvas.Tasks.Actions
             }
             else
             {
-                returnValue.value = targetMethod.Invoke(obj, args);
+                var result = targetMethod.Invoke(obj, args);
+                if (returnValue != null) returnValue.value = result;
                 EndAction();
             }
         }
