@@ -9,14 +9,16 @@ public class HardwireManager : MonoBehaviour {
 	public HardwireSettings SceneHardwireSettings;
 
 	/// <summary>
-	/// SendMessage reaches only components on this same GameObject, not its children.
+	/// The message reaches every active object of this manager's scene.
 	/// </summary>
 	public void RunStarts() {
-		SendMessage("OnHardwireStart", SendMessageOptions.DontRequireReceiver);
+		foreach (var root in gameObject.scene.GetRootGameObjects())
+			root.BroadcastMessage("OnHardwireStart", SendMessageOptions.DontRequireReceiver);
 	}
 
 	public void RunCompletions() {
-		SendMessage("OnHardwireComplete", SendMessageOptions.DontRequireReceiver);
+		foreach (var root in gameObject.scene.GetRootGameObjects())
+			root.BroadcastMessage("OnHardwireComplete", SendMessageOptions.DontRequireReceiver);
 	}
 
 	/// <summary>

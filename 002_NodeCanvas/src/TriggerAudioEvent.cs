@@ -8,8 +8,8 @@ public class TriggerAudioEvent : MonoBehaviour
 {
 
     /// <summary>
-    /// An empty _eventName makes TriggerAudio and TriggerStopAudio do nothing, even when a stop
-    /// event is set.
+    /// An empty _eventName makes TriggerAudio do nothing; an empty _stopAudioEventName makes
+    /// TriggerStopAudio do nothing.
     /// </summary>
     public string _eventName;
     public string _stopAudioEventName;
@@ -112,7 +112,7 @@ public class TriggerAudioEvent : MonoBehaviour
     public void TriggerStopAudio()
     {
 
-        if (string.IsNullOrEmpty(_eventName))
+        if (string.IsNullOrEmpty(_stopAudioEventName))
         {
             return;
         }
