@@ -31,7 +31,9 @@ public class DollyGvrEventExecutor
         }
         if (Tool != null && Tool.ExecuteEvents(root, eventData, functor))
         {
-            return Tool.gameObject;
+            // No object in the hierarchy took it, so a press the tool used still pairs with the
+            // release's click handler and the click reaches the tool.
+            return null;
         }
         var handler = ExecuteEvents.ExecuteHierarchy(root, eventData, functor);
         ExecuteGlobal(eventData, functor);

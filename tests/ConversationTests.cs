@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using Stubs;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static ControllerDriver;
+
+public class ConversationTests
+{
+    private static RuleEngine Engine(params string[] ruleFiles)
+    {
+        var go = new GameObject("RuleEngine");
+        go.SetActive(false);
+        var engine = go.AddComponent<RuleEngine>();
+        engine.RulesText = ruleFiles.Select(f => new TextAsset(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rules", f + ".json")))).ToArray();
+        go.SetActive(true);
+        return engine;
+    }
+
+    /// <summary>
+    /// A character as a scene holds it: a clickable actor that speaks through a ConversationItem,
+    /// with its conversation tool and dialog box.
+    /// </summary>
+    private static ConversationActor Actor(RuleEngine engine, string name = "Bob")
+    {
+        var go = new GameObject(name) { layer = 10 };
+        go.SetActive(false);
+        go.AddComponent<BoxCollider>();
+        var actor = go.AddComponent<ConversationActor>();
+        actor.RuleEngine = engine;
+        actor._actorName = name;
+        actor.ConversationTarget = go.AddComponent<ConversationItem>();
+        var ui = Prefabs.Child<ConversationActorUI>("DialogBox", go.transform);
+        ui.GetComponent<ConversationActorUITextController>().Set("_text", ui.gameObject.AddComponent<Text>());
+        ui.Set("_dialogCanvas", ui.gameObject.AddComponent<Canvas>()).Set("_textController", ui.GetComponent<ConversationActorUITextController>());
+        actor.ConversationTool = Prefabs.Child<ConversationTool>("ConversationTool", go.transform)
+            .Set("_conversationUi", ui)
+            .Set("_controllerVisualPrefab", Host.Prefab<ConversationControllerVisual>("ConversationControllerVisual", visual => visual
+                .Set("_topButton", Prefabs.Button("Top", visual.transform))
+                .Set("_leftButton", Prefabs.Button("Left", visual.transform))
+                .Set("_bottomButton", Prefabs.Button("Bottom", visual.transform))
+                .Set("_rightButton", Prefabs.Button("Right", visual.transform))
+                .Set("_appButton", Prefabs.Button("App", visual.transform))
+                .Set("_voiceWaveformAnimator", visual.gameObject.AddComponent<Animator>())));
+        go.SetActive(true);
+        return actor;
+    }
+
+    private static string[] Lines() => WwiseHost.Posted.Select(e => e.Name).ToArray();
+
+    [Fact]
+    public void TheMostSpecificRuleSpeaksItsCommandsRunAndTimedValuesExpire()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        var engine = Engine("Broken", "Lines");
+        var actor = Actor(engine);
+        Host.RunFrames(2);
+        WwiseHost.SetDuration("Play_hi_again", 1f);
+
+        engine.SetVar("met", 1, 4f);
+        actor.PerformLine("hello");
+        Host.RunSeconds(0.5f);
+        Assert.Equal(1f, app.SaveData.GetFloat("before"));
+        Assert.Equal(0f, app.SaveData.GetFloat("after"));
+        Host.RunSeconds(1f);
+        Assert.Equal(3.5f, app.SaveData.GetFloat("after"));
+
+        actor.PerformLine("hello");
+        Host.RunSeconds(1.5f);
+        actor.PerformLine("hello");
+        Host.RunSeconds(1.5f);
+        Host.RunSeconds(2f);
+        actor.PerformLine("hello");
+        Host.RunSeconds(1.5f);
+        actor.PerformLine("silent");
+        Host.RunFrames(2);
+
+        Assert.Equal(new[] { "Play_hi_again", "Play_hi_once_more", "Play_counted", "Play_hi" }, Lines());
+        Assert.Contains(Host.Log, l => l.Type == LogType.Exception);
+        Assert.Contains(Host.Log, l => l.Message.Contains("Rule silent has no DialogKey"));
+    }
+
+    private static string Tooltip(GvrControllerVisual visual, string button) =>
+        visual.transform.Find(button).GetComponentInChildren<Text>().text;
+
+    [Fact]
+    public void AClickedActorOffersChoicesOnTheButtonsAndAnswersTheChosenOne()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        PlayerPrefs.SetInt("UserSettings_ShowSubtitles", 1);
+        var engine = Engine("Talk");
+        var recognizer = new GameObject("VoiceRecognizer").AddComponent<ConversationVoiceRecognizer>();
+        engine.Set("_voiceRecognizer", recognizer);
+        var actor = Actor(engine);
+        var dialog = actor.ActorUI.GetComponent<Text>();
+        WwiseHost.SetDuration("Play_greet", 1f);
+        WwiseHost.SetDuration("Play_glad", 1f);
+
+        PointAt(actor.gameObject);
+        Click();
+        Host.RunFrames(5);
+        Assert.True(actor.InConversation);
+        var tool = app.ToolStack.GetCurrentTool();
+        Assert.Same(actor.ConversationTool, tool);
+        Assert.Equal("<color=#fde45a>#tag_Bob: #greet</color>", dialog.text);
+        Host.RunSeconds(1f);
+        Assert.Equal("#say_yes_short", Tooltip(tool.ControllerInstance, "Left"));
+        Assert.Equal("#say_no_short", Tooltip(tool.ControllerInstance, "Right"));
+        Click(Center);
+        Host.RunFrames(2);
+        Assert.True(tool.ControllerInstance.GetComponent<Animator>().GetBool("isActive"));
+
+        GvrHost.IsTouching = true;
+        GvrHost.TouchPos = new Vector2(0.1f, 0.5f);
+        Host.Frame();
+        Assert.Equal("#say_yes", dialog.text);
+        Click(new Vector2(0.1f, 0.5f));
+        Host.RunSeconds(0.5f);
+        Assert.Equal("#tag_Bob: #glad", app.Player.SubtitleManager.GetComponentInChildren<TMPro.TextMeshPro>().text);
+        Host.RunSeconds(1f);
+        Assert.Equal(new[] { "Play_greet", "Play_say_yes", "Play_glad", "Play_bye" }, Lines());
+        Assert.False(actor.InConversation);
+        Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
+        Assert.Empty(Host.Exceptions);
+    }
+}
