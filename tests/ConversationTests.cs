@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using NodeCanvas.Framework;
+using NodeCanvas.StateMachines;
+using NodeCanvas.Tasks.Actions;
 using Stubs;
 using UnityEngine;
 using UnityEngine.UI;
@@ -70,15 +74,14 @@ public class ConversationTests
         actor.PerformLine("hello");
         Host.RunSeconds(1.5f);
         actor.PerformLine("hello");
-        Host.RunSeconds(1.5f);
-        Host.RunSeconds(2f);
+        Host.RunSeconds(3.5f);
         actor.PerformLine("hello");
         Host.RunSeconds(1.5f);
         actor.PerformLine("silent");
         Host.RunFrames(2);
 
         Assert.Equal(new[] { "Play_hi_again", "Play_hi_once_more", "Play_counted", "Play_hi" }, Lines());
-        Assert.Contains(Host.Log, l => l.Type == LogType.Exception);
+        Assert.Contains(Host.Log, l => l.Message.StartsWith("JsonReaderException"));
         Assert.Contains(Host.Log, l => l.Message.Contains("Rule silent has no DialogKey"));
     }
 
@@ -120,9 +123,133 @@ public class ConversationTests
         Host.RunSeconds(0.5f);
         Assert.Equal("#tag_Bob: #glad", app.Player.SubtitleManager.GetComponentInChildren<TMPro.TextMeshPro>().text);
         Host.RunSeconds(1f);
-        Assert.Equal(new[] { "Play_greet", "Play_say_yes", "Play_glad", "Play_bye" }, Lines());
+        Assert.Equal(new[] { "Play_greet", "Play_nudge", "Play_say_yes", "Play_glad", "Play_bye" }, Lines());
         Assert.False(actor.InConversation);
         Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
         Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ATopicSetFromTheBlackboardAndStaredAtStartsTheConversationWithItsChoice()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        var actor = Actor(Engine("Topics"));
+        var trigger = new GameObject("Topic") { layer = 10 };
+        trigger.AddComponent<BoxCollider>();
+        var topic = trigger.AddComponent<ConversationTopicTrigger>().Set("_actor", actor).Set("_startConversation", true);
+        var owner = new GameObject("Graph").AddComponent<FSMOwner>();
+        owner.gameObject.AddComponent<Blackboard>().AddVariable("concepts", new List<string> { "topic_weather", "topic_case" });
+        owner.blackboard.AddVariable("choices", new List<string> { "ask_weather", "ask_case" });
+        GraphHost.Run(owner, new UpdateTopicTrigger
+        {
+            topicTrigger = topic, questionNum = 1,
+            newConcepts = new BBParameter<List<string>> { name = "concepts" },
+            newUserChoiceIDs = new BBParameter<List<string>> { name = "choices" }
+        });
+
+        LookAt(trigger);
+        Host.RunSeconds(2.5f);
+        Assert.False(actor.InConversation);
+        Host.RunSeconds(1f);
+        Assert.True(actor.InConversation);
+        Assert.Equal(new[] { "Play_about_case" }, Lines());
+        Assert.Equal("#ask_case_short", Tooltip(app.ToolStack.GetCurrentTool().ControllerInstance, "Top"));
+    }
+
+    [Fact]
+    public void TheNarratorSpeaksOnEnableWithASubtitleAndLocksTheController()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        PlayerPrefs.SetInt("UserSettings_ShowSubtitles", 1);
+        var engine = Engine("Narrator");
+        Host.Frame();
+        WwiseHost.SetDuration("Play_intro", 1f);
+        var go = new GameObject("Narrator");
+        go.SetActive(false);
+        var narrator = go.AddComponent<OmnipresentActor>();
+        narrator.RuleEngine = engine;
+        narrator.ActorName = "Narrator";
+        var lockTool = Prefabs.Child<HiddenTool>("LockedOut", go.transform);
+        narrator.Set("_lockedOutDummyTool", lockTool);
+        go.SetActive(true);
+        Host.RunFrames(5);
+
+        var subtitle = app.Player.SubtitleManager.GetComponentInChildren<TMPro.TextMeshPro>();
+        Assert.Equal("#tag_Narrator: #intro\n", subtitle.text);
+        Assert.True(WwiseHost.IsPlaying("Play_intro", Camera.main.gameObject));
+        Assert.Same(lockTool, app.ToolStack.GetCurrentTool());
+        Host.RunSeconds(1f);
+        Assert.False(narrator.Speaking);
+        Assert.False(app.Player.SubtitleManager.gameObject.activeSelf);
+        Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
+    }
+
+    private class IsSet : ConditionTask
+    {
+        public BBParameter<bool> Flag;
+        protected override bool OnCheck() => Flag.value;
+    }
+
+    private static IsSet Flag(string name) => new IsSet { Flag = new BBParameter<bool> { name = name } };
+
+    [Fact]
+    public void SceneVariablesGoFromTheDirectorToTheRulesAndBack()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var engine = Engine("Scene");
+        var actor = Actor(engine);
+        var go = new GameObject("Director");
+        go.SetActive(false);
+        var fsm = ScriptableObject.CreateInstance<FSM>();
+        var owner = go.AddComponent<FSMOwner>();
+        owner.behaviour = fsm;
+        var closed = GraphHost.AddState(fsm, "Closed");
+        var open = GraphHost.AddState(fsm, "Open");
+        GraphHost.AddTransition(closed, open, Flag("door_open"));
+        GraphHost.AddTransition(open, GraphHost.AddState(fsm, "Alarm"), Flag("alarm"));
+        var director = go.AddComponent<SceneDirector>().Set("_fsmOwner", owner).Set("_bb", go.AddComponent<Blackboard>());
+        director.ruleEngine = engine;
+        go.SetActive(true);
+        Host.RunFrames(2);
+
+        director.SetTrue("door_open");
+        Assert.Equal("Open", fsm.currentState.name);
+        actor.PerformLine("door");
+        Host.RunFrames(3);
+        Assert.Equal("Alarm", fsm.currentState.name);
+        Assert.Equal(1f, owner.blackboard.GetVariable("alarm").value);
+
+        director.SetFalse("door_open");
+        actor.PerformLine("door");
+        Host.RunFrames(3);
+        Assert.Equal(new[] { "Play_door_is_open" }, Lines());
+    }
+
+    [Fact]
+    public void RulesShowAndHideTheActorsPropAndAButtonTintsItsLabel()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var actor = Actor(Engine("Props"));
+        actor.gameObject.SetActive(false);
+        actor.gameObject.AddComponent<ConversationObjectController>()
+            .Set("_prefab", Host.Prefab<ConversationObject>("Photo"))
+            .Set("_instantiationTransform", actor.transform);
+        actor.gameObject.SetActive(true);
+        Host.RunFrames(2);
+        var photo = actor.GetComponentInChildren<ConversationObject>(true).gameObject;
+        Assert.False(photo.activeSelf);
+        actor.PerformLine("show");
+        Assert.True(photo.activeSelf);
+        actor.PerformLine("hide");
+        Assert.False(photo.activeSelf);
+
+        var button = new GameObject("Button").AddComponent<ConversationUIButton>();
+        button.Button = button.GetComponent<Button>();
+        button.Text = button.gameObject.AddComponent<Text>();
+        button.EnableButton(false);
+        Assert.False(button.Button.interactable);
+        Assert.Equal(button.Button.colors.disabledColor, button.Text.color);
+        button.EnableButton(true);
+        Assert.Equal(button.Button.colors.normalColor, button.Text.color);
     }
 }
