@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ISerializationCallbackReceiver: the interface only; nothing calls it.
+// Stand-in for UnityEngine.ISerializationCallbackReceiver: Instantiate calls it on the source's components before it copies them and on the clone's after.
 namespace UnityEngine
 {
     public interface ISerializationCallbackReceiver

@@ -1,4 +1,4 @@
-// Stand-in for Unity's serialization as Instantiate and AddComponent use it: serialized fields copied, references into the clone pointed at the clone.
+// Stand-in for Unity's serialization as Instantiate and AddComponent use it: serialized fields copied, references into the clone pointed at the clone, the serialization callbacks called on the source and the clone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -160,8 +160,10 @@ namespace Stubs
             try
             {
                 var root = CloneTree(source, map);
+                foreach (var c in map.Keys.OfType<ISerializationCallbackReceiver>().ToList()) c.OnBeforeSerialize();
                 foreach (var pair in map.ToList())
                     if (pair.Key is Component c) Serialization.CopyFields(c, pair.Value, map);
+                foreach (var c in map.Values.OfType<ISerializationCallbackReceiver>().ToList()) c.OnAfterDeserialize();
                 root.name = source.name + "(Clone)";
                 if (parent != null)
                 {
