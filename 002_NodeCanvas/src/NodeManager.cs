@@ -327,7 +327,7 @@ public class NodeManager : MonoBehaviour
         if( overrideTransform )
             targetTransform = overrideTransform;
         App.Instance.Player.Move( targetTransform.position, targetTransform.rotation );
-        yield return StartCoroutine( node.LoadNode() );
+        yield return node.LoadNode();
         onMoveComplete?.Invoke();
     }
 
