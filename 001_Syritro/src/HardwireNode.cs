@@ -50,7 +50,8 @@ public class HardwireNode : MonoBehaviour {
 				// The request is a CustomYieldInstruction, so the coroutine resumes when
 				// keepWaiting goes false, even after a download error.
 				yield return StartCoroutine(_request);
-				// If the request failed, Asset is null and Instantiate throws here.
+				// A failed load has no asset to instantiate; the request reports the error.
+				if (!_request.Asset) yield break;
 				_asset = Instantiate(_request.Asset);
 				_asset.gameObject.SetActive(true);
 				if (OverrideShader) {
@@ -73,8 +74,8 @@ public class HardwireNode : MonoBehaviour {
 			Destroy(_asset.gameObject);
 		}
 		if (_request != null) {
-			// Request.Asset may be null after a failed load.
-			_request.Asset.gameObject.SetActive(false);
+			// Request.Asset is null after a failed load.
+			_request.Asset?.gameObject.SetActive(false);
 			_request.Unload();
 			_request = null;
 		}
