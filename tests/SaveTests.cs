@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using TMPro;
 using NodeCanvas.Framework;
 using NodeCanvas.StateMachines;
 using Stubs;
 using Syritro;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -42,7 +42,7 @@ public class SaveTests
 
         save.SaveToDisk = true;
         DollyApp.Instance.StartScene(Boot.MainMenuScene);
-        Host.RunUntil(() => ReadFile(folder) != written);
+        Assert.True(Host.RunUntil(() => ReadFile(folder) != written));
         save.SetBool("unsaved", true);
         save.ReloadFromDisk();
         Assert.False(save.GetBool("unsaved"));
