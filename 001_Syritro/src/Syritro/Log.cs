@@ -18,7 +18,6 @@ namespace Syritro {
 		private static Level _level = Level.Debug;
 		private static event Action<Level, string, string> _callbacks = delegate {};
 		private static bool _writing;
-		private static bool _grabbing;
 
 		public static void EnableTags(List<string> tags) {
 			_enabledTags.Clear();
@@ -39,10 +38,6 @@ namespace Syritro {
 		/// Lines that Unity itself logs as errors or exceptions reach the callbacks too.
 		/// </summary>
 		public static void GrabUnityUncaughtLogsAndExceptions() {
-			if (_grabbing) {
-				return;
-			}
-			_grabbing = true;
 			Application.logMessageReceived += (condition, stackTrace, type) => {
 				if (!_writing && (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)) {
 					_callbacks(Level.Error, "Unity", condition + "\n" + stackTrace);
