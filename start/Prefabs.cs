@@ -13,11 +13,18 @@ public class Prefabs
     public readonly DollyGvrLaserPointer Laser;
     public readonly DefaultControllerVisual ControllerVisual;
     public readonly Player Player;
+    public readonly InventoryControllerVisual InventoryControllerVisual;
 
     public Prefabs()
     {
         Laser = Host.Prefab("Laser", BuildLaser).GetComponent<DollyGvrLaserPointer>();
         ControllerVisual = Host.Prefab("ControllerVisual", BuildControllerVisual).GetComponent<DefaultControllerVisual>();
+        InventoryControllerVisual = Host.Prefab<InventoryControllerVisual>("InventoryControllerVisual", visual => visual
+            .Set("_appButton", Button("AppButton", visual.transform))
+            .Set("_topButton", Button("TopButton", visual.transform))
+            .Set("_bottomButton", Button("BottomButton", visual.transform))
+            .Set("_leftButton", Button("LeftButton", visual.transform))
+            .Set("_rightButton", Button("RightButton", visual.transform)));
         Player = Host.Prefab("Player", BuildPlayer).GetComponent<Player>();
     }
 
@@ -87,6 +94,7 @@ public class Prefabs
         player.GrabbableObjectOffsetTransform.SetParent(controller.transform, false);
         player.InventoryTransform = new GameObject("Inventory").transform;
         player.InventoryTransform.SetParent(controller.transform, false);
+        player.GrabbableObjectUI = BuildGrabbedObjectUI(controller.transform);
 
         player.PlayerFader = BuildFader(camera.transform);
         player.SubtitleManager = BuildSubtitles(head, camera.transform);
@@ -141,6 +149,19 @@ public class Prefabs
             .Set("_backgroundRenderer", background)
             .Set("_menuCamera", menuCamera)
             .Set("_raycaster", raycaster);
+    }
+
+    private static GrabbedObjectUI BuildGrabbedObjectUI(Transform controller)
+    {
+        var ui = Child<GrabbedObjectUI>("GrabbedObjectUI", controller);
+        var panel = new GameObject("Panel").transform;
+        panel.SetParent(ui.transform, false);
+        return ui
+            .Set("_uiGameObject", panel.gameObject)
+            .Set("_appButtonSpriteActive", Child<SpriteRenderer>("AppButtonActive", panel))
+            .Set("_appButtonText", Child<TextMesh>("AppButtonText", panel))
+            .Set("_touchpadSpriteActive", Child<SpriteRenderer>("TouchpadActive", panel))
+            .Set("_touchpadText", Child<TextMesh>("TouchpadText", panel));
     }
 
     private static SyritroFPS BuildFps(Transform head)

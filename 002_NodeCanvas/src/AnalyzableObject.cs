@@ -166,7 +166,11 @@ public class AnalyzableObject : MonoBehaviour
         }
 
         if (_interactionTag)
+        {
+            // The tag is disabled in Start, and a disabled tag has no UI to show.
+            _interactionTag.enabled = true;
             _interactionTag.Show();
+        }
 
         // Each show starts a new follow coroutine, while hide stops only the last one stored.
         _gazingRoutine = StartCoroutine(GazingRoutine());

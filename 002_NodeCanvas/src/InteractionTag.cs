@@ -206,7 +206,7 @@ public class InteractionTag : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 
 			if (_uiInsatnce != null)
 			{
-				Destroy(_uiInsatnce);
+				Destroy(_uiInsatnce.gameObject);
 			}
 		}
 	}

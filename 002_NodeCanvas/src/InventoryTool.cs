@@ -4,8 +4,14 @@ using Syritro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+/// <summary>
+/// Pages through the collected inventory objects. While it is the tool, pointer clicks, enters and
+/// exits go to the targets' IInventoryObjectSelectedPointer* handlers; the tool takes the click
+/// first, so the clicked page is the current inventory object when the target gets it.
+/// </summary>
 [RequireComponent(typeof(ControllerPointingUpTrigger))]
-public class InventoryTool : PaginationTool {
+public class InventoryTool : PaginationTool, IEventOverrideHandler<IPointerClickHandler>,
+    IEventOverrideHandler<IPointerEnterHandler>, IEventOverrideHandler<IPointerExitHandler> {
     private const string _inspectKey = "tooltip_inspect";
 
     private BaseEventData _cachedHoverEventData;
@@ -14,6 +20,39 @@ public class InventoryTool : PaginationTool {
     public event Action<InventoryObject> InventoryClicked;
 
     public InventoryObject CurrentInventoryObject { get; set; }
+
+    private static DollyGvrEventExecutor Executor => App_Base<DollyApp>.Instance.InputModule.EventExecutor;
+
+    GameObject IEventOverrideHandler<IPointerClickHandler>.GetEventHandler<T>(GameObject root) =>
+        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerClickHandler>(root);
+
+    void IEventOverrideHandler<IPointerClickHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
+        OnPointerClick((PointerEventData)eventData);
+        Executor.Execute<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerClick((DollyPointerEventData)d));
+    }
+
+    GameObject IEventOverrideHandler<IPointerClickHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) {
+        OnPointerClick((PointerEventData)eventData);
+        return Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerClick((DollyPointerEventData)d));
+    }
+
+    GameObject IEventOverrideHandler<IPointerEnterHandler>.GetEventHandler<T>(GameObject root) =>
+        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerEnterHandler>(root);
+
+    void IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) =>
+        Executor.Execute<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerEnter((DollyPointerEventData)d));
+
+    GameObject IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) =>
+        Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerEnter((DollyPointerEventData)d));
+
+    GameObject IEventOverrideHandler<IPointerExitHandler>.GetEventHandler<T>(GameObject root) =>
+        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerExitHandler>(root);
+
+    void IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) =>
+        Executor.Execute<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerExit((DollyPointerEventData)d));
+
+    GameObject IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) =>
+        Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerExit((DollyPointerEventData)d));
 
     /// <summary>
     /// Pages are rebuilt each time the tool opens, from only those objects whose key is set in save
