@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using NodeCanvas.Framework;
+using NodeCanvas.StateMachines;
 using Stubs;
 using UnityEngine;
 using Xunit;
@@ -210,6 +212,186 @@ public class GrabTests
         Assert.False(app.SaveData.GetBool(selected.Key));
         Assert.False(selected.gameObject.activeSelf);
         Assert.Same(stack.SelectionTool, stack.GetCurrentTool());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PaginationCyclesThePagesBothWaysWhileItsTerminalShows()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var pages = new[] { "One", "Two", "Three" }.Select(name => new GameObject(name)).ToList();
+        var terminal = new GameObject("Terminal");
+        terminal.SetActive(false);
+        var toolObject = new GameObject("TerminalTool");
+        toolObject.SetActive(false);
+        var tool = toolObject.AddComponent<TerminalPaginationTool>();
+        var paginator = tool.GetComponent<Paginator>().Set("_initialPages", pages.Take(2).ToArray());
+        tool.Set("_paginator", paginator).Set("Terminal", terminal)
+            .Set("_controllerPrefab", Boot.Prefabs.InventoryControllerVisual)
+            .Set("_laserPointerPrefab", Boot.Prefabs.Laser);
+        toolObject.SetActive(true);
+        Host.Frame();
+        var addPages = new NodeCanvas.Tasks.Actions.AddPageList { pages = pages.Skip(2).ToList(), paginator = paginator };
+        Assert.Equal(TaskStatus.Success, GraphHost.Run(toolObject.AddComponent<NodeCanvas.StateMachines.FSMOwner>(), addPages));
+        Assert.Equal(3, paginator.PageCount);
+
+        tool.SetAsCurrentTool();
+        Host.RunSeconds(0.5f);
+        Assert.True(terminal.activeSelf);
+        var tooltips = tool.ControllerInstance.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text);
+        Assert.Contains("Previous", tooltips);
+        Assert.Contains("Next", tooltips);
+        var seen = new List<string>();
+        foreach (var touch in new[] { 0.9f, 0.9f, 0.9f, 0.1f, 0.1f })
+        {
+            Click(new Vector2(touch, 0.5f));
+            seen.Add(paginator.CurrentPage.name);
+        }
+        Assert.Equal(new[] { "Two", "Three", "One", "Three", "Two" }, seen);
+        Assert.Single(pages, page => page.activeSelf);
+
+        tool.RemoveTool();
+        Host.RunSeconds(0.5f);
+        Assert.False(terminal.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    private static PoliceStationGunTool GunTool(GraphOwner fsm)
+    {
+        var controller = Host.Prefab<GunToolController>("GunController", visual => visual
+            .Set("_muzzleFlash", Prefabs.Child<ParticleSystem>("Muzzle", visual.transform))
+            .Set("_hitFlash", Prefabs.Child<ParticleSystem>("Hit", visual.transform))
+            .Set("_hitBloodFlash", Prefabs.Child<ParticleSystem>("Blood", visual.transform))
+            .Set("_soundEvent", "Play_Shot").Set("_reloadSoundEvent", "Play_Reload"));
+        var go = new GameObject("GunTool");
+        go.SetActive(false);
+        var gun = go.AddComponent<PoliceStationGunTool>().Set("_gunToolControllerPrefab", controller)
+            .Set("_gunLaserPointerPrefab", Boot.Prefabs.Laser).Set("_fsmOwner", fsm).Set("_removeToolWithAppClick", true);
+        go.SetActive(true);
+        return gun;
+    }
+
+    /// <summary>
+    /// A suspect as the gun-play module sets one up: a collider around the character handing a
+    /// shot on to the head or body collider that it went through.
+    /// </summary>
+    private static GameObject Suspect(GraphOwner graph)
+    {
+        var suspect = InFrontOfLaser("Suspect");
+        suspect.GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+        var handler = suspect.AddComponent<GunplayCollissionHandler>();
+        handler.HitColliders = new Collider[] { Part<SphereCollider>("Head", 0.7f, "ShotHead"), Part<BoxCollider>("Body", -0.3f, "ShotBody") };
+        return suspect;
+
+        T Part<T>(string name, float height, string shotEvent) where T : Collider
+        {
+            var part = Prefabs.Child<T>(name, suspect.transform);
+            part.gameObject.layer = InteractableLayer;
+            part.transform.localPosition = Vector3.up * height;
+            part.gameObject.AddComponent<GunHitVisual>().HitType = HitType.Flesh;
+            part.gameObject.AddComponent<GunToolPointerDownTrigger>().Trigger.AddListener(data => graph.SendEvent(shotEvent));
+            return part;
+        }
+    }
+
+    [Fact]
+    public void TheGunShootsItsClipWithACooldownReloadsAndHitsTheHeadItPointsAt()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        var fsm = new GameObject("Fsm").AddComponent<FSMOwner>();
+        var gun = GunTool(fsm);
+        var reloads = 0;
+        gun.OnReload.AddListener(() => reloads++);
+        var suspect = Suspect(fsm);
+        var hover = Prefabs.NewMaterial("Aim");
+        hover.mainTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+        suspect.AddComponent<GunToolReticleUpdater>().HoverMaterial = hover;
+        gun.SetAsCurrentTool();
+        Host.RunSeconds(0.5f);
+        var laser = DollyGvrPointerInputModule.Pointer.transform;
+        suspect.transform.position = laser.position + laser.forward * 2f - suspect.transform.Find("Head").localPosition;
+        Host.Frame();
+        var reticle = app.Player.GvrController.laserVisual.reticle;
+        Assert.Same(hover, reticle.GetComponent<Renderer>().sharedMaterial);
+        int Shots() => WwiseHost.Posted.Count(e => e.Name == "Play_Shot");
+
+        Click();
+        Click();
+        Assert.Equal(1, Shots());
+        Assert.Equal(new[] { "ShotHead" }, GraphHost.Events(fsm));
+        var controller = (GunToolController)gun.ControllerInstance;
+        Assert.True(controller.transform.Find("Muzzle").GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(reticle.position == controller.transform.Find("Hit").position);
+        for (var i = 0; i < 5; i++)
+        {
+            Host.RunSeconds(0.3f);
+            Click();
+        }
+        Assert.Equal(6, Shots());
+        Assert.Equal(1, reloads);
+        Assert.Single(WwiseHost.Posted, e => e.Name == "Play_Reload");
+        Click();
+        Assert.Equal(6, Shots());
+        Host.RunSeconds(1f);
+        Click();
+        Assert.Equal(7, Shots());
+        Assert.Equal(Enumerable.Repeat("ShotHead", 7), GraphHost.Events(fsm));
+        Host.RunSeconds(3.2f);
+        Assert.Equal(2, reloads);
+
+        AppClick();
+        Host.RunSeconds(0.5f);
+        Assert.Equal("GunplayComplete", GraphHost.Events(fsm).Last());
+        Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ShotsLeaveFadingBulletHolesInTurnAndTheEnemyGunFiresOnItsAnimationEvent()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        GunTool(new GameObject("Fsm").AddComponent<FSMOwner>()).SetAsCurrentTool();
+        Host.RunSeconds(0.5f);
+        var hole = Host.Prefab<BulletHole>("BulletHole", prefab =>
+        {
+            var projector = prefab.gameObject.AddComponent<Projector>();
+            projector.enabled = false;
+            projector.material = Prefabs.NewMaterial("Hole");
+            prefab.Set("_projector", projector).Set("MaxOpacity", 1f);
+        });
+        var pool = new GameObject("Pool").AddComponent<BulletHolePool>().Set("_bulletHolePrefab", hole).Set("_poolSize", 2);
+        var wall = InFrontOfLaser("Wall");
+        wall.AddComponent<BulletHoleReceiver>().Set("_pool", pool);
+        var aimed = new List<string>();
+        wall.AddComponent<GunToolPointerEnterTrigger>().Trigger.AddListener(data => aimed.Add("enter"));
+        wall.AddComponent<GunToolPointerExitTrigger>().Trigger.AddListener(data => aimed.Add("exit"));
+        Host.RunFrames(3);
+        var holes = pool.GetComponentsInChildren<Projector>();
+        Assert.Equal(2, holes.Length);
+
+        Click();
+        Host.RunSeconds(0.5f);
+        Assert.True(holes[0].enabled && !holes[1].enabled);
+        Assert.InRange(Vector3.Distance(wall.transform.position, holes[0].transform.position), 0.5f, 0.9f);
+        Assert.InRange(holes[0].material.GetFloat("_Opacity"), 0.4f, 0.6f);
+        Assert.NotSame(holes[0].material, holes[1].material);
+        Click();
+        Host.RunSeconds(0.6f);
+        Assert.False(holes[0].enabled);
+        Assert.Equal(Vector3.zero, holes[0].transform.localPosition);
+        Assert.True(holes[1].enabled);
+        Click();
+        Assert.True(holes[0].enabled);
+        wall.transform.position += Vector3.up * 10;
+        Host.Frame();
+        Assert.Equal(new[] { "enter", "exit" }, aimed);
+
+        var enemyGun = Prefabs.Child<EnemyGun>("EnemyGun", new GameObject("Enemy").transform).Set("_soundEvent", "Play_EnemyShot");
+        var muzzle = Prefabs.Child<ParticleSystem>("Muzzle", enemyGun.transform);
+        enemyGun.Set("_muzzleFlash", muzzle).transform.parent.gameObject.AddComponent<GunPlayAnimEvReciever>().Gun = enemyGun;
+        enemyGun.transform.parent.SendMessage("AE_Shoot");
+        Assert.True(muzzle.isPlaying);
+        Assert.Single(WwiseHost.Posted, e => e.Name == "Play_EnemyShot" && e.GameObject == enemyGun.gameObject);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -34,8 +34,9 @@ public class PaginationTool : PlayerTool
 
         yield return StartCoroutine(base.OnEnableRoutine());
 
-        // Runs after base enable, which is expected to create _controllerInstance used here.
-        UpdateTooltips();
+        // Runs after base enable, which is expected to create _controllerInstance used here; the
+        // pages already there set cycling as a change would.
+        OnPageCountUpdated(_paginator.PageCount);
     }
 
     protected override void OnDisable()
