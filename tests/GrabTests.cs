@@ -295,7 +295,7 @@ public class GrabTests
     }
 
     [Fact]
-    public void TheGunShootsItsClipWithACooldownReloadsAndHitsTheHeadItPointsAt()
+    public void TheGunShootsItsClipWithACooldownReloadsAndHitsTheHeadOrBodyItPointsAt()
     {
         var app = Boot.ToMainMenu(TestFolder.New());
         var fsm = new GameObject("Fsm").AddComponent<FSMOwner>();
@@ -309,8 +309,12 @@ public class GrabTests
         gun.SetAsCurrentTool();
         Host.RunSeconds(0.5f);
         var laser = DollyGvrPointerInputModule.Pointer.transform;
-        suspect.transform.position = laser.position + laser.forward * 2f - suspect.transform.Find("Head").localPosition;
-        Host.Frame();
+        void AimAt(string part)
+        {
+            suspect.transform.position = laser.position + laser.forward * 2f - suspect.transform.Find(part).localPosition;
+            Host.Frame();
+        }
+        AimAt("Head");
         var reticle = app.Player.GvrController.laserVisual.reticle;
         Assert.Same(hover, reticle.GetComponent<Renderer>().sharedMaterial);
         int Shots() => WwiseHost.Posted.Count(e => e.Name == "Play_Shot");
@@ -338,6 +342,10 @@ public class GrabTests
         Assert.Equal(Enumerable.Repeat("ShotHead", 7), GraphHost.Events(fsm));
         Host.RunSeconds(3.2f);
         Assert.Equal(2, reloads);
+        Host.RunSeconds(1f);
+        AimAt("Body");
+        Click();
+        Assert.Equal("ShotBody", GraphHost.Events(fsm).Last());
 
         AppClick();
         Host.RunSeconds(0.5f);
