@@ -1,27 +1,25 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays back an Esper container: setting the time hands it, with the time scale, to the
-/// EsperBuildContainer on TargetObject.
+/// Plays back an Esper container. The time is kept between 0 and the container's length and, as an
+/// animation samples its time after the frame's scripts, handed on once a frame with the time
+/// scale to the EsperBuildContainer on TargetObject and to the EsperSoundContainers under it.
 /// </summary>
 public class PlaybackAnimation : MonoBehaviour
 {
     public GameObject TargetObject;
-    public float TimeScale = 1f;
+    public float TimeScale;
 
     private float _animationTime;
+    private bool _timeSet;
 
     public float AnimationTime
     {
         get { return _animationTime; }
         set
         {
-            _animationTime = value;
-            var container = Container;
-            if (container != null)
-            {
-                container.UpdateTime(value, TimeScale);
-            }
+            _animationTime = Mathf.Clamp(value, 0f, AnimationLength);
+            _timeSet = true;
         }
     }
 
@@ -33,5 +31,25 @@ public class PlaybackAnimation : MonoBehaviour
     private EsperBuildContainer Container
     {
         get { return TargetObject != null ? TargetObject.GetComponent<EsperBuildContainer>() : null; }
+    }
+
+    private void LateUpdate()
+    {
+        if (!_timeSet || TargetObject == null)
+        {
+            return;
+        }
+
+        _timeSet = false;
+        var container = Container;
+        if (container != null)
+        {
+            container.UpdateTime(_animationTime, TimeScale);
+        }
+
+        foreach (var sound in TargetObject.GetComponentsInChildren<EsperSoundContainer>())
+        {
+            sound.UpdateTime(_animationTime, TimeScale);
+        }
     }
 }
