@@ -30,7 +30,7 @@ namespace Syritro.Playables
       }
     }
 
-    private void OnPlayableDestroy(Playable playable)
+    public override void OnPlayableDestroy(Playable playable)
     {
       HideSub();
       if (_character) {
