@@ -1,9 +1,11 @@
 using System.Linq;
+using NodeCanvas.StateMachines;
 using NodeCanvas.BehaviourTrees;
 using Stubs;
 using Syritro.Playables;
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
 using Xunit;
 
@@ -105,6 +107,114 @@ public class CinematicTests
         Assert.Equal(0f, faceFx.open);
         Assert.Equal(0.5, body.mixOutDuration);
         Assert.Equal(2, WwiseHost.Posted.Count);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    /// <summary>
+    /// The spinner scene as its asset holds it: the initializer at the root with its video, bank,
+    /// director (its sound track bound to the seat), seat, hidden tool and prompt text.
+    /// </summary>
+    private static void BuildSpinnerScene(TrackAsset sound)
+    {
+        var root = new GameObject("Spinner");
+        root.SetActive(false);
+        GameObject Part(string name)
+        {
+            var part = new GameObject(name);
+            part.transform.SetParent(root.transform, false);
+            return part;
+        }
+        var seat = Part("Seat");
+        seat.transform.position = new Vector3(2f, 1f, 3f);
+        var director = Part("Director").AddComponent<PlayableDirector>();
+        director.SetGenericBinding(sound, seat);
+        root.AddComponent<SpinnerSceneInitializer>()
+            .Set("_video", Part("Video").AddComponent<GvrVideoPlayerTexture>())
+            .Set("_akBank", Part("Bank").AddComponent<AkBank>())
+            .Set("_playableDirector", director)
+            .Set("_playerSeatTransform", seat.transform)
+            .Set("_spinnerTool", Part("Tool").AddComponent<SpinnerTool>())
+            .Set("_text", Part("Text"));
+        root.SetActive(true);
+    }
+
+    [Fact]
+    public void ASpinnerSequencePlaysOnAClickFollowsTheVideoAndSkipsToItsNextScene()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        var data = ScriptableObject.CreateInstance<SpinnerSequenceData>();
+        data.Video = "intro.mp4";
+        data.AkBankName = "Spinner";
+        data.UnskippableDuration = 1000;
+        data.NextScene = "Next";
+        data.TimelineAsset = ScriptableObject.CreateInstance<TimelineAsset>();
+        var track = data.TimelineAsset.CreateTrack<WwiseTrack>("Sound");
+        var sound = track.CreateClip<WwiseClip>();
+        sound.start = 1;
+        ((WwiseClip)sound.asset).SndEvent = "Play_Spinner";
+        Host.RegisterScene("SpinnerSequence", () => BuildSpinnerScene(track));
+        Host.RegisterScene("Next");
+        GvrHost.VideoDurations["intro.mp4"] = 4000;
+
+        var task = new NodeCanvas.Tasks.Actions.LoadSpinnerSequence { _spinnerSequenceData = data };
+        Assert.Equal(TaskStatus.Success, GraphHost.Run(new GameObject("Graph").AddComponent<FSMOwner>(), task));
+        Host.RunUntil(() => Object.FindObjectOfType<SpinnerSceneInitializer>()?.SceneInitialized == true);
+        var spinner = Object.FindObjectOfType<SpinnerSceneInitializer>();
+        var video = spinner.GetComponentInChildren<GvrVideoPlayerTexture>();
+        var director = spinner.GetComponentInChildren<PlayableDirector>();
+        var text = spinner.transform.Find("Text").gameObject;
+        Host.RunFrames(30);
+        Assert.Equal(new Vector3(2f, 1f, 3f), app.Player.transform.position);
+        Assert.Equal(new[] { "Spinner" }, WwiseHost.Banks);
+        Assert.EndsWith("/Video/intro.mp4", video.videoURL);
+        Assert.InRange(video.CurrentPosition, 1, 20);
+        Assert.Equal(PlayState.Paused, director.state);
+        Assert.False(app.Player.PlayerFader.FadeAnimator.GetBool("Visible"));
+        Assert.IsType<SpinnerTool>(app.ToolStack.GetCurrentTool());
+        Assert.True(text.activeSelf);
+
+        ControllerDriver.Click();
+        Host.RunFrames(30);
+        Assert.False(text.activeSelf);
+        Assert.Equal(video.CurrentPosition / 1000.0, director.time, 2);
+        ControllerDriver.Click();
+        Host.RunSeconds(1f);
+        Assert.Equal("SpinnerSequence", SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "Play_Spinner" }, WwiseHost.Posted.Select(e => e.Name));
+        Assert.Equal("Seat", WwiseHost.Posted[0].GameObject.name);
+
+        ControllerDriver.Click();
+        Host.RunFrames(2);
+        Assert.True(app.Player.PlayerFader.FadeAnimator.GetBool("Visible"));
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Next"));
+        Assert.Equal("stop_all_sound", WwiseHost.Posted.Last().Name);
+        Assert.IsType<SelectionTool>(app.ToolStack.GetCurrentTool());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ASubSceneLoaderLoadsItsScenesInOrderThenFadesThePlayerIn()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        SubSceneLoader loader = null;
+        Host.RegisterScene("Street", () =>
+        {
+            var root = new GameObject("SubScenes");
+            root.SetActive(false);
+            loader = root.AddComponent<SubSceneLoader>().Set("_sceneNames", new[] { "StreetLights", "", "StreetPeople" });
+            root.SetActive(true);
+        });
+        Host.RegisterScene("StreetLights");
+        Host.RegisterScene("StreetPeople");
+        var loads = new System.Collections.Generic.List<string>();
+        SceneManager.sceneLoaded += (scene, mode) => loads.Add(scene.name + " " + mode);
+
+        app.StartScene("Street");
+        Host.RunUntil(() => loader != null && loader.SceneInitialized);
+        Assert.Equal(new[] { "LoadScreen Single", "Street Single", "StreetLights Additive", "StreetPeople Additive" }, loads);
+        Assert.Equal("Street", SceneManager.GetActiveScene().name);
+        Host.RunFrames(2);
+        Assert.False(app.Player.PlayerFader.FadeAnimator.GetBool("Visible"));
         Assert.Empty(Host.Exceptions);
     }
 }

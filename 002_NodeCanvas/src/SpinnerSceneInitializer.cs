@@ -108,6 +108,7 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
         OnClick += StartSequence;
 
         _spinnerTool.OnClick += InvokeOnClick;
+        _spinnerTool.SetAsCurrentTool();
     }
 
     private void OnDestroy()
