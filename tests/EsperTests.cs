@@ -18,6 +18,7 @@ public class EsperTests
     {
         var app = Boot.ToMainMenu(TestFolder.New());
         WwiseHost.SetDuration("play_voice", 10f);
+        WwiseHost.SetDuration("play_ambience", 10f);
         var (manager, scrubber, totem) = BuildEsper();
         Host.RunFrames(2);
         totem.SetTotemShowState(true);
@@ -56,12 +57,14 @@ public class EsperTests
         Assert.Equal(-1f, scrubber.ScrubSpeed);
         Assert.Equal(32.4f, scrubber.ControllerInstance.transform.Find("_hand").localEulerAngles.z, 2);
         Assert.Equal(new[] { "pause_voice", "play_sx_ui_esper_playback", "Play_Rewind", "resume_voice", "play_sx_ui_esper_playback" }, Posted().Skip(13));
-        Assert.Equal("play_voice", WwiseHost.Seeks.Last().Name);
+        Assert.Equal("play_voice", WwiseHost.Seeks.Last(x => x.GameObject.name == "Voice").Name);
         Assert.Equal(-1f, WwiseHost.Rtpc("Esper_Seq_Playback"));
         Assert.Equal(0f, Shader.GetGlobalFloat("Saturation"));
 
         Host.RunUntil(() => scrubber.ScrubSpeed == 1f);
         Assert.Equal(new[] { "play_sx_ui_esper_playback", "Stop_Rewind" }, Posted().Skip(18));
+        Assert.Equal(new[] { "play_ambience", "pause_ambience", "resume_ambience", "pause_ambience", "resume_ambience" }, Posted("Ambience").Where(e => e != "play_sx_ui_esper_playback"));
+        Assert.Equal(4, WwiseHost.Seeks.Count(x => x.Name == "play_ambience"));
         Host.Frame();
         Assert.Equal("First", ActiveBuild());
         Assert.Equal(1f, Shader.GetGlobalFloat("EsperGlow"));
@@ -85,7 +88,10 @@ public class EsperTests
 
     private static string ActiveBuild() { return Object.FindObjectsOfType<EsperBuild>().Single().name; }
 
-    private static IEnumerable<string> Posted() { return WwiseHost.Posted.Select(e => e.Name); }
+    private static IEnumerable<string> Posted(string on = null)
+    {
+        return WwiseHost.Posted.Where(e => (e.GameObject.name == "Ambience") == (on != null)).Select(e => e.Name);
+    }
 
     /// <summary>
     /// An Esper build whose timeline pushes one material value for its whole length.
@@ -157,6 +163,13 @@ public class EsperTests
         scrubber.SpeedChanged.AddListener(rewind.OnSpeedChanged);
         scrubber.StartScrubbing.AddListener(audio.StartPlayback);
         scrubber.StopScrubbing.AddListener(audio.StopPlayback);
+        var single = new GameObject("Ambience").AddComponent<EsperAudioScrubberSingleObj>();
+        single.wwiseEvent = "ambience";
+        single.ObjectToPostTo = single.gameObject;
+        single.maxTimeInMS = 10000;
+        scrubber.SpeedChanged.AddListener(single.PlaybackChangedSingleObj);
+        scrubber.StartScrubbing.AddListener(single.StartPlayback);
+        scrubber.StopScrubbing.AddListener(single.StopPlayback);
         go.SetActive(true);
 
         var totem = new GameObject("Totem").AddComponent<EsperTotem>();
