@@ -327,9 +327,8 @@ public class CharacterFaceFx : MonoBehaviour
             AKRESULT result = AkSoundEngine.GetSourcePlayPosition(_currentSoundEvId, out currentTime);
             if (result != AKRESULT.AK_Fail)
             {
-                // Play position and duration both come in milliseconds, so this is a 0 to 1
-                // fraction; e.g. 1500 / 3000 = 0.5.
-                _soundTime = currentTime / _soundDuration;
+                // The play position comes in milliseconds; e.g. 1500 becomes 1.5 seconds.
+                _soundTime = currentTime / 1000.0f;
             }
         }
 
@@ -364,14 +363,14 @@ public class CharacterFaceFx : MonoBehaviour
                     // Adjust animation timer to match FaceFX audio system with delay offset
                     if (_soundTime > 0)
                     {
-                        // Adds a 0 to 1 fraction to seconds; the timer follows audio progress plus
-                        // the start offset.
+                        // The timer follows the audio's play position plus the start offset.
                         _animationTime = _soundTime + audio_start_time;
                     }
                 }
-                else
+                else if (_currentSoundEvId == 0)
                 {
-                    // AK_EndOfEvent clears _soundActive, which moves the state on to POST_AUDIO.
+                    // AK_EndOfEvent clears the sound id, which moves the state on to POST_AUDIO;
+                    // until the duration callback comes in, the sound is not active yet.
                     this.play_state = CharacterFaceFx.play_state_enum.POST_AUDIO;
                     _soundActive = false;
                 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bones and transitions; no controller asset runs.
+// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bones and transitions; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, OnStateUpdate, and the IK pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,6 +92,10 @@ namespace UnityEngine
         [NonSerialized] private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
         [NonSerialized] private Layer[] _layers;
         [NonSerialized] private bool _running;
+        [NonSerialized] private readonly Dictionary<Transform, Quaternion> _posed = new Dictionary<Transform, Quaternion>();
+        [NonSerialized] private int _rootState;
+        [NonSerialized] private float _rootTime;
+        [NonSerialized] private Vector3 _deltaPosition;
 
         public static int StringToHash(string name)
         {
@@ -104,7 +108,7 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get { return _controller; } set { _controller = value; Rebind(); } }
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public Vector3 deltaPosition { get { return Vector3.zero; } }
+        public Vector3 deltaPosition { get { return _deltaPosition; } }
         public Quaternion deltaRotation { get { return Quaternion.identity; } }
         public float speed { get { return _speed; } set { Sync(); _speed = value; } }
         public int layerCount { get { return _controller == null ? 0 : Layers.Length; } }
@@ -241,11 +245,49 @@ namespace UnityEngine
         public void ResetTrigger(string name) { _values[StringToHash(name)] = false; }
         public void ResetTrigger(int id) { _values[id] = false; }
 
+        /// <summary>The engine's animation step, after Update and before LateUpdate, for each playing animator.</summary>
+        internal static void RunPass()
+        {
+            foreach (var a in Engine.Live.OfType<Animator>().ToList())
+                if (a.Awoken && !a.Destroyed && a.isActiveAndEnabled && a._controller != null) a.Step();
+        }
+
+        private void Step()
+        {
+            // The animation writes the bones' pose again, undoing last frame's IK.
+            foreach (var p in _posed) if (p.Key) p.Key.localRotation = p.Value;
+            _posed.Clear();
+            var info = GetCurrentAnimatorStateInfo(0);
+            var clip = Layers[0].State?.Clip;
+            float from = info.fullPathHash == _rootState ? _rootTime : 0f;
+            _deltaPosition = clip == null ? Vector3.zero : transform.rotation * (Root(clip, info, info.normalizedTime) - Root(clip, info, from));
+            _rootState = info.fullPathHash;
+            _rootTime = info.normalizedTime;
+            if (applyRootMotion) transform.position += _deltaPosition;
+            for (int layer = 0; layer < Layers.Length; layer++)
+            {
+                var state = GetCurrentAnimatorStateInfo(layer);
+                for (int i = 0; i < Behaviours.Count; i++)
+                    if (BehaviourStates[i] == null || state.IsName(BehaviourStates[i])) Behaviours[i].OnStateUpdate(this, state, layer);
+            }
+            Messages.Send(new[] { gameObject }, "OnAnimatorIK", 0, SendMessageOptions.DontRequireReceiver);
+        }
+
+        /// <summary>Where the clip's root curves have moved the root by a normalized time, counting each loop played.</summary>
+        private static Vector3 Root(AnimationClip clip, AnimatorStateInfo info, float normalizedTime)
+        {
+            if (!info.loop) return clip.RootPosition(Mathf.Min(normalizedTime, 1f) * clip.length);
+            float loops = (float)Math.Floor(normalizedTime);
+            return loops * (clip.RootPosition(clip.length) - clip.RootPosition(0f)) + clip.RootPosition((normalizedTime - loops) * clip.length);
+        }
+
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return (int)humanBoneId < Bones.Count ? Bones[(int)humanBoneId] : null; }
         public void SetBoneLocalRotation(HumanBodyBones humanBoneId, Quaternion rotation)
         {
             var bone = GetBoneTransform(humanBoneId);
-            if (bone != null) bone.localRotation = rotation;
+            if (bone == null) return;
+            if (!_posed.ContainsKey(bone)) _posed[bone] = bone.localRotation;
+            bone.localRotation = rotation;
         }
     }
 }

@@ -82,6 +82,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The root's position at a time from the clip's curves on its own transform (root motion); zero without them.</summary>
+        internal Vector3 RootPosition(float time)
+        {
+            var p = new float[3];
+            foreach (var b in _curves.Where(b => string.IsNullOrEmpty(b.Path) && b.Type == typeof(Transform) && Plain(b.Property).StartsWith("localPosition.")))
+                p["xyz".IndexOf(b.Property[b.Property.Length - 1])] = b.Curve.Evaluate(time);
+            return new Vector3(p[0], p[1], p[2]);
+        }
+
         private static string Plain(string property)
         {
             return property.StartsWith("m_") && property.Length > 2 ? char.ToLowerInvariant(property[2]) + property.Substring(3) : property;

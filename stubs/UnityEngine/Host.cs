@@ -137,6 +137,7 @@ namespace Stubs
             Engine.RunUpdate("Update");
             Engine.RunInvokes();
             Coroutines.RunFramePass(Time.frameCount);
+            Animator.RunPass();
             Engine.RunUpdate("LateUpdate");
             Host.RaiseAfterLateUpdate();
             Coroutines.RunEndOfFramePass();

@@ -105,6 +105,7 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { _props[Shader.PropertyToID(name)] = value; }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
         public void SetMatrixArray(string name, Matrix4x4[] values) { _props[Shader.PropertyToID(name)] = (Matrix4x4[])values.Clone(); }
+        public Matrix4x4[] GetMatrixArray(string name) { return Get<Matrix4x4[]>(Shader.PropertyToID(name)); }
         public Vector2 GetTextureScale(int nameID) { var st = ST(nameID); return new Vector2(st.x, st.y); }
         public Vector2 GetTextureOffset(int nameID) { var st = ST(nameID); return new Vector2(st.z, st.w); }
         public void SetTextureOffset(string name, Vector2 value)

@@ -1,0 +1,110 @@
+using System.Linq;
+using Stubs;
+using UnityEngine;
+using Xunit;
+
+public class CharacterTests
+{
+    /// <summary>
+    /// A character as its prefab would hold it, still inactive: an Animator with the controller, the
+    /// bones (Root, Neck, Head and the eyes), a face skin whose Open pose turns a jaw bone, the
+    /// facial lip-sync with its line clips, and the controller with linear look curves.
+    /// </summary>
+    private static CharController Character(RuntimeAnimatorController controller = null, params AnimationClip[] lines)
+    {
+        var go = new GameObject("Character");
+        go.SetActive(false);
+        var animator = go.AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller ?? AnimationHost.Controller("Character");
+        var root = Bone(animator, HumanBodyBones.Hips, "Root", go.transform, Vector3.zero);
+        var neck = Bone(animator, HumanBodyBones.Neck, "Neck", root, new Vector3(0, 1.5f, 0));
+        var head = Bone(animator, HumanBodyBones.Head, "Head", neck, new Vector3(0, 0.1f, 0));
+        var eyes = new[]
+        {
+            Bone(animator, HumanBodyBones.LeftEye, "LeftEye", head, new Vector3(-0.03f, 0.05f, 0.08f)),
+            Bone(animator, HumanBodyBones.RightEye, "RightEye", head, new Vector3(0.03f, 0.05f, 0.08f))
+        };
+        var mesh = Prefabs.Child<SkinnedMeshRenderer>("Mesh", go.transform);
+        mesh.sharedMaterial = Prefabs.NewMaterial("Face");
+
+        var skeleton = ScriptableObject.CreateInstance<FaceFxSkeletonData>();
+        skeleton.BoneRemaps = new[] { 0, 1 };
+        skeleton.ParentList = new[] { -1, 0 };
+        skeleton.BindPoses = new[] { Matrix4x4.identity, Matrix4x4.identity };
+        var skin = go.AddComponent<FaceFxSkin>();
+        skin.FaceFxSkelData = skeleton;
+        skin.TargetRenderer = mesh;
+        skin.HeadBone = head;
+        skin.BoneRefValues = new[] { new FaceFxSkin.BoneRefValue { Rotation = Quaternion.identity }, new FaceFxSkin.BoneRefValue { Rotation = Quaternion.identity } };
+        skin.BoneAnims = Enumerable.Range(0, 22).Select(i => new FaceFxSkin.BoneAnim { BoneTransforms = new FaceFxSkin.BoneAnimTransform[0] }).ToArray();
+        skin.BoneAnims[0].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 1, maxRot = Quaternion.Euler(20, 0, 0) } };
+        go.AddComponent<CharacterFaceFx>().Conversations = lines;
+
+        var look = ScriptableObject.CreateInstance<CharacterLookAtDef>();
+        look.HeadMovement = look.EyeMovement = Prefabs.EaseCurve();
+        look.BlinkProbability = 0f;
+        var character = go.AddComponent<CharController>();
+        character.LookAtIdle = character.LookAtDirect = look;
+        character.RootBone = root;
+        character.HeadParentBone = neck;
+        character.HeadBone = head;
+        character.EyeBones = eyes;
+        character.Renderers = new Renderer[] { mesh };
+        return character;
+    }
+
+    private static Transform Bone(Animator animator, HumanBodyBones bone, string name, Transform parent, Vector3 position)
+    {
+        var t = new GameObject(name).transform;
+        t.SetParent(parent, false);
+        t.localPosition = position;
+        AnimationHost.SetBone(animator, bone, t);
+        return t;
+    }
+
+    private static Vector3 Eyes(CharController character)
+    {
+        return character.GetAvarageEyePosition();
+    }
+
+    [Fact]
+    public void ALinePlaysWithTheVoiceMovesTheFaceAndTheListenerAndEndsWithTheVoice()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var clip = new AnimationClip { name = "Default_hello" };
+        clip.SetCurve("", typeof(CharacterFaceFx), "open", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1.5f, 0.75f)));
+        WwiseHost.SetDuration("Play_hello", 2f);
+        var body = AnimationHost.Controller("Body");
+        AnimationHost.AddState(body, 0, "Stand_00", loop: true);
+        AnimationHost.AddState(body, 0, "hello");
+        AnimationHost.AddParameter(body, "PostureIndex", AnimatorControllerParameterType.Int);
+        var speaker = Character(body, clip);
+        speaker.GetComponent<CharacterFaceFx>().FBCNames = new[] { "Default_hello" };
+        speaker.transform.position = new Vector3(1f, 0f, 2f);
+        var listener = Character();
+        speaker.AddInteractionCharacter(listener, true);
+        speaker.gameObject.SetActive(true);
+        listener.gameObject.SetActive(true);
+        listener.SetLookDirection(CharController.LookDirection.Speaker);
+        Host.Frame();
+
+        bool? aborted = null;
+        speaker.PlayConversationLine("hello", a => aborted = a);
+        Host.RunSeconds(1f);
+        var animator = speaker.GetComponent<Animator>();
+        Assert.True(WwiseHost.IsPlaying("Play_hello", speaker.HeadBone.gameObject));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("hello"));
+        Assert.InRange(speaker.GetComponent<CharacterFaceFx>().open, 0.45f, 0.55f);
+        var material = speaker.Renderers[0].material;
+        Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+        Assert.InRange(Vector3.Angle(listener.HeadBone.forward, Eyes(speaker) - Eyes(listener)), 0f, 3f);
+
+        Host.RunSeconds(0.7f);
+        Assert.Null(aborted);
+        Host.RunSeconds(0.4f);
+        Assert.Equal(false, aborted);
+        Assert.Equal(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Stand_00"));
+        Assert.Empty(Host.Exceptions);
+    }
+}
