@@ -1,4 +1,6 @@
 using System.Linq;
+using NodeCanvas.BehaviourTrees;
+using NodeCanvas.Framework;
 using Stubs;
 using UnityEngine;
 using Xunit;
@@ -105,6 +107,53 @@ public class CharacterTests
         Assert.Equal(false, aborted);
         Assert.Equal(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Stand_00"));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ALookTargetTurnsTheHeadTowardItWithinItsClamp()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var character = Character();
+        character.gameObject.SetActive(true);
+        var target = new GameObject("Target").transform;
+        var eyes = Eyes(character);
+        target.position = eyes + Quaternion.Euler(0, 30, 0) * Vector3.forward * 2f;
+        character.SetLookDirection(CharController.LookDirection.WorldObject);
+        var owner = new GameObject("Graph").AddComponent<BehaviourTreeOwner>();
+        var lookAt = new NodeCanvas.Tasks.Actions.CharacterLookAt { Target = new BBParameter<Transform>(target) };
+        Assert.Equal(TaskStatus.Success, GraphHost.Run(owner, lookAt, character.gameObject));
+        Host.RunSeconds(1f);
+        Assert.InRange(Vector3.Angle(character.HeadBone.forward, target.position - eyes), 0f, 2f);
+
+        target.position = eyes + Quaternion.Euler(0, 70, 0) * Vector3.forward * 2f;
+        Host.RunSeconds(1.5f);
+        Assert.Equal(50f, character.HeadBone.eulerAngles.y, 0);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TalkingSendsUpdateStateAndLeavingItWaitsItsDelay()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        WwiseHost.SetDuration("Play_hi", 1f);
+        var character = Character();
+        var tree = character.gameObject.AddComponent<BehaviourTreeOwner>();
+        tree.behaviour = ScriptableObject.CreateInstance<BehaviourTree>();
+        var behaviour = character.gameObject.AddComponent<CharacterBehaviour>();
+        character.gameObject.SetActive(true);
+        Host.RunFrames(2);
+        Assert.Equal(new[] { "UpdateState" }, GraphHost.Events(tree));
+
+        character.PlayConversationLine("hi");
+        Host.RunSeconds(0.2f);
+        Assert.Equal(CharacterBehaviour.BehaviorState.Talking, behaviour.CurrentState);
+        Assert.Equal(2, GraphHost.Events(tree).Count);
+        Host.RunSeconds(3.5f);
+        Assert.Equal(CharacterBehaviour.BehaviorState.Talking, behaviour.CurrentState);
+        Host.RunSeconds(1f);
+        Assert.Equal(CharacterBehaviour.BehaviorState.Idle, behaviour.CurrentState);
+        Assert.Equal(3, GraphHost.Events(tree).Count);
         Assert.Empty(Host.Exceptions);
     }
 }
