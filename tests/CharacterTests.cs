@@ -1,6 +1,7 @@
 using System.Linq;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
+using NodeCanvas.StateMachines;
 using Stubs;
 using UnityEngine;
 using Xunit;
@@ -154,6 +155,72 @@ public class CharacterTests
         Host.RunSeconds(1f);
         Assert.Equal(CharacterBehaviour.BehaviorState.Idle, behaviour.CurrentState);
         Assert.Equal(3, GraphHost.Events(tree).Count);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ModulesAreAddedToACharacterAndRemoved()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var character = Character();
+        var go = character.gameObject;
+        go.layer = 10;
+        new GameObject("CharacterCollider").transform.SetParent(go.transform, false);
+        go.SetActive(true);
+        var module = new GameObject("Modules").AddComponent<CharacterModule>()
+            .Set("_conversationPrefabVK", Host.Prefab("Conversation", p =>
+            {
+                Prefabs.Child<ConversationTool>("Tool", p.transform);
+                new GameObject("Ui").transform.SetParent(p.transform, false);
+            }))
+            .Set("_gunPlayBehaviour", ScriptableObject.CreateInstance<BehaviourTree>())
+            .Set("_gunPlayBlackboard", Host.Prefab<Blackboard>("GunPlay", b => b.AddVariable("Health", 3)));
+        var engine = new GameObject("VK");
+        engine.SetActive(false);
+        var vk = engine.AddComponent<VKEngine>();
+
+        module.AddConversationModule(go, engine.AddComponent<RuleEngine>());
+        module.AddVKResponseModule(go, vk);
+        module.AddVKQuestionModule(go, vk);
+        var tool = go.GetComponentInChildren<ConversationTool>(true);
+        Assert.NotNull(go.transform.Find("Ui"));
+        Assert.Same(tool, go.GetComponent<ConversationActor>().ConversationTool);
+        Assert.Same(character, go.GetComponent<ConversationActor>().ConversationTarget);
+        Assert.Same(tool, go.GetComponent<VKQuestionActor>().ConversationTool);
+        Assert.Same(vk, go.GetComponent<VKResponseActor>().VKEngine);
+        Assert.Same(vk, go.GetComponents<VKAnimEvReceiver>().Single().Engine);
+
+        var head = Camera.main.transform;
+        var fsm = new GameObject("Attack").AddComponent<FSMOwner>();
+        module.AddAttackerGazeModule(go, fsm, "Attacker");
+        go.transform.position = head.position + head.forward * 8f - Vector3.up * 2f;
+        Host.RunFrames(2);
+        module.RemoveAttackerGazeModule(go);
+        Host.RunFrames(2);
+        Assert.Equal(new[] { "Attacker" }, GraphHost.Events(fsm));
+
+        module.AddGunPlayModule(go);
+        var tree = go.GetComponent<BehaviourTreeOwner>();
+        Assert.True(tree.isRunning);
+        Assert.Equal(3, tree.blackboard.GetVariable("Health").value);
+        var gun = new GameObject("Gun").AddComponent<GunTool>()
+            .Set("_gunToolControllerPrefab", Host.Prefab<GunToolController>("GunVisual", c => c.Set("_muzzleFlash", Prefabs.Child<ParticleSystem>("Flash", c.transform))))
+            .Set("_gunLaserPointerPrefab", Boot.Prefabs.Laser);
+        gun.SetAsCurrentTool();
+        Host.RunUntil(() => DollyGvrPointerInputModule.Pointer == gun.LaserPointerInstance);
+        Host.RunFrames(5);
+        var laser = DollyGvrPointerInputModule.Pointer.transform;
+        go.transform.position += laser.position + laser.forward * 3f - go.transform.Find("Root/Neck/GP_HeadCollider").position;
+        Host.Frame();
+        ControllerDriver.Click();
+        Assert.Equal(new[] { "ShotHead" }, GraphHost.Events(tree));
+
+        module.RemoveGunPlayModule(go);
+        Host.Frame();
+        Assert.Null(go.GetComponent<BehaviourTreeOwner>());
+        Assert.Null(go.GetComponent<Blackboard>());
+        Assert.Null(go.transform.Find("Root/Neck/GP_HeadCollider"));
+        Assert.Null(go.transform.Find("Root/GP_BodyCollider"));
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -424,11 +424,11 @@ public class CharacterModule : MonoBehaviour
         ConversationTool interactable = null;
         var conversationPrefab = Instantiate(_conversationPrefabVK);
         var count = conversationPrefab.transform.childCount;
-        // The count is taken once, before children are reparented, and SetParent moves a child out
-        // of this list.
+        // The count is taken once, before children are reparented; SetParent moves each child out
+        // of this list, so the next one is always first.
         for (int i = 0; i < count; i++)
         {
-            var child = conversationPrefab.transform.GetChild(i);
+            var child = conversationPrefab.transform.GetChild(0);
             child.SetParent(character.transform, false);
             var conversation = child.GetComponent<ConversationTool>();
             if (conversation)
