@@ -223,4 +223,44 @@ public class CharacterTests
         Assert.Null(go.transform.Find("Root/GP_BodyCollider"));
         Assert.Empty(Host.Exceptions);
     }
+
+    [Fact]
+    public void ASplineKeepsItsLengthAndModesAndCharactersWalkItToTheEnd()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var spline = new GameObject("Path").AddComponent<BezierSpline>();
+        spline.Reset();
+        Assert.Equal(3f, spline.Length, 3);
+        spline.AddCurve(-1);
+        Assert.Equal(4.5f, spline.Length, 3);
+        spline.SetControlPointMode(3, BezierControlPointMode.Mirrored);
+        spline.SetControlPoint(2, new Vector3(1f, 0f, 2f));
+        Assert.Equal(new Vector3(-1f, 0f, 4f), spline.GetControlPoint(4));
+        Assert.True(spline.Length > 4.5f);
+        spline.transform.position = new Vector3(1f, 0f, 1f);
+
+        var walk = new AnimationClip { name = "Walk" };
+        walk.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+        var controller = AnimationHost.Controller("Walker");
+        AnimationHost.AddState(controller, 0, "Walk", loop: true, clip: walk);
+        var character = Character(controller);
+        character.gameObject.SetActive(true);
+        var owner = new GameObject("Graph").AddComponent<BehaviourTreeOwner>();
+        var follow = new NodeCanvas.Tasks.Actions.FollowBezier { spline = new BBParameter<BezierSpline>(spline) };
+        GraphHost.Run(owner, follow, character.gameObject);
+        Host.RunSeconds(4f);
+        Assert.Equal(TaskStatus.Running, GraphHost.Status(follow));
+        Assert.True(Host.RunUntil(() => GraphHost.Status(follow) == TaskStatus.Success, 3f));
+        Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
+
+        spline.RemoveCurve(3);
+        spline.SetControlPointMode(3, BezierControlPointMode.Aligned);
+        Assert.Equal(new Vector3(0f, 0f, 1f), spline.GetControlPoint(1));
+        Assert.Equal(4.5f, spline.Length, 3);
+        var back = new NodeCanvas.Tasks.Actions.CharFollowSpline { spline = new BBParameter<BezierSpline>(spline) };
+        GraphHost.Run(owner, back, character.gameObject);
+        Assert.True(Host.RunUntil(() => GraphHost.Status(back) == TaskStatus.Success, 5f));
+        Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
+        Assert.Empty(Host.Exceptions);
+    }
 }

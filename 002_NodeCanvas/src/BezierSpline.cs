@@ -90,6 +90,8 @@ public class BezierSpline : MonoBehaviour
 
 	private void UpdateCurveLength()
 	{
+		_length = SampleLength();
+		SampleLoResCurve();
 	}
 	
 	public void SetControlPoint (int index, Vector3 point) 
@@ -424,6 +426,7 @@ public class BezierSpline : MonoBehaviour
 		//change the INDEX of the mode if the body curve was one less
 		//don't change the mode of the element being deleted
 		modes[ points.Length / 3 ] = BezierControlPointMode.Free;
+		Array.Resize( ref modes, points.Length / 3 + 1 );
 
 		//fixup any flows after the edits
 		EnforceMode( points.Length - 1 );
