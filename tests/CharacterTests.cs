@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;
@@ -115,12 +116,16 @@ public class CharacterTests
     public void ALookTargetTurnsTheHeadTowardItWithinItsClamp()
     {
         Boot.ToMainMenu(TestFolder.New());
-        var character = Character();
+        var idle = new AnimationClip { name = "Idle" };
+        idle.AddEvent(new AnimationEvent { functionName = "AE_LookAtDirection", intParameter = (int)CharController.LookDirection.WorldObject });
+        var controller = AnimationHost.Controller("Idle");
+        AnimationHost.AddState(controller, 0, "Idle", 1f, true, idle);
+        var character = Character(controller);
+        character.gameObject.AddComponent<CharAnimEvReciever>();
         character.gameObject.SetActive(true);
         var target = new GameObject("Target").transform;
         var eyes = Eyes(character);
         target.position = eyes + Quaternion.Euler(0, 30, 0) * Vector3.forward * 2f;
-        character.SetLookDirection(CharController.LookDirection.WorldObject);
         var owner = new GameObject("Graph").AddComponent<BehaviourTreeOwner>();
         var lookAt = new NodeCanvas.Tasks.Actions.CharacterLookAt { Target = new BBParameter<Transform>(target) };
         Assert.Equal(TaskStatus.Success, GraphHost.Run(owner, lookAt, character.gameObject));
@@ -241,9 +246,11 @@ public class CharacterTests
 
         var walk = new AnimationClip { name = "Walk" };
         walk.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+        walk.AddEvent(new AnimationEvent { time = 0.5f, functionName = "FemaleFootstep" });
         var controller = AnimationHost.Controller("Walker");
         AnimationHost.AddState(controller, 0, "Walk", loop: true, clip: walk);
         var character = Character(controller);
+        character.gameObject.AddComponent<WwiseAnimEvent>();
         character.gameObject.SetActive(true);
         var owner = new GameObject("Graph").AddComponent<BehaviourTreeOwner>();
         var follow = new NodeCanvas.Tasks.Actions.FollowBezier { spline = new BBParameter<BezierSpline>(spline) };
@@ -252,6 +259,7 @@ public class CharacterTests
         Assert.Equal(TaskStatus.Running, GraphHost.Status(follow));
         Assert.True(Host.RunUntil(() => GraphHost.Status(follow) == TaskStatus.Success, 3f));
         Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
+        Assert.InRange(WwiseHost.Posted.Count(e => e.Name == "play_sx_npc_footstep_female"), 4, 7);
 
         spline.RemoveCurve(3);
         spline.SetControlPointMode(3, BezierControlPointMode.Aligned);
@@ -261,6 +269,44 @@ public class CharacterTests
         GraphHost.Run(owner, back, character.gameObject);
         Assert.True(Host.RunUntil(() => GraphHost.Status(back) == TaskStatus.Success, 5f));
         Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void CrowdCharactersWalkOnceLoopAndPingPong()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var spline = new GameObject("Path").AddComponent<BezierSpline>();
+        spline.Reset();
+        Vector3[] samples = null, directions = null;
+        Assert.True(spline.GetLoResCurveSample(ref samples, ref directions));
+        var prefab = Host.Prefab("Woman", go =>
+        {
+            go.AddComponent<Animation>().AddClip(new AnimationClip(), "CustomFemale_Walk_Fwd");
+            go.AddComponent<CustomCharacter>();
+        });
+        var crowd = new GameObject("Crowd").AddComponent<CrowdManager>();
+        crowd.ActivateCrowd();
+        var once = crowd.Spawn(prefab);
+        once.StartWalkTrajectory(spline);
+        Host.RunSeconds(3.2f);
+        Assert.Equal(samples.Last().z, once.transform.position.z, 3);
+        Assert.False(once.gameObject.activeSelf);
+        Assert.Same(once, crowd.Spawn(prefab));
+
+        CustomCharacter Walker(CustomCharacter.WrapType wrap)
+        {
+            var walker = Object.Instantiate(prefab).GetComponent<CustomCharacter>();
+            walker.SetActivity(CustomCharacter.Activity.Walking, new List<BezierSpline> { spline }, wrap);
+            return walker;
+        }
+        var loop = Walker(CustomCharacter.WrapType.Loop);
+        var pingPong = Walker(CustomCharacter.WrapType.PingPong);
+        Host.RunSeconds(4f);
+        Assert.InRange(loop.transform.position.z, 0.5f, 1f);
+        Assert.InRange(pingPong.transform.position.z, 1.4f, 2f);
+        Assert.True(pingPong.transform.forward.z < -0.99f);
+        Assert.True(loop.GetComponent<Animation>()["CustomFemale_Walk_Fwd"].enabled);
         Assert.Empty(Host.Exceptions);
     }
 }

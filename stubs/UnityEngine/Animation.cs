@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bones and transitions; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, OnStateUpdate, and the IK pass.
+// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bones and transitions; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, the clips' animation events, OnStateUpdate, and the IK pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -79,7 +79,8 @@ namespace UnityEngine
         {
             public string Name;
             public float Weight, Time, Since;
-            public int FullHash, ShortHash;
+            public int FullHash, ShortHash, StepHash;
+            public float StepTime;
             public AnimatorState State;
         }
 
@@ -93,8 +94,6 @@ namespace UnityEngine
         [NonSerialized] private Layer[] _layers;
         [NonSerialized] private bool _running;
         [NonSerialized] private readonly Dictionary<Transform, Quaternion> _posed = new Dictionary<Transform, Quaternion>();
-        [NonSerialized] private int _rootState;
-        [NonSerialized] private float _rootTime;
         [NonSerialized] private Vector3 _deltaPosition;
 
         public static int StringToHash(string name)
@@ -257,16 +256,21 @@ namespace UnityEngine
             // The animation writes the bones' pose again, undoing last frame's IK.
             foreach (var p in _posed) if (p.Key) p.Key.localRotation = p.Value;
             _posed.Clear();
-            var info = GetCurrentAnimatorStateInfo(0);
-            var clip = Layers[0].State?.Clip;
-            float from = info.fullPathHash == _rootState ? _rootTime : 0f;
-            _deltaPosition = clip == null ? Vector3.zero : transform.rotation * (Root(clip, info, info.normalizedTime) - Root(clip, info, from));
-            _rootState = info.fullPathHash;
-            _rootTime = info.normalizedTime;
-            if (applyRootMotion) transform.position += _deltaPosition;
             for (int layer = 0; layer < Layers.Length; layer++)
             {
+                var l = Layers[layer];
                 var state = GetCurrentAnimatorStateInfo(layer);
+                var clip = l.State?.Clip;
+                bool same = state.fullPathHash == l.StepHash;
+                float from = same ? l.StepTime : 0f, to = state.normalizedTime;
+                l.StepHash = state.fullPathHash;
+                l.StepTime = to;
+                if (layer == 0)
+                {
+                    _deltaPosition = clip == null ? Vector3.zero : transform.rotation * (Root(clip, state, to) - Root(clip, state, from));
+                    if (applyRootMotion) transform.position += _deltaPosition;
+                }
+                if (clip != null) Fire(clip, state, same ? from : -1e-6f, to, l.Weight);
                 for (int i = 0; i < Behaviours.Count; i++)
                     if (BehaviourStates[i] == null || state.IsName(BehaviourStates[i])) Behaviours[i].OnStateUpdate(this, state, layer);
             }
@@ -279,6 +283,28 @@ namespace UnityEngine
             if (!info.loop) return clip.RootPosition(Mathf.Min(normalizedTime, 1f) * clip.length);
             float loops = (float)Math.Floor(normalizedTime);
             return loops * (clip.RootPosition(clip.length) - clip.RootPosition(0f)) + clip.RootPosition((normalizedTime - loops) * clip.length);
+        }
+
+        /// <summary>Calls the clip's events whose time the state passed, by name on this object's scripts, with the parameter each takes.</summary>
+        private void Fire(AnimationClip clip, AnimatorStateInfo state, float from, float to, float weight)
+        {
+            if (!state.loop) to = Mathf.Min(to, 1f);
+            foreach (var e in clip.events)
+                for (var n = (float)Math.Floor(from); n <= to; n++)
+                {
+                    var at = n + e.time / state.length;
+                    if (at <= from || at > to) continue;
+                    e.animatorClipInfo = new AnimatorClipInfo(clip, weight);
+                    foreach (var c in GetComponents<MonoBehaviour>())
+                    {
+                        var m = Messages.Find(c.GetType(), e.functionName, 1) ?? Messages.Find(c.GetType(), e.functionName, 0);
+                        var p = m?.GetParameters().Select(x => x.ParameterType).FirstOrDefault();
+                        var arg = p == null ? null : p == typeof(AnimationEvent) ? e : p == typeof(float) ? e.floatParameter : p == typeof(int) ? e.intParameter
+                            : p == typeof(string) ? e.stringParameter : p.IsEnum ? Enum.ToObject(p, e.intParameter) : (object)e.objectReferenceParameter;
+                        try { m?.Invoke(c, p == null ? null : new[] { arg }); }
+                        catch (System.Reflection.TargetInvocationException x) { Debug.LogException(x.InnerException, c); }
+                    }
+                }
         }
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return (int)humanBoneId < Bones.Count ? Bones[(int)humanBoneId] : null; }
