@@ -12,11 +12,12 @@ public class CharacterTests
     /// <summary>
     /// A character as its prefab would hold it, still inactive: an Animator with the controller, the
     /// bones (Root, Neck, Head and the eyes), a face skin whose Open pose turns a jaw bone, the
-    /// facial lip-sync with its line clips, and the controller with linear look curves.
+    /// facial lip-sync with its line clips, and the controller with linear look curves. Built on a
+    /// prefab's root, it is left active.
     /// </summary>
-    private static CharController Character(RuntimeAnimatorController controller = null, params AnimationClip[] lines)
+    private static CharController Character(RuntimeAnimatorController controller = null, GameObject go = null, params AnimationClip[] lines)
     {
-        var go = new GameObject("Character");
+        go = go ?? new GameObject("Character");
         go.SetActive(false);
         var animator = go.AddComponent<Animator>();
         animator.runtimeAnimatorController = controller ?? AnimationHost.Controller("Character");
@@ -82,7 +83,7 @@ public class CharacterTests
         AnimationHost.AddState(body, 0, "Stand_00", loop: true);
         AnimationHost.AddState(body, 0, "hello");
         AnimationHost.AddParameter(body, "PostureIndex", AnimatorControllerParameterType.Int);
-        var speaker = Character(body, clip);
+        var speaker = Character(body, null, clip);
         speaker.GetComponent<CharacterFaceFx>().FBCNames = new[] { "Default_hello" };
         speaker.transform.position = new Vector3(1f, 0f, 2f);
         var listener = Character();
@@ -307,6 +308,51 @@ public class CharacterTests
         Assert.InRange(pingPong.transform.position.z, 1.4f, 2f);
         Assert.True(pingPong.transform.forward.z < -0.99f);
         Assert.True(loop.GetComponent<Animation>()["CustomFemale_Walk_Fwd"].enabled);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheBenchesSpawnCharactersAndTheirButtonsAndListsReachThem()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var body = AnimationHost.Controller("Body");
+        AnimationHost.AddState(body, 0, "Stand_00", loop: true);
+        AnimationHost.AddState(body, 0, "Stand_01", loop: true);
+        AnimationHost.AddParameter(body, "PostureIndex", AnimatorControllerParameterType.Int);
+        var prefab = Host.Prefab("Hero", root =>
+        {
+            Character(body, root, new AnimationClip { name = "Default_hello" });
+            root.AddComponent<SayRandomStuff>().enabled = false;
+            root.SetActive(true);
+        });
+        var bench = new GameObject("Bench");
+        bench.SetActive(false);
+        bench.AddComponent<CustomCharTest>();
+        bench.AddComponent<CharacterTest>().Characters = new[] { prefab };
+        bench.SetActive(true);
+        Host.Frame();
+        var character = Object.FindObjectOfType<CharController>();
+        Assert.False(bench.GetComponent<CustomCharTest>().enabled);
+
+        GuiHost.Press("Blink");
+        Host.RunFrames(3);
+        Assert.True(character.GetComponent<CharacterFaceFx>().Blink > 0f);
+        GuiHost.Press("Posture:0");
+        Host.Frame();
+        GuiHost.Press("Posture:1");
+        Host.Frame();
+        Assert.Equal(1, character.GetComponent<Animator>().GetInteger("PostureIndex"));
+
+        bench.SetActive(false);
+        WwiseHost.SetDuration("Play_hello", 5f);
+        var profile = new GameObject("Profile").AddComponent<AnimationProfileTest>();
+        profile.Prefabs = new[] { prefab };
+        Host.RunSeconds(0.5f);
+        var talker = Object.FindObjectOfType<SayRandomStuff>();
+        Assert.True(WwiseHost.IsPlaying("Play_hello", talker.GetComponent<CharController>().HeadBone.gameObject));
+        GuiHost.Press("mult");
+        Host.Frame();
+        Assert.Equal(5, Object.FindObjectsOfType<SayRandomStuff>().Length);
         Assert.Empty(Host.Exceptions);
     }
 }
