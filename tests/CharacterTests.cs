@@ -12,8 +12,8 @@ public class CharacterTests
     /// <summary>
     /// A character as its prefab would hold it, still inactive: an Animator with the controller, the
     /// bones (Root, Neck, Head and the eyes), a face skin whose Open pose turns a jaw bone, the
-    /// facial lip-sync with its line clips, and the controller with linear look curves. Built on a
-    /// prefab's root, it is left active.
+    /// facial lip-sync with its line clips, and the controller with linear look curves; on the
+    /// given object (a prefab's root) or a new one.
     /// </summary>
     private static CharController Character(RuntimeAnimatorController controller = null, GameObject go = null, params AnimationClip[] lines)
     {
