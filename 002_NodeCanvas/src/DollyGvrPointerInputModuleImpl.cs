@@ -86,8 +86,6 @@ public class DollyGvrPointerInputModuleImpl
         if (GvrControllerInput.ClickButtonDown)
         {
             data.Reset();
-            data.pressPosition = data.TouchPosition;
-            data.pointerPressRaycast = data.pointerCurrentRaycast;
             data.rawPointerPress = hit;
             data.eligibleForClick = true;
             data.eligibleForUp = true;

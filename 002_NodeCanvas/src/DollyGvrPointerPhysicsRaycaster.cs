@@ -30,9 +30,7 @@ public class DollyGvrPointerPhysicsRaycaster : BaseRaycaster
                 gameObject = hits[i].collider.gameObject,
                 module = this,
                 distance = hits[i].distance,
-                worldPosition = hits[i].point,
-                worldNormal = hits[i].normal,
-                index = resultAppendList.Count
+                worldPosition = hits[i].point
             });
         }
     }

@@ -22,14 +22,10 @@ public static class GvrControllerInput
     public static bool AppButton => GvrHost.Now.App;
     public static bool AppButtonDown => GvrHost.Now.App && !GvrHost.Before.App;
     public static bool AppButtonUp => !GvrHost.Now.App && GvrHost.Before.App;
-    public static bool HomeButtonState => GvrHost.Now.Home;
-    public static bool HomeButtonDown => GvrHost.Now.Home && !GvrHost.Before.Home;
-    public static bool HomeButtonUp => !GvrHost.Now.Home && GvrHost.Before.Home;
     public static bool IsTouching => GvrHost.Now.Touch;
     public static bool TouchDown => GvrHost.Now.Touch && !GvrHost.Before.Touch;
     public static bool TouchUp => !GvrHost.Now.Touch && GvrHost.Before.Touch;
     public static Vector2 TouchPos => GvrHost.Now.TouchPos;
-    public static Vector2 TouchPosCentered => new Vector2((TouchPos.x - 0.5f) * 2f, (0.5f - TouchPos.y) * 2f);
     public static bool Recentered => GvrHost.Now.Recentered;
 
     internal static void Raise()

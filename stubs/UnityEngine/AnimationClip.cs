@@ -31,8 +31,6 @@ namespace UnityEngine
         private readonly List<Binding> _curves = new List<Binding>();
         private List<AnimationEvent> _events = new List<AnimationEvent>();
 
-        public float frameRate { get; set; } = 60f;
-        public bool legacy { get; set; }
         public float length { get { return _curves.Select(b => b.Curve.length == 0 ? 0f : b.Curve.keys[b.Curve.length - 1].time).DefaultIfEmpty(0f).Max(); } }
         public AnimationEvent[] events { get { return _events.ToArray(); } set { _events = value.OrderBy(e => e.time).ToList(); } }
 

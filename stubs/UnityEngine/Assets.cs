@@ -58,7 +58,7 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects)
         {
             AssetHost.Open.Remove(_path);
-            if (unloadAllLoadedObjects) foreach (var o in _loaded) DestroyImmediate(o is Component c ? c.gameObject : o);
+            if (unloadAllLoadedObjects) foreach (var o in _loaded) Engine.DestroyNow(o is Component c ? c.gameObject : o);
             _loaded.Clear();
             Destroyed = true;
         }
@@ -73,7 +73,7 @@ namespace UnityEngine
                 var go = made as GameObject ?? ((Component)made).gameObject;
                 go.transform.SetParent(null, false);
                 go.name = (asset as GameObject ?? ((Component)asset).gameObject).name;
-                DestroyImmediate(holder);
+                Engine.DestroyNow(holder);
                 copy = made;
             }
             else

@@ -28,7 +28,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -38,13 +37,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         private readonly Func<bool> _predicate;
@@ -52,27 +44,15 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !_predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return _predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal readonly List<Coroutine> Waiters = new List<Coroutine>();
         public bool isDone { get; private set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             if (isDone) return;
             isDone = true;
-            completed?.Invoke(this);
             Coroutines.ResumeWaiters(Waiters);
         }
     }
@@ -104,7 +84,6 @@ namespace Stubs
 
         internal static void Stop(Coroutine co) { if (co != null) Finish(co, false); }
         internal static void Stop(MonoBehaviour owner, IEnumerator routine) { foreach (var co in Running.Where(c => c.Owner == (object)owner && c.Root == routine).ToList()) Finish(co, false); }
-        internal static void Stop(MonoBehaviour owner, string method) { foreach (var co in Running.Where(c => c.Owner == (object)owner && c.Root.GetType().Name.Contains("<" + method + ">")).ToList()) Finish(co, false); }
         internal static void StopAll(MonoBehaviour owner) { foreach (var co in Running.Where(c => c.Owner == (object)owner).ToList()) Finish(co, false); }
 
         private static void Finish(Coroutine co, bool resumeWaiters)

@@ -17,18 +17,15 @@ namespace Stubs
         private static readonly List<Behaviour> PendingStart = new List<Behaviour>();
         private static readonly List<Component> Deferred = new List<Component>();
         private static readonly List<KeyValuePair<Object, float>> PendingDestroy = new List<KeyValuePair<Object, float>>();
-        private static readonly List<Invocation> Invokes = new List<Invocation>();
         private static readonly List<ScriptableObject> Scriptables = new List<ScriptableObject>();
         private static int _deferDepth;
         internal static SceneData TargetScene;
-
-        private class Invocation { public MonoBehaviour Target; public string Method; public float At, Repeat; }
 
         internal static void Reset()
         {
             foreach (var go in All.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
             foreach (var so in Scriptables.ToList()) DestroyNow(so);
-            All.Clear(); Live.Clear(); PendingStart.Clear(); Deferred.Clear(); PendingDestroy.Clear(); Invokes.Clear(); Scriptables.Clear();
+            All.Clear(); Live.Clear(); PendingStart.Clear(); Deferred.Clear(); PendingDestroy.Clear(); Scriptables.Clear();
             _deferDepth = 0;
             TargetScene = null;
             Coroutines.Running.Clear();
@@ -229,13 +226,6 @@ namespace Stubs
             if (c is Behaviour bh) Live.Remove(bh);
         }
 
-        internal static void Invoke(MonoBehaviour target, string method, float delay, float repeat)
-        {
-            Invokes.Add(new Invocation { Target = target, Method = method, At = Time.time + delay, Repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour target, string method) { Invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method)); }
-        internal static bool IsInvoking(MonoBehaviour target, string method) { return Invokes.Any(i => i.Target == (object)target && i.Method == method); }
-
         internal static void RunStarts()
         {
             while (PendingStart.Count > 0)
@@ -255,17 +245,6 @@ namespace Stubs
         {
             foreach (var b in Live.ToList())
                 if (b.Started && !b.Destroyed && b.isActiveAndEnabled) Messages.CallIfDeclared(b, method);
-        }
-
-        internal static void RunInvokes()
-        {
-            foreach (var i in Invokes.ToList())
-            {
-                if (i.Target == null) { Invokes.Remove(i); continue; }
-                if (Time.time + 1e-6f < i.At || !i.Target.isActiveAndEnabled) continue;
-                if (i.Repeat >= 0) i.At += Mathf.Max(i.Repeat, Time.deltaTime); else Invokes.Remove(i);
-                Messages.Call(i.Target, i.Method);
-            }
         }
 
         internal static void RunDestroys()

@@ -14,41 +14,23 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { _eventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
 
         public bool used { get; private set; }
         public void Use() { used = true; }
         public void Reset() { used = false; }
-        public BaseInputModule currentInputModule => _eventSystem != null ? _eventSystem.currentInputModule : null;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; } = -1;
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
-        public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public InputButton button { get; set; }
         public Camera enterEventCamera => pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null;
-        public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
     }
 
     public struct RaycastResult
@@ -56,9 +38,7 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
         public float distance;
-        public float index;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
 
         public bool isValid => module != null && gameObject != null;
         public void Clear() { this = default(RaycastResult); }
@@ -118,56 +98,38 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
+    /// <summary>Runs the first enabled input module on its object each frame and sorts its raycasters' hits by distance.</summary>
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> Systems = new List<EventSystem>();
         internal static readonly List<BaseRaycaster> Raycasters = new List<BaseRaycaster>();
 
         public static EventSystem current => Systems.Count > 0 ? Systems[0] : null;
-        public BaseInputModule currentInputModule { get; private set; }
-        public bool isFocused => true;
 
         protected override void OnEnable() { base.OnEnable(); Systems.Add(this); }
 
         protected override void OnDisable()
         {
-            ChangeModule(null);
             Systems.Remove(this);
             base.OnDisable();
-        }
-
-        private void ChangeModule(BaseInputModule next)
-        {
-            if (next == currentInputModule) return;
-            if (currentInputModule != null) currentInputModule.DeactivateModule();
-            currentInputModule = next;
-            if (next != null) next.ActivateModule();
         }
 
         private void Update()
         {
             if (current != this) return;
-            var modules = GetComponents<BaseInputModule>().Where(m => m.IsActive()).ToList();
-            if (currentInputModule != null && !modules.Contains(currentInputModule)) ChangeModule(null);
-            ChangeModule(modules.FirstOrDefault(m => m.ShouldActivateModule()) ?? currentInputModule ?? modules.FirstOrDefault());
-            if (currentInputModule != null) currentInputModule.Process();
+            var module = GetComponents<BaseInputModule>().FirstOrDefault(m => m.isActiveAndEnabled);
+            if (module != null) module.Process();
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             foreach (var raycaster in Raycasters.ToList())
-                if (raycaster != null && raycaster.IsActive()) raycaster.Raycast(eventData, raycastResults);
-            var sorted = raycastResults
-                .OrderByDescending(r => r.module != null ? r.module.sortOrderPriority : int.MinValue)
-                .ThenByDescending(r => r.module != null ? r.module.renderOrderPriority : int.MinValue)
-                .ThenBy(r => r.distance).ThenBy(r => r.index).ToList();
+                if (raycaster != null && raycaster.isActiveAndEnabled) raycaster.Raycast(eventData, raycastResults);
+            var sorted = raycastResults.OrderBy(r => r.distance).ToList();
             raycastResults.Clear();
             raycastResults.AddRange(sorted);
         }
@@ -176,60 +138,15 @@ namespace UnityEngine.EventSystems
     [RequireComponent(typeof(EventSystem))]
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
-
         protected EventSystem eventSystem => GetComponent<EventSystem>();
 
         public abstract void Process();
-        public virtual bool ShouldActivateModule() => enabled && gameObject.activeInHierarchy;
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
-        public virtual bool IsPointerOverGameObject(int pointerId) => false;
-
-        protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates) => candidates.FirstOrDefault(r => r.gameObject != null);
-
-        protected void HandlePointerExitAndEnter(PointerEventData currentPointerData, GameObject newEnterTarget)
-        {
-            if (newEnterTarget == null || currentPointerData.pointerEnter == null)
-            {
-                foreach (var g in currentPointerData.hovered.ToList()) ExecuteEvents.Execute(g, currentPointerData, ExecuteEvents.pointerExitHandler);
-                currentPointerData.hovered.Clear();
-                if (newEnterTarget == null)
-                {
-                    currentPointerData.pointerEnter = null;
-                    return;
-                }
-            }
-            if (currentPointerData.pointerEnter == newEnterTarget) return;
-            var common = CommonRoot(currentPointerData.pointerEnter, newEnterTarget);
-            for (var t = currentPointerData.pointerEnter != null ? currentPointerData.pointerEnter.transform : null; t != null && t.gameObject != common; t = t.parent)
-            {
-                ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerExitHandler);
-                currentPointerData.hovered.Remove(t.gameObject);
-            }
-            currentPointerData.pointerEnter = newEnterTarget;
-            for (var t = newEnterTarget.transform; t != null && t.gameObject != common; t = t.parent)
-            {
-                ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerEnterHandler);
-                currentPointerData.hovered.Add(t.gameObject);
-            }
-        }
-
-        private static GameObject CommonRoot(GameObject a, GameObject b)
-        {
-            if (a == null || b == null) return null;
-            for (var t = a.transform; t != null; t = t.parent)
-                if (b.transform.IsChildOf(t)) return t.gameObject;
-            return null;
-        }
     }
 
     public abstract class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
-        public virtual int sortOrderPriority => int.MinValue;
-        public virtual int renderOrderPriority => int.MinValue;
 
         protected override void OnEnable()
         {

@@ -23,7 +23,6 @@ namespace UnityEngine.Events
         private List<UnityAction> Listeners { get { return _listeners ?? (_listeners = new List<UnityAction>()); } }
         public void AddListener(UnityAction call) { Listeners.Add(call); }
         public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
-        public void RemoveAllListeners() { Listeners.Clear(); }
         public void Invoke() { foreach (var l in Listeners.ToList()) l(); }
     }
 
@@ -34,7 +33,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0>> Listeners { get { return _listeners ?? (_listeners = new List<UnityAction<T0>>()); } }
         public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-        public void RemoveAllListeners() { Listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (var l in Listeners.ToList()) l(arg0); }
     }
 
@@ -45,7 +43,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0, T1>> Listeners { get { return _listeners ?? (_listeners = new List<UnityAction<T0, T1>>()); } }
         public void AddListener(UnityAction<T0, T1> call) { Listeners.Add(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { Listeners.Remove(call); }
-        public void RemoveAllListeners() { Listeners.Clear(); }
         public void Invoke(T0 arg0, T1 arg1) { foreach (var l in Listeners.ToList()) l(arg0, arg1); }
     }
 }

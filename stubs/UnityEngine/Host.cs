@@ -39,8 +39,6 @@ namespace Stubs
             SceneData.Builders[name] = builder;
         }
 
-        public static IList<string> BuildList { get { return SceneData.Build.AsReadOnly(); } }
-
         /// <summary>Builds a prefab asset: objects made inside <paramref name="build"/> belong to no scene and never run.</summary>
         public static GameObject Prefab(string name, Action<GameObject> build = null)
         {
@@ -135,7 +133,6 @@ namespace Stubs
             Host.RaiseBeforeUpdate();
             Engine.RunStarts();
             Engine.RunUpdate("Update");
-            Engine.RunInvokes();
             Coroutines.RunFramePass(Time.frameCount);
             Animator.RunPass();
             Engine.RunUpdate("LateUpdate");

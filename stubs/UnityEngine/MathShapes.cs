@@ -114,51 +114,6 @@ namespace UnityEngine
             Encapsulate(bounds.max);
         }
 
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            var o = ray.origin;
-            var d = ray.direction;
-            var lo = min;
-            var hi = max;
-            double near = double.NegativeInfinity;
-            double far = double.PositiveInfinity;
-            float[] os = { o.x, o.y, o.z };
-            float[] ds = { d.x, d.y, d.z };
-            float[] los = { lo.x, lo.y, lo.z };
-            float[] his = { hi.x, hi.y, hi.z };
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(ds[i]) < 1e-12)
-                {
-                    if (os[i] < los[i] || os[i] > his[i])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                double t1 = (los[i] - os[i]) / (double)ds[i];
-                double t2 = (his[i] - os[i]) / (double)ds[i];
-                if (t1 > t2)
-                {
-                    double t = t1;
-                    t1 = t2;
-                    t2 = t;
-                }
-                if (t1 > near) near = t1;
-                if (t2 < far) far = t2;
-                if (near > far || far < 0)
-                {
-                    distance = 0f;
-                    return false;
-                }
-            }
-            distance = near > 0 ? (float)near : 0f;
-            return true;
-        }
-
         public override string ToString() => "Center: " + centerValue + ", Extents: " + extentsValue;
 
         private void SetMinMax(Vector3 lo, Vector3 hi)

@@ -14,16 +14,12 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
-
-    public class Rigidbody : Component { }
 
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public abstract Bounds bounds { get; }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)

@@ -23,11 +23,10 @@ namespace UnityEngine
     {
         private Material[] _materials = new Material[0];
         [NonSerialized] private readonly HashSet<Material> _instances = new HashSet<Material>();
-        [NonSerialized] internal bool Visible = true;
         private MaterialPropertyBlock _block;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy && Visible; } }
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -297,15 +296,5 @@ namespace UnityEngine
         public void SetFloats(string name, params float[] values) { }
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
         public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
-    }
-}
-
-namespace Stubs
-{
-    /// <summary>Host-side switches for the rendering stand-ins.</summary>
-    public static class RenderHost
-    {
-        /// <summary>Whether a camera sees the renderer (Renderer.isVisible also needs it enabled and active); true by default.</summary>
-        public static void SetVisible(Renderer renderer, bool visible) { renderer.Visible = visible; }
     }
 }

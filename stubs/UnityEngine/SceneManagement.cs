@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
         public string path { get { return Data == null ? null : "Assets/Scenes/" + Data.Name + ".unity"; } }
         public int buildIndex { get { return Data?.BuildIndex ?? -1; } }
         public bool isLoaded { get { return Data != null && Data.IsLoaded; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
-        public bool IsValid() { return Data != null; }
         public GameObject[] GetRootGameObjects()
         {
             var data = Data;
@@ -41,22 +39,9 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount { get { return SceneData.Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return SceneData.Build.Count; } }
 
         public static Scene GetActiveScene() { return new Scene(SceneData.ActiveOrDefault().Handle); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            var data = SceneData.ByHandle(scene.handle);
-            if (data == null || !data.IsLoaded || data == SceneData.Active) return false;
-            var old = SceneData.Active;
-            SceneData.Active = data;
-            activeSceneChanged?.Invoke(new Scene(old?.Handle ?? 0), scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) { return new Scene(SceneData.Loaded[index].Handle); }
         public static Scene GetSceneByName(string name) { return new Scene(SceneData.Loaded.FirstOrDefault(s => s.Name == name)?.Handle ?? 0); }
-        public static Scene GetSceneByBuildIndex(int index) { return new Scene(SceneData.Loaded.FirstOrDefault(s => s.BuildIndex == index)?.Handle ?? 0); }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneName, mode); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneBuildIndex, mode); }
@@ -72,7 +57,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var data = SceneData.ByHandle(scene.handle);
