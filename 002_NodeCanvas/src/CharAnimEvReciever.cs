@@ -3,7 +3,6 @@ using NodeCanvas.StateMachines;
 using UnityEngine;
 
 using Syritro;
-using NodeCanvas.DialogueTrees;
 using NodeCanvas.BehaviourTrees;
 using ParadoxNotion;
 

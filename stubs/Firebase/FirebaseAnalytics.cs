@@ -44,7 +44,6 @@ namespace Stubs
         public string Name { get; internal set; }
         public IList<KeyValuePair<string, string>> Parameters { get; internal set; }
         public string this[string parameter] { get { return Parameters.FirstOrDefault(p => p.Key == parameter).Value; } }
-        public override string ToString() { return Name + "(" + string.Join(", ", Parameters.Select(p => p.Key + "=" + p.Value)) + ")"; }
     }
 
     public static class AnalyticsHost

@@ -29,7 +29,7 @@ public class GvrControllerVisual : MonoBehaviour, IGvrArmModelReceiver
 
 public class GvrVideoPlayerTexture : MonoBehaviour
 {
-    public enum VideoPlayerState { Idle, Preparing, Buffering, Ready, Ended }
+    public enum VideoPlayerState { Idle, Preparing, Ready, Ended }
 
     public string videoURL;
     [NonSerialized] private long _duration;

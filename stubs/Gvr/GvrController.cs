@@ -4,17 +4,13 @@ using System.Collections.Generic;
 using Stubs;
 using UnityEngine;
 
-public enum GvrConnectionState { Error, Disconnected, Scanning, Connecting, Connected }
 
-public enum GvrControllerApiStatus { Error, Ok, Unsupported, NotAuthorized, Unavailable, ApiServiceObsolete, ApiClientObsolete, ApiMalfunction }
 
 public static class GvrControllerInput
 {
     public static event Action OnControllerInputUpdated;
     public static event Action OnPostControllerInputUpdated;
 
-    public static GvrConnectionState State => GvrHost.Now.State;
-    public static GvrControllerApiStatus ApiStatus => GvrHost.Now.ApiStatus;
     public static Quaternion Orientation => GvrHost.Now.Orientation;
     public static bool ClickButton => GvrHost.Now.Click;
     public static bool ClickButtonDown => GvrHost.Now.Click && !GvrHost.Before.Click;
@@ -75,10 +71,8 @@ namespace Stubs
     public static class GvrHost
     {
         public static Quaternion Orientation = Quaternion.identity;
-        public static bool ClickButton, AppButton, HomeButton, IsTouching;
+        public static bool ClickButton, AppButton, IsTouching;
         public static Vector2 TouchPos = new Vector2(0.5f, 0.5f);
-        public static GvrConnectionState State = GvrConnectionState.Connected;
-        public static GvrControllerApiStatus ApiStatus = GvrControllerApiStatus.Ok;
         public static bool SupportsPositionalTracking;
         public static readonly Dictionary<string, long> VideoDurations = new Dictionary<string, long>();
         public static readonly HashSet<string> GrantedPermissions = new HashSet<string>();
@@ -89,10 +83,8 @@ namespace Stubs
         internal struct Sample
         {
             public Quaternion Orientation;
-            public bool Click, App, Home, Touch, Recentered;
+            public bool Click, App, Touch, Recentered;
             public Vector2 TouchPos;
-            public GvrConnectionState State;
-            public GvrControllerApiStatus ApiStatus;
         }
 
         internal static Sample Now, Before;
@@ -108,12 +100,11 @@ namespace Stubs
 
         private static Sample Take()
         {
-            var live = State == GvrConnectionState.Connected;
             var s = new Sample
             {
-                Orientation = Orientation, TouchPos = TouchPos, State = State, ApiStatus = ApiStatus,
-                Click = live && ClickButton, App = live && AppButton, Home = live && HomeButton, Touch = live && IsTouching,
-                Recentered = live && _recenterRequested
+                Orientation = Orientation, TouchPos = TouchPos,
+                Click = ClickButton, App = AppButton, Touch = IsTouching,
+                Recentered = _recenterRequested
             };
             _recenterRequested = false;
             return s;
@@ -129,10 +120,8 @@ namespace Stubs
         private static void Reset()
         {
             Orientation = Quaternion.identity;
-            ClickButton = AppButton = HomeButton = IsTouching = SupportsPositionalTracking = _recenterRequested = false;
+            ClickButton = AppButton = IsTouching = SupportsPositionalTracking = _recenterRequested = false;
             TouchPos = new Vector2(0.5f, 0.5f);
-            State = GvrConnectionState.Connected;
-            ApiStatus = GvrControllerApiStatus.Ok;
             Before = Now = Take();
             GvrControllerInput.ClearEvents();
             VideoDurations.Clear();

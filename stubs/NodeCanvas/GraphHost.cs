@@ -12,7 +12,6 @@ namespace Stubs
     {
         public static TaskStatus Run(GraphOwner owner, ActionTask task, GameObject agent = null) { return task.Begin(owner, agent); }
 
-        public static void Stop(ActionTask task) { task.Interrupt(); }
 
         public static TaskStatus Status(ActionTask task) { return task.status; }
 

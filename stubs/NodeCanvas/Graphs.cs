@@ -192,10 +192,3 @@ namespace NodeCanvas.BehaviourTrees
 
     public class BehaviourTreeOwner : GraphOwner<BehaviourTree> { }
 }
-
-namespace NodeCanvas.DialogueTrees
-{
-    using NodeCanvas.Framework;
-
-    public class DialogueTree : Graph { }
-}

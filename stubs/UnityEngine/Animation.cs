@@ -7,9 +7,9 @@ using UnityEngine;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand, LeftToes, RightToes, LeftEye, RightEye, Jaw }
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1 }
+    public enum HumanBodyBones { Hips = 0, Neck = 9, Head = 10, LeftEye = 21, RightEye = 22 }
 
     public struct AnimatorStateInfo
     {
@@ -223,11 +223,8 @@ namespace UnityEngine
         }
 
         public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
         public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { Sync(); _values[id] = value; }
         public void SetFloat(string name, float value, float dampTime, float deltaTime)
@@ -236,13 +233,10 @@ namespace UnityEngine
             SetFloat(name, dampTime <= 0f ? value : current + (value - current) * (1f - (float)Math.Exp(-deltaTime / dampTime)));
         }
         public void SetInteger(string name, int value) { _values[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { _values[id] = value; }
         public void SetBool(string name, bool value) { _values[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { _values[id] = value; }
         public void SetTrigger(string name) { _values[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { _values[id] = true; }
         public void ResetTrigger(string name) { _values[StringToHash(name)] = false; }
-        public void ResetTrigger(int id) { _values[id] = false; }
 
         /// <summary>The engine's animation step, after Update and before LateUpdate, for each playing animator.</summary>
         internal static void RunPass()

@@ -104,7 +104,6 @@ namespace UnityEngine
         public string name { get; }
         public bool enabled { get; set; }
         public float weight { get; set; }
-        public float speed { get; set; } = 1f;
         public float time { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
         public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }

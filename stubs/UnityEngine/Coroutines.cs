@@ -83,7 +83,6 @@ namespace Stubs
         }
 
         internal static void Stop(Coroutine co) { if (co != null) Finish(co, false); }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine) { foreach (var co in Running.Where(c => c.Owner == (object)owner && c.Root == routine).ToList()) Finish(co, false); }
         internal static void StopAll(MonoBehaviour owner) { foreach (var co in Running.Where(c => c.Owner == (object)owner).ToList()) Finish(co, false); }
 
         private static void Finish(Coroutine co, bool resumeWaiters)

@@ -41,7 +41,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
 
         public bool isValid => module != null && gameObject != null;
-        public void Clear() { this = default(RaycastResult); }
     }
 
     public static class ExecuteEvents

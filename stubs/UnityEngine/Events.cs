@@ -8,7 +8,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -42,7 +41,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
         private List<UnityAction<T0, T1>> Listeners { get { return _listeners ?? (_listeners = new List<UnityAction<T0, T1>>()); } }
         public void AddListener(UnityAction<T0, T1> call) { Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Listeners.Remove(call); }
         public void Invoke(T0 arg0, T1 arg1) { foreach (var l in Listeners.ToList()) l(arg0, arg1); }
     }
 }

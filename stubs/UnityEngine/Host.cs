@@ -12,7 +12,6 @@ namespace Stubs
     {
         public LogType Type;
         public string Message;
-        public override string ToString() { return Type + ": " + Message; }
     }
 
     /// <summary>What Unity itself would do around the scripts: load the scenes, hold the assets, run the frames.</summary>

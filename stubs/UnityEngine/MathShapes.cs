@@ -43,12 +43,6 @@ namespace UnityEngine
             set => heightValue = value;
         }
 
-        public bool Contains(Vector2 point) =>
-            point.x >= xMinValue && point.x < xMinValue + widthValue &&
-            point.y >= yMinValue && point.y < yMinValue + heightValue;
-
-        public override string ToString() =>
-            "(x:" + Vector2.F(x) + ", y:" + Vector2.F(y) + ", width:" + Vector2.F(width) + ", height:" + Vector2.F(height) + ")";
     }
 
     [Serializable]
@@ -108,13 +102,6 @@ namespace UnityEngine
                 new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
         }
 
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
-        }
-
-        public override string ToString() => "Center: " + centerValue + ", Extents: " + extentsValue;
 
         private void SetMinMax(Vector3 lo, Vector3 hi)
         {
@@ -149,6 +136,5 @@ namespace UnityEngine
 
         public Vector3 GetPoint(float distance) => originValue + directionValue * distance;
 
-        public override string ToString() => "Origin: " + originValue + ", Dir: " + directionValue;
     }
 }

@@ -15,8 +15,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureFormat { RGBA32 = 4, ASTC_RGBA_6x6 = 56 }
 
     public class Renderer : Component

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return _handle; } }
         public string name { get { return Data?.Name; } }
-        public string path { get { return Data == null ? null : "Assets/Scenes/" + Data.Name + ".unity"; } }
         public int buildIndex { get { return Data?.BuildIndex ?? -1; } }
         public bool isLoaded { get { return Data != null && Data.IsLoaded; } }
         public GameObject[] GetRootGameObjects()
@@ -43,7 +42,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return new Scene(SceneData.ActiveOrDefault().Handle); }
         public static Scene GetSceneByName(string name) { return new Scene(SceneData.Loaded.FirstOrDefault(s => s.Name == name)?.Handle ?? 0); }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneName, mode); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneBuildIndex, mode); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {

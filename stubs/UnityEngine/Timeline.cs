@@ -7,7 +7,7 @@ using UnityEngine.Playables;
 namespace UnityEngine.Timeline
 {
     [Flags]
-    public enum ClipCaps { None = 0, ClipIn = 4, Blending = 16 }
+    public enum ClipCaps { ClipIn = 4, Blending = 16 }
 
     public interface ITimelineClipAsset
     {

@@ -48,7 +48,6 @@ namespace Stubs
 
         public static void SetDuration(string eventName, float seconds) { Durations[eventName] = seconds; }
 
-        public static IList<WwiseEvent> Playing { get { return Active.AsReadOnly(); } }
 
         public static bool IsPlaying(string eventName, GameObject gameObject = null)
         {
