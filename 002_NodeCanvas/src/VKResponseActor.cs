@@ -103,6 +103,7 @@ public class VKResponseActor : MonoBehaviour, IActor
 
     public bool OnUserKeyword(UserChoice s)
     {
+        PerformLine(s.Key);
         return true;
     }
 

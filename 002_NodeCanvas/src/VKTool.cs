@@ -76,6 +76,7 @@ public class VKTool : PlayerTool,
     GameObject IEventOverrideHandler<IPointerDownHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target,
         BaseEventData eventData)
     {
+        _triggerHandler.OnPointerDown(eventData as DollyPointerEventData);
         return App.Instance.InputModule.EventExecutor.ExecuteHierarchy<IVKToolPointerDownHandler>(target, eventData,
             delegate(IVKToolPointerDownHandler handler, BaseEventData data)
             {

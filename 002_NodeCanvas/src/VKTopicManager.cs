@@ -8,12 +8,7 @@ using UnityEngine;
 public class VKTopicManager : MonoBehaviour
 {
     private VKData _data;
-    private Queue<VKQuestionResponse> _responseQueue;
-
-    private void Start()
-    {
-        _responseQueue = new Queue<VKQuestionResponse>();
-    }
+    private Queue<VKQuestionResponse> _responseQueue = new Queue<VKQuestionResponse>();
 
     public void Load(VKData data)
     {
