@@ -41,13 +41,7 @@ public class ConversationTests
         ui.Set("_dialogCanvas", ui.gameObject.AddComponent<Canvas>()).Set("_textController", ui.GetComponent<ConversationActorUITextController>());
         actor.ConversationTool = Prefabs.Child<ConversationTool>("ConversationTool", go.transform)
             .Set("_conversationUi", ui)
-            .Set("_controllerVisualPrefab", Host.Prefab<ConversationControllerVisual>("ConversationControllerVisual", visual => visual
-                .Set("_topButton", Prefabs.Button("Top", visual.transform))
-                .Set("_leftButton", Prefabs.Button("Left", visual.transform))
-                .Set("_bottomButton", Prefabs.Button("Bottom", visual.transform))
-                .Set("_rightButton", Prefabs.Button("Right", visual.transform))
-                .Set("_appButton", Prefabs.Button("App", visual.transform))
-                .Set("_voiceWaveformAnimator", visual.gameObject.AddComponent<Animator>())));
+            .Set("_controllerVisualPrefab", TestCharacters.ConversationVisual());
         go.SetActive(true);
         return actor;
     }
