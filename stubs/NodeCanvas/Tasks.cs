@@ -13,7 +13,6 @@ namespace NodeCanvas.Framework
 
     public interface ITaskSystem
     {
-        Blackboard blackboard { get; }
     }
 
     public abstract class Task
