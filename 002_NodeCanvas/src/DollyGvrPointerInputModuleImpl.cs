@@ -85,52 +85,27 @@ public class DollyGvrPointerInputModuleImpl
         var data = _pointerData;
         if (GvrControllerInput.ClickButtonDown)
         {
-            data.Reset();
-            data.rawPointerPress = hit;
-            data.eligibleForClick = true;
-            data.eligibleForUp = true;
-            data.eligibleForLongPress = true;
-            data.eligibleForLongPressRelease = false;
-            data.CurrentLongPressTime = 0f;
+            Press(data, hit);
             data.pointerPress = _executor.ExecuteHierarchy(hit, data, ExecuteEvents.pointerDownHandler)
                                 ?? _executor.GetEventHandler<IPointerClickHandler>(hit);
         }
         else if (GvrControllerInput.ClickButton && data.eligibleForLongPress)
         {
-            data.CurrentLongPressTime += Time.deltaTime;
-            data.longPressing = true;
-            data.eligibleForLongPressRelease = true;
-            data.Reset();
-            _executor.ExecuteHierarchy<IPointerLongPressingHandler>(data.rawPointerPress, data, (h, d) => h.OnPointerLongPressing((DollyPointerEventData)d));
-            if (data.CurrentLongPressTime >= data.LongPressTime)
-            {
-                data.eligibleForLongPress = false;
-                data.eligibleForClick = false;
-                data.Reset();
-                _executor.ExecuteHierarchy<IPointerLongPressHandler>(data.rawPointerPress, data, (h, d) => h.OnPointerLongPress((DollyPointerEventData)d));
-            }
+            Hold<IPointerLongPressingHandler, IPointerLongPressHandler>(data,
+                (h, d) => h.OnPointerLongPressing((DollyPointerEventData)d), (h, d) => h.OnPointerLongPress((DollyPointerEventData)d));
         }
         else if (GvrControllerInput.ClickButtonUp && data.eligibleForUp)
         {
-            data.eligibleForUp = false;
-            data.longPressing = false;
             data.Reset();
             _executor.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-            if (data.eligibleForClick && data.pointerPress == _executor.GetEventHandler<IPointerClickHandler>(hit))
+            var click = data.eligibleForClick && data.pointerPress == _executor.GetEventHandler<IPointerClickHandler>(hit);
+            Release<IPointerLongPressReleasedHandler>(data, (h, d) => h.OnPointerLongPressReleased((DollyPointerEventData)d));
+            if (click)
             {
                 data.Reset();
                 _executor.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
             }
-            if (data.eligibleForLongPressRelease)
-            {
-                data.Reset();
-                _executor.ExecuteHierarchy<IPointerLongPressReleasedHandler>(data.rawPointerPress, data, (h, d) => h.OnPointerLongPressReleased((DollyPointerEventData)d));
-            }
-            data.eligibleForClick = false;
-            data.eligibleForLongPress = false;
-            data.eligibleForLongPressRelease = false;
             data.pointerPress = null;
-            data.rawPointerPress = null;
         }
     }
 
@@ -142,51 +117,78 @@ public class DollyGvrPointerInputModuleImpl
         data.TouchPosition = _pointerData.TouchPosition;
         if (GvrControllerInput.AppButtonDown)
         {
-            data.eligibleForClick = true;
-            data.eligibleForUp = true;
-            data.eligibleForLongPress = true;
-            data.eligibleForLongPressRelease = false;
-            data.CurrentLongPressTime = 0f;
-            data.rawPointerPress = hit;
-            data.Reset();
+            Press(data, hit);
             _executor.ExecuteHierarchy<IAppButtonDownHandler>(hit, data, (h, d) => h.OnAppButtonDown((DollyPointerEventData)d));
         }
         else if (GvrControllerInput.AppButton && data.eligibleForLongPress)
         {
-            data.CurrentLongPressTime += Time.deltaTime;
-            data.longPressing = true;
-            data.eligibleForLongPressRelease = true;
-            data.Reset();
-            _executor.ExecuteHierarchy<IAppButtonLongPressingHandler>(data.rawPointerPress, data, (h, d) => h.OnAppButtonLongPressing((DollyPointerEventData)d));
-            if (data.CurrentLongPressTime >= data.LongPressTime)
-            {
-                data.eligibleForLongPress = false;
-                data.eligibleForClick = false;
-                data.Reset();
-                _executor.ExecuteHierarchy<IAppButtonLongPressHandler>(data.rawPointerPress, data, (h, d) => h.OnAppButtonLongPress((DollyPointerEventData)d));
-            }
+            Hold<IAppButtonLongPressingHandler, IAppButtonLongPressHandler>(data,
+                (h, d) => h.OnAppButtonLongPressing((DollyPointerEventData)d), (h, d) => h.OnAppButtonLongPress((DollyPointerEventData)d));
         }
         else if (GvrControllerInput.AppButtonUp && data.eligibleForUp)
         {
-            data.eligibleForUp = false;
-            data.longPressing = false;
+            var pressed = data.rawPointerPress;
+            var click = data.eligibleForClick;
             data.Reset();
-            _executor.ExecuteHierarchy<IAppButtonUpHandler>(data.rawPointerPress, data, (h, d) => h.OnAppButtonUp((DollyPointerEventData)d));
-            if (data.eligibleForClick)
+            _executor.ExecuteHierarchy<IAppButtonUpHandler>(pressed, data, (h, d) => h.OnAppButtonUp((DollyPointerEventData)d));
+            Release<IAppButtonLongPressReleasedHandler>(data, (h, d) => h.OnAppButtonLongPressReleased((DollyPointerEventData)d));
+            if (click)
             {
                 data.Reset();
-                _executor.ExecuteHierarchy<IAppButtonClickHandler>(data.rawPointerPress, data, (h, d) => h.OnAppButtonClick((DollyPointerEventData)d));
+                _executor.ExecuteHierarchy<IAppButtonClickHandler>(pressed, data, (h, d) => h.OnAppButtonClick((DollyPointerEventData)d));
             }
-            if (data.eligibleForLongPressRelease)
-            {
-                data.Reset();
-                _executor.ExecuteHierarchy<IAppButtonLongPressReleasedHandler>(data.rawPointerPress, data, (h, d) => h.OnAppButtonLongPressReleased((DollyPointerEventData)d));
-            }
-            data.eligibleForClick = false;
-            data.eligibleForLongPress = false;
-            data.eligibleForLongPressRelease = false;
-            data.rawPointerPress = null;
         }
+    }
+
+    /// <summary>
+    /// A press may become a click, a long press, or both an up and a long press release.
+    /// </summary>
+    private static void Press(DollyPointerEventData data, GameObject hit)
+    {
+        data.Reset();
+        data.rawPointerPress = hit;
+        data.eligibleForClick = true;
+        data.eligibleForUp = true;
+        data.eligibleForLongPress = true;
+        data.eligibleForLongPressRelease = false;
+        data.CurrentLongPressTime = 0f;
+    }
+
+    /// <summary>
+    /// While held, the long press fills up each frame; when it is full the long press fires once and
+    /// the press no longer counts as a click.
+    /// </summary>
+    private void Hold<TPressing, TPress>(DollyPointerEventData data, ExecuteEvents.EventFunction<TPressing> pressing,
+        ExecuteEvents.EventFunction<TPress> press) where TPressing : IEventSystemHandler where TPress : IEventSystemHandler
+    {
+        data.CurrentLongPressTime += Time.deltaTime;
+        data.longPressing = true;
+        data.eligibleForLongPressRelease = true;
+        data.Reset();
+        _executor.ExecuteHierarchy(data.rawPointerPress, data, pressing);
+        if (data.CurrentLongPressTime >= data.LongPressTime)
+        {
+            data.eligibleForLongPress = false;
+            data.eligibleForClick = false;
+            data.Reset();
+            _executor.ExecuteHierarchy(data.rawPointerPress, data, press);
+        }
+    }
+
+    private void Release<TReleased>(DollyPointerEventData data, ExecuteEvents.EventFunction<TReleased> released)
+        where TReleased : IEventSystemHandler
+    {
+        if (data.eligibleForLongPressRelease)
+        {
+            data.Reset();
+            _executor.ExecuteHierarchy(data.rawPointerPress, data, released);
+        }
+        data.eligibleForUp = false;
+        data.longPressing = false;
+        data.eligibleForClick = false;
+        data.eligibleForLongPress = false;
+        data.eligibleForLongPressRelease = false;
+        data.rawPointerPress = null;
     }
 
     private void ProcessTouch(GameObject hit)
