@@ -7,12 +7,6 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        private float timeValue;
-        private float valueValue;
-        private float inTangentValue;
-        private float outTangentValue;
-        private int tangentModeValue;
-
         public Keyframe(float time, float value)
             : this(time, value, 0f, 0f)
         {
@@ -20,42 +14,18 @@ namespace UnityEngine
 
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
-            timeValue = time;
-            valueValue = value;
-            inTangentValue = inTangent;
-            outTangentValue = outTangent;
-            tangentModeValue = 0;
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+            tangentMode = 0;
         }
 
-        public float time
-        {
-            get => timeValue;
-            set => timeValue = value;
-        }
-
-        public float value
-        {
-            get => valueValue;
-            set => valueValue = value;
-        }
-
-        public float inTangent
-        {
-            get => inTangentValue;
-            set => inTangentValue = value;
-        }
-
-        public float outTangent
-        {
-            get => outTangentValue;
-            set => outTangentValue = value;
-        }
-
-        public int tangentMode
-        {
-            get => tangentModeValue;
-            set => tangentModeValue = value;
-        }
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+        public int tangentMode { get; set; }
     }
 
     [Serializable]

@@ -6,82 +6,45 @@ namespace UnityEngine
     [Serializable]
     public struct Rect
     {
-        private float xMinValue;
-        private float yMinValue;
-        private float widthValue;
-        private float heightValue;
-
         public Rect(float x, float y, float width, float height)
         {
-            xMinValue = x;
-            yMinValue = y;
-            widthValue = width;
-            heightValue = height;
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
         }
 
-        public float x
-        {
-            get => xMinValue;
-            set => xMinValue = value;
-        }
-
-        public float y
-        {
-            get => yMinValue;
-            set => yMinValue = value;
-        }
-
-        public float width
-        {
-            get => widthValue;
-            set => widthValue = value;
-        }
-
-        public float height
-        {
-            get => heightValue;
-            set => heightValue = value;
-        }
-
+        public float x { get; set; }
+        public float y { get; set; }
+        public float width { get; set; }
+        public float height { get; set; }
     }
 
     [Serializable]
     public struct Bounds
     {
-        private Vector3 centerValue;
-        private Vector3 extentsValue;
-
         public Bounds(Vector3 center, Vector3 size)
         {
-            centerValue = center;
-            extentsValue = size * 0.5f;
+            this.center = center;
+            extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get => centerValue;
-            set => centerValue = value;
-        }
-
-        public Vector3 extents
-        {
-            get => extentsValue;
-            set => extentsValue = value;
-        }
+        public Vector3 center { get; set; }
+        public Vector3 extents { get; set; }
 
         public Vector3 size
         {
-            get => extentsValue * 2f;
-            set => extentsValue = value * 0.5f;
+            get => extents * 2f;
+            set => extents = value * 0.5f;
         }
 
-        public Vector3 min => centerValue - extentsValue;
+        public Vector3 min => center - extents;
 
-        public Vector3 max => centerValue + extentsValue;
+        public Vector3 max => center + extents;
 
         public void Expand(Vector3 amount)
         {
-            extentsValue += amount * 0.5f;
+            extents += amount * 0.5f;
         }
 
         public bool Contains(Vector3 point)
@@ -105,36 +68,23 @@ namespace UnityEngine
 
         private void SetMinMax(Vector3 lo, Vector3 hi)
         {
-            extentsValue = (hi - lo) * 0.5f;
-            centerValue = lo + extentsValue;
+            extents = (hi - lo) * 0.5f;
+            center = lo + extents;
         }
     }
 
     [Serializable]
     public struct Ray
     {
-        private Vector3 originValue;
-        private Vector3 directionValue;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            originValue = origin;
-            directionValue = direction.normalized;
+            this.origin = origin;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin
-        {
-            get => originValue;
-            set => originValue = value;
-        }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
 
-        public Vector3 direction
-        {
-            get => directionValue;
-            set => directionValue = value.normalized;
-        }
-
-        public Vector3 GetPoint(float distance) => originValue + directionValue * distance;
-
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 }
