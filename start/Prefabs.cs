@@ -108,6 +108,8 @@ public class Prefabs
         var animatorController = AnimationHost.Controller("Fader");
         AnimationHost.AddState(animatorController, 0, "Invisible", 0.5f, speedParameter: "FadeToInvisibleSpeed");
         AnimationHost.AddState(animatorController, 0, "Visible", 0.5f, speedParameter: "FadeToVisibleSpeed");
+        AnimationHost.AddTransition(animatorController, 0, "Invisible", "Visible", "Visible", true);
+        AnimationHost.AddTransition(animatorController, 0, "Visible", "Invisible", "Visible", false);
         fader.FadeAnimator = fader.gameObject.AddComponent<Animator>();
         fader.FadeAnimator.runtimeAnimatorController = animatorController;
         var defaultMaterial = NewMaterial("Fade");
@@ -125,6 +127,9 @@ public class Prefabs
         var subtitles = Child<SubtitleManager>("Subtitles", head);
         var behavior = subtitles.gameObject.AddComponent<SubtitleBehavior>();
         behavior.subtitleCamera = camera;
+        behavior.horizontalSpringConstant = behavior.verticalSpringConstant = 40f;
+        behavior.horizontalDamping = behavior.verticalDamping = 12f;
+        behavior.horizontalMass = behavior.verticalMass = 1f;
         return subtitles
             .Set("_subtitles", new List<TextMeshPro> { Child<TextMeshPro>("Text", subtitles.transform) })
             .Set("_behavior", behavior);
@@ -145,10 +150,33 @@ public class Prefabs
             .Set("_menuLaserPointerPrefab", Laser);
         return menu
             .Set("_menu", panel)
-            .Set("_animator", menu.gameObject.AddComponent<Animator>())
+            .Set("_animator", BuildMenuAnimator(menu.gameObject))
             .Set("_backgroundRenderer", background)
             .Set("_menuCamera", menuCamera)
             .Set("_raycaster", raycaster);
+    }
+
+    /// <summary>
+    /// The menu's closed and open states follow its Open bool; each clip ends with the event that
+    /// tells the menu it has finished closing or opening.
+    /// </summary>
+    private static Animator BuildMenuAnimator(GameObject menu)
+    {
+        var controller = AnimationHost.Controller("Menu");
+        AnimationHost.AddState(controller, 0, "Closed", 0.25f, clip: EventClip("OnCloseAnimationFinished", 0.25f));
+        AnimationHost.AddState(controller, 0, "Open", 0.25f, clip: EventClip("OnOpenAnimationFinished", 0.25f));
+        AnimationHost.AddTransition(controller, 0, "Closed", "Open", "Open", true);
+        AnimationHost.AddTransition(controller, 0, "Open", "Closed", "Open", false);
+        var animator = menu.AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller;
+        return animator;
+    }
+
+    private static AnimationClip EventClip(string functionName, float time)
+    {
+        var clip = new AnimationClip();
+        clip.AddEvent(new AnimationEvent { functionName = functionName, time = time });
+        return clip;
     }
 
     private static GrabbedObjectUI BuildGrabbedObjectUI(Transform controller)

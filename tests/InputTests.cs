@@ -98,29 +98,60 @@ public class InputTests
     }
 
     [Fact]
-    public void TheAppButtonOpensTheMenuOnALongPressAndClosesItOnAClick()
+    public void TheAppButtonOpensTheMenuOnALongPressAndAClickOnNothingOrTheAppButtonClosesIt()
     {
         var app = Boot.ToMainMenu(TestFolder.New());
         var menu = app.Player.DollyMenu;
         var clicks = 0;
-        var appClick = Target<AppButtonClickTrigger>();
-        appClick.Trigger.AddListener(data => clicks++);
-        PointAt(appClick.gameObject);
+        var target = Target<AppButtonClickTrigger>();
+        target.Trigger.AddListener(data => clicks++);
+        var pointerClicks = 0;
+        target.gameObject.AddComponent<PointerClickTrigger>().Trigger.AddListener(data => pointerClicks++);
+        PointAt(target.gameObject);
         AppClick();
         Assert.Equal(1, clicks);
         Assert.Equal(DollyMenu.MenuState.Closed, menu.CurrentState);
 
         HoldApp(1.2f);
         Release();
-        Assert.Equal(DollyMenu.MenuState.Opening, menu.CurrentState);
-        Assert.Equal(1, clicks);
-        Host.RunFrames(5);
         Assert.Same(menu.MenuTool, app.ToolStack.GetCurrentTool());
-
-        menu.SendMessage("OnOpenAnimationFinished");
-        AppClick();
+        Host.RunSeconds(0.5f);
+        Assert.Equal(DollyMenu.MenuState.Open, menu.CurrentState);
+        Click();
         Assert.Equal(DollyMenu.MenuState.Closing, menu.CurrentState);
+        Host.RunSeconds(0.5f);
+        Assert.Equal(DollyMenu.MenuState.Closed, menu.CurrentState);
+        PointAt(target.gameObject);
+        Click();
+        Assert.Equal(1, pointerClicks);
+
+        HoldApp(1.2f);
+        Release();
+        Host.RunSeconds(0.5f);
+        AppClick();
+        Host.RunSeconds(0.5f);
+        Assert.Equal(DollyMenu.MenuState.Closed, menu.CurrentState);
         Assert.Equal(1, clicks);
+        PointAt(target.gameObject);
+        Click();
+        Assert.Equal(2, pointerClicks);
+    }
+
+    [Fact]
+    public void ATouchMovedAcrossThePadDragsInItsDirectionAndAStillOneDoesNot()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var drag = Target<TouchDragTrigger>();
+        var moves = new List<Vector2>();
+        drag.Trigger.AddListener(data => moves.Add(((DollyPointerEventData)data).DragDirection));
+        PointAt(drag.gameObject);
+
+        Swipe(Center, Center);
+        Assert.Empty(moves);
+        Swipe(new Vector2(0.2f, 0.5f), new Vector2(0.8f, 0.5f));
+        Assert.Equal(4, moves.Count);
+        Assert.All(moves, move => Assert.Equal(0.15f, move.x, 3));
+        Assert.All(moves, move => Assert.Equal(0f, move.y));
     }
 
     [Fact]
@@ -189,24 +220,43 @@ public class InputTests
     }
 
     [Fact]
-    public void FadesCallBackAndSubtitlesTimeOut()
+    public void AFadeTakesItsLengthInGameTimeAndAFadeOfNoLengthNone()
     {
         var app = Boot.ToMainMenu(TestFolder.New());
-        var calls = new List<string>();
-        app.Player.PlayerFader.Fade(() => calls.Add("in"), null, () => calls.Add("out"));
+        var fader = app.Player.PlayerFader;
+        var start = Time.time;
+        var black = -1f;
+        fader.FadeToVisible(() => black = Time.time - start, 2f);
         Host.RunFrames(2);
         Assert.False(app.InputModule.Impl.RayCastEventsEnabled);
-        Host.RunSeconds(2f);
-        Assert.Equal(new[] { "in", "out" }, calls);
-        Assert.True(app.InputModule.Impl.RayCastEventsEnabled);
+        Assert.True(Host.RunUntil(() => black >= 0f));
+        Assert.InRange(black, 2f, 2.2f);
 
+        fader.FadeToInvisible();
+        Assert.True(Host.RunUntil(() => app.InputModule.Impl.RayCastEventsEnabled));
+        start = Time.time;
+        black = -1f;
+        fader.FadeToVisible(() => black = Time.time - start, 0f);
+        Assert.True(Host.RunUntil(() => black >= 0f));
+        Assert.InRange(black, 0f, 0.1f);
+    }
+
+    [Fact]
+    public void ASubtitleFollowsTheHeadAndTimesOut()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
         var subtitles = app.Player.SubtitleManager;
         var id = subtitles.SetText("Hello", 1f);
         var text = subtitles.GetComponentInChildren<TMPro.TextMeshPro>();
         Assert.Equal("Hello", text.text);
+        Camera.main.transform.localRotation = Quaternion.Euler(0f, 60f, 0f);
+        Host.RunSeconds(0.5f);
+        Assert.InRange(subtitles.transform.eulerAngles.y, 30f, 60f);
+        Assert.Equal(0f, subtitles.transform.eulerAngles.x, 3);
+
         subtitles.ClearText(id - 1);
         Assert.True(subtitles.gameObject.activeSelf);
-        Host.RunSeconds(1.2f);
+        Host.RunSeconds(0.7f);
         Assert.False(subtitles.gameObject.activeSelf);
         Assert.Equal("", text.text);
     }

@@ -53,7 +53,6 @@ public class DollyGvrPointerInputModuleImpl
         _pointerData.RaycastResultCache.Clear();
         _pointerData.RaycastResultCache.AddRange(_results);
         _pointerData.Orientation = GvrControllerInput.Orientation;
-        _pointerData.TouchPosition = GvrControllerInput.TouchPos;
         if (pointer != null)
         {
             pointer.OnPointerHover(raycast);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bones and transitions; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, the clips' animation events, OnStateUpdate, and the IK pass.
+// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bool transitions, bones and in-transition flags; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, the clips' animation events, OnStateUpdate, and the IK pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +60,14 @@ namespace UnityEngine
         public bool Loop;
         public AnimationClip Clip;
         public string SpeedParameter;
+        public readonly List<AnimatorTransition> Transitions = new List<AnimatorTransition>();
+    }
+
+    internal sealed class AnimatorTransition
+    {
+        public AnimatorState To;
+        public int Parameter;
+        public bool Value;
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
@@ -253,6 +261,8 @@ namespace UnityEngine
             for (int layer = 0; layer < Layers.Length; layer++)
             {
                 var l = Layers[layer];
+                var next = l.State?.Transitions.FirstOrDefault(t => Get<bool>(t.Parameter) == t.Value);
+                if (next != null) Play(next.To.FullHash, layer);
                 var state = GetCurrentAnimatorStateInfo(layer);
                 var clip = l.State?.Clip;
                 bool same = state.fullPathHash == l.StepHash;
@@ -284,7 +294,7 @@ namespace UnityEngine
         {
             if (!state.loop) to = Mathf.Min(to, 1f);
             foreach (var e in clip.events)
-                for (var n = (float)Math.Floor(from); n <= to; n++)
+                for (var n = Math.Max(0f, (float)Math.Floor(from)); n <= to; n++)
                 {
                     var at = n + e.time / state.length;
                     if (at <= from || at > to) continue;
@@ -334,6 +344,13 @@ namespace Stubs
                 Layer = layer, ShortHash = Animator.StringToHash(name), FullHash = Animator.StringToHash(controller.Layers[layer] + "." + name),
                 Length = length, Loop = loop, Clip = clip, SpeedParameter = speedParameter
             });
+        }
+
+        /// <summary>In the animation step the layer leaves one state for another while a bool parameter has the value.</summary>
+        public static void AddTransition(RuntimeAnimatorController controller, int layer, string from, string to, string boolParameter, bool value)
+        {
+            Func<string, AnimatorState> find = name => controller.States.First(s => s.Layer == layer && s.ShortHash == Animator.StringToHash(name));
+            find(from).Transitions.Add(new AnimatorTransition { To = find(to), Parameter = Animator.StringToHash(boolParameter), Value = value });
         }
 
         public static void AddParameter(RuntimeAnimatorController controller, string name, AnimatorControllerParameterType type, float defaultValue = 0f)
