@@ -163,8 +163,13 @@ public class ConversationTests
         var narrator = go.AddComponent<OmnipresentActor>();
         narrator.RuleEngine = engine;
         narrator.ActorName = "Narrator";
-        var lockTool = Prefabs.Child<HiddenTool>("LockedOut", go.transform);
+        var lockTool = new GameObject("LockedOut").AddComponent<HiddenTool>();
         narrator.Set("_lockedOutDummyTool", lockTool);
+        var target = new GameObject("Target") { layer = 10 };
+        target.AddComponent<BoxCollider>();
+        var clicks = 0;
+        target.AddComponent<PointerClickTrigger>().Trigger.AddListener(data => clicks++);
+        PointAt(target);
         go.SetActive(true);
         Host.RunFrames(5);
 
@@ -172,10 +177,16 @@ public class ConversationTests
         Assert.Equal("#tag_Narrator: #intro\n", subtitle.text);
         Assert.True(WwiseHost.IsPlaying("Play_intro", Camera.main.gameObject));
         Assert.Same(lockTool, app.ToolStack.GetCurrentTool());
+        Assert.True(lockTool.enabled);
+        Click();
+        Assert.Equal(0, clicks);
         Host.RunSeconds(1f);
         Assert.False(narrator.Speaking);
         Assert.False(app.Player.SubtitleManager.gameObject.activeSelf);
         Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
+        PointAt(target);
+        Click();
+        Assert.Equal(1, clicks);
     }
 
     private class IsSet : ConditionTask

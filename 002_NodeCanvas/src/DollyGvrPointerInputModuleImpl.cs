@@ -44,7 +44,8 @@ public class DollyGvrPointerInputModuleImpl
     {
         _results.Clear();
         var pointer = DollyGvrPointerInputModule.Pointer;
-        if (RayCastEventsEnabled && pointer != null)
+        // A laser taken out of view, as a hidden tool's, casts nothing.
+        if (RayCastEventsEnabled && pointer != null && pointer.isActiveAndEnabled)
         {
             _eventSystem.RaycastAll(_pointerData, _results);
         }
