@@ -57,6 +57,73 @@ public class CharacterTests
     }
 
     [Fact]
+    public void ALineCutByALineWithoutAClipAbortsAndTheNewLineIsHeardToItsEnd()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var clip = new AnimationClip { name = "Default_first" };
+        clip.SetCurve("", typeof(CharacterFaceFx), "open", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, 1f)));
+        WwiseHost.SetDuration("Play_first", 2f);
+        WwiseHost.SetDuration("Play_second", 1f);
+        var character = Character(null, null, clip);
+        character.GetComponent<CharacterFaceFx>().FBCNames = new string[0];
+        character.gameObject.SetActive(true);
+        Host.Frame();
+
+        bool? first = null, second = null;
+        character.PlayConversationLine("first", a => first = a);
+        Host.RunSeconds(0.5f);
+        character.PlayConversationLine("second", a => second = a);
+        Host.RunSeconds(0.5f);
+        Assert.Equal(true, first);
+        Assert.True(WwiseHost.IsPlaying("Play_second", character.HeadBone.gameObject));
+        Host.RunSeconds(1f);
+        Assert.Equal(false, second);
+        Assert.False(character.IsTalking);
+    }
+
+    [Fact]
+    public void AStateWithAFacialAnimationByClipOrByNameShowsItOnTheFaceUntilItExits()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var squint = new AnimationClip { name = "Squint" };
+        squint.SetCurve("", typeof(CharacterFaceFx), "Squint", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 0.8f)));
+        var body = AnimationHost.Controller("Body");
+        AnimationHost.AddState(body, 0, "Idle", loop: true);
+        AnimationHost.AddState(body, 0, "ByClip", loop: true);
+        AnimationHost.AddState(body, 0, "ByName", loop: true);
+        var character = Character(body);
+        var face = character.GetComponent<CharacterFaceFx>();
+        face.GenericFaceAnimations = new AnimationClip[0];
+        face.EventAnimations = new[] { squint };
+        var skin = character.GetComponent<FaceFxSkin>();
+        skin.BoneAnims[(int)FaceFxSkin.BoneAnimType.Squint].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 1, maxRot = Quaternion.Euler(0, 0, 20) } };
+        var animator = character.GetComponent<Animator>();
+        var byClip = ScriptableObject.CreateInstance<SetFacialAnimation>();
+        byClip.NameBased = false;
+        byClip.FacialAnimationClip = squint;
+        AnimationHost.AddBehaviour(animator, byClip, "ByClip");
+        var byName = ScriptableObject.CreateInstance<SetFacialAnimation>();
+        byName.FacialAnimationName = "Squint";
+        AnimationHost.AddBehaviour(animator, byName, "ByName");
+        character.gameObject.SetActive(true);
+        Host.Frame();
+        var material = character.Renderers[0].material;
+
+        foreach (var state in new[] { "ByClip", "ByName" })
+        {
+            animator.Play(state);
+            Host.RunSeconds(0.5f);
+            Assert.Equal(0.8f, face.Squint, 3);
+            Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            animator.Play("Idle");
+            Host.Frame();
+            Assert.Equal(0f, face.Squint);
+            Assert.Equal(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+        }
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void ALookTargetTurnsTheHeadTowardItWithinItsClamp()
     {
         Boot.ToMainMenu(TestFolder.New());

@@ -73,15 +73,17 @@ public class EsperTests
         Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
         Assert.False(container.gameObject.activeSelf);
         Assert.True(totem.gameObject.activeSelf);
-        Assert.Equal(0.33f, Shader.GetGlobalFloat("Saturation"));
+        Assert.Equal(1f, Shader.GetGlobalFloat("Saturation"));
 
         manager.EnableEsper();
         Host.RunFrames(5);
         Assert.Equal(0f, scrubber.ScrubSpeed);
         Assert.Same(container, scrubber.CurrentEsperContainer);
+        Assert.Equal(0.33f, Shader.GetGlobalFloat("Saturation"));
         manager.DisableEsper();
         Host.RunFrames(5);
         Assert.Null(scrubber.CurrentEsperContainer);
+        Assert.Equal(1f, Shader.GetGlobalFloat("Saturation"));
         Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
         Assert.Empty(Host.Exceptions);
     }

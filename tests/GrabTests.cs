@@ -355,6 +355,25 @@ public class GrabTests
     }
 
     [Fact]
+    public void AGunReadiedDuringItsAutoReloadFiresAgainAfterIt()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        app.Preferences.GetPreference<ControllerPreferences>().ReadyGunDuringAutoReload = true;
+        var fsm = new GameObject("Fsm").AddComponent<FSMOwner>();
+        var gun = GunTool(fsm);
+        var reloads = 0;
+        gun.OnReload.AddListener(() => reloads++);
+        gun.SetAsCurrentTool();
+        Host.RunSeconds(0.5f);
+
+        Click();
+        Host.RunSeconds(3.2f);
+        Assert.Equal(1, reloads);
+        Click();
+        Assert.Equal(2, WwiseHost.Posted.Count(e => e.Name == "Play_Shot"));
+    }
+
+    [Fact]
     public void ShotsLeaveFadingBulletHolesInTurnAndTheEnemyGunFiresOnItsAnimationEvent()
     {
         Boot.ToMainMenu(TestFolder.New());

@@ -205,6 +205,8 @@ public class CharController : ConversationTarget
 
 
     private AnimationState _currentFacialAnimationState;
+    private AnimationClip _facialAnimation;
+    private float _facialAnimationStartTime;
 
     private int _isTalkingCounter = 0;
     private bool _isListening = false;
@@ -1265,12 +1267,35 @@ public class CharController : ConversationTarget
         return GetPostureState(_postureIndex);
     }
 
+    /// <summary>
+    /// Looks the animation up among the face's generic and event clips; a name that none has
+    /// changes nothing.
+    /// </summary>
     public void SetFacialAnimationString(string animationName, int layerIndex)
     {
+        foreach (AnimationClip[] clips in new[] { _faceFx.GenericFaceAnimations, _faceFx.EventAnimations })
+        {
+            foreach (AnimationClip clip in clips)
+            {
+                if (clip != null && clip.name == animationName)
+                {
+                    SetFacialAnimation(clip, layerIndex);
+                    return;
+                }
+            }
+        }
     }
 
+    /// <summary>
+    /// The face plays the clip from now, holding its last pose, until a null clip clears it. FaceFx
+    /// is kept in manual activation meanwhile, so the sampled values reach the skin, and releasing
+    /// it zeroes them.
+    /// </summary>
     public void SetFacialAnimation(AnimationClip facialAnimation, int layerIndex)
     {
+        _facialAnimation = facialAnimation;
+        _facialAnimationStartTime = Time.time;
+        _faceFx.ManualActivation = facialAnimation != null;
     }
 
     /// <summary>
@@ -2105,6 +2130,11 @@ public class CharController : ConversationTarget
         if (!IsFullyActive)
         {
             return;
+        }
+
+        if (_facialAnimation != null)
+        {
+            _facialAnimation.SampleAnimation(gameObject, Mathf.Min(Time.time - _facialAnimationStartTime, _facialAnimation.length));
         }
 
         // Blends the active emotion toward EmotionAmount and damps the others to 0. Once every

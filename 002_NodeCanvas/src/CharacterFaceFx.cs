@@ -479,6 +479,7 @@ public class CharacterFaceFx : MonoBehaviour
 
         this.animation_name = animName;
         this._soundEvent = soundEvent;
+        _currentAnimation = null;
 
         if (animName != null)
         {

@@ -19,12 +19,16 @@ public class EsperSaturationSetter : MonoBehaviour
 	{
 		_esperScrubber.StartScrubbing.AddListener(OnStartScrubbing);
 		_esperScrubber.StopScrubbing.AddListener(OnStopScrubbing);
+		_esperScrubber.Loaded += OnLoaded;
+		_esperScrubber.Unloaded += OnUnloaded;
 	}
 
 	protected virtual void OnDisable()
 	{
 		_esperScrubber.StartScrubbing.RemoveListener(OnStartScrubbing);
 		_esperScrubber.StopScrubbing.RemoveListener(OnStopScrubbing);
+		_esperScrubber.Loaded -= OnLoaded;
+		_esperScrubber.Unloaded -= OnUnloaded;
 	}
 
 	protected virtual void OnStartScrubbing()

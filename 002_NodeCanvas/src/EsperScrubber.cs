@@ -30,6 +30,8 @@ public abstract class EsperScrubber : SelectionTool
 	public SpeedChangedUnityEvent SpeedChanged;
 
 	public event Action Loaded;
+
+	public event Action Unloaded;
 	#endregion
 
 	#region Private Vars
@@ -251,6 +253,11 @@ public abstract class EsperScrubber : SelectionTool
 	public virtual void Unload()
 	{
 		_esperBuildContainer = null;
+
+		if (Unloaded != null)
+		{
+			Unloaded();
+		}
 	}
 
 	#endregion

@@ -305,12 +305,12 @@ public class EsperScrubberDvr : EsperScrubber
 
 	/// <summary>
 	/// Unloading resets the dial to pause, which also raises StopScrubbing if the timeline was
-	/// moving.
+	/// moving, before the scrubber raises Unloaded.
 	/// </summary>
 	public override void Unload()
 	{
-		base.Unload();
 		ChangeScrubSpeed(_pauseMeterLevelNode);
+		base.Unload();
 	}
 
 	/// <summary>

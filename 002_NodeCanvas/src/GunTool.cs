@@ -170,7 +170,12 @@ public class GunTool : PlayerTool, IEventOverrideHandler<IPointerDownHandler>,
     /// While _reloadRoutine is set, presses are ignored, which blocks shooting for the reload time.
     /// </summary>
     public void Reload(bool reloadImmediate) {
-        _reloadRoutine = StartCoroutine(ReloadRoutine(reloadImmediate));
+        // An immediate reload has already finished when StartCoroutine returns, so only a reload
+        // that waits is kept.
+        Coroutine reloadRoutine = StartCoroutine(ReloadRoutine(reloadImmediate));
+        if (!reloadImmediate) {
+            _reloadRoutine = reloadRoutine;
+        }
     }
 
     private IEnumerator ReloadRoutine(bool reloadImmediate) {
