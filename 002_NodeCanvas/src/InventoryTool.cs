@@ -21,38 +21,43 @@ public class InventoryTool : PaginationTool, IEventOverrideHandler<IPointerClick
 
     public InventoryObject CurrentInventoryObject { get; set; }
 
-    private static DollyGvrEventExecutor Executor => App_Base<DollyApp>.Instance.InputModule.EventExecutor;
-
-    GameObject IEventOverrideHandler<IPointerClickHandler>.GetEventHandler<T>(GameObject root) =>
-        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerClickHandler>(root);
+    GameObject IEventOverrideHandler<IPointerClickHandler>.GetEventHandler<T>(GameObject root) {
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerClickHandler>(root);
+    }
 
     void IEventOverrideHandler<IPointerClickHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
         OnPointerClick((PointerEventData)eventData);
-        Executor.Execute<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerClick((DollyPointerEventData)d));
+        App_Base<DollyApp>.Instance.InputModule.EventExecutor.Execute<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerClick(data as DollyPointerEventData));
     }
 
     GameObject IEventOverrideHandler<IPointerClickHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) {
         OnPointerClick((PointerEventData)eventData);
-        return Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerClick((DollyPointerEventData)d));
+        return App_Base<DollyApp>.Instance.InputModule.EventExecutor.ExecuteHierarchy<IInventoryObjectSelectedPointerClickHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerClick(data as DollyPointerEventData));
     }
 
-    GameObject IEventOverrideHandler<IPointerEnterHandler>.GetEventHandler<T>(GameObject root) =>
-        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerEnterHandler>(root);
+    GameObject IEventOverrideHandler<IPointerEnterHandler>.GetEventHandler<T>(GameObject root) {
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerEnterHandler>(root);
+    }
 
-    void IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) =>
-        Executor.Execute<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerEnter((DollyPointerEventData)d));
+    void IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
+        App_Base<DollyApp>.Instance.InputModule.EventExecutor.Execute<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerEnter(data as DollyPointerEventData));
+    }
 
-    GameObject IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) =>
-        Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerEnter((DollyPointerEventData)d));
+    GameObject IEventOverrideHandler<IPointerEnterHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) {
+        return App_Base<DollyApp>.Instance.InputModule.EventExecutor.ExecuteHierarchy<IInventoryObjectSelectedPointerEnterHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerEnter(data as DollyPointerEventData));
+    }
 
-    GameObject IEventOverrideHandler<IPointerExitHandler>.GetEventHandler<T>(GameObject root) =>
-        UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerExitHandler>(root);
+    GameObject IEventOverrideHandler<IPointerExitHandler>.GetEventHandler<T>(GameObject root) {
+        return UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<IInventoryObjectSelectedPointerExitHandler>(root);
+    }
 
-    void IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) =>
-        Executor.Execute<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerExit((DollyPointerEventData)d));
+    void IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteEvent<T>(GameObject target, BaseEventData eventData) {
+        App_Base<DollyApp>.Instance.InputModule.EventExecutor.Execute<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerExit(data as DollyPointerEventData));
+    }
 
-    GameObject IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) =>
-        Executor.ExecuteHierarchy<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (h, d) => h.OnInventoryObjectSelectedPointerExit((DollyPointerEventData)d));
+    GameObject IEventOverrideHandler<IPointerExitHandler>.OverrideExecuteHierarchyEvent<T>(GameObject target, BaseEventData eventData) {
+        return App_Base<DollyApp>.Instance.InputModule.EventExecutor.ExecuteHierarchy<IInventoryObjectSelectedPointerExitHandler>(target, eventData, (handler, data) => handler.OnInventoryObjectSelectedPointerExit(data as DollyPointerEventData));
+    }
 
     /// <summary>
     /// Pages are rebuilt each time the tool opens, from only those objects whose key is set in save

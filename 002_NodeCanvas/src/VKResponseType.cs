@@ -4,6 +4,5 @@
 public enum VKResponseType
 {
     Human,
-    Replicant,
-    Neutral
+    Replicant
 }
