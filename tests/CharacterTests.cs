@@ -115,6 +115,9 @@ public class CharacterTests
             Host.RunSeconds(0.5f);
             Assert.Equal(0.8f, face.Squint, 3);
             Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            character.Blink(10, 1);
+            Host.RunSeconds(0.5f);
+            Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
             animator.Play("Idle");
             Host.Frame();
             Assert.Equal(0f, face.Squint);

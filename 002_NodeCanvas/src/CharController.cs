@@ -2134,6 +2134,7 @@ public class CharController : ConversationTarget
 
         if (_facialAnimation != null)
         {
+            _faceFx.ManualActivation = true;
             _facialAnimation.SampleAnimation(gameObject, Mathf.Min(Time.time - _facialAnimationStartTime, _facialAnimation.length));
         }
 
