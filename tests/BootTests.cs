@@ -54,6 +54,15 @@ public class BootTests
         Host.RunFrames(3);
         Assert.False(SceneManager.GetSceneByName("Inventory").isLoaded);
         Assert.Equal("OfficeHardwired", ActiveScene);
+        Host.RegisterScene("Map");
+        Host.RegisterScene("MapHardwired");
+        app.OpenOverlay("Map");
+        Host.RunFrames(3);
+        Assert.True(SceneManager.GetSceneByName("MapHardwired").isLoaded);
+        app.GoBack();
+        Host.RunFrames(3);
+        Assert.False(SceneManager.GetSceneByName("MapHardwired").isLoaded);
+        Assert.Equal("OfficeHardwired", ActiveScene);
 
         app.GoBack();
         Host.RunUntil(() => ActiveScene == "Street");

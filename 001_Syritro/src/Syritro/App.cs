@@ -191,7 +191,9 @@ namespace Syritro {
 			// Don't open an overlay if one already exists
 			Log.Assert(_currentOverlay == null, "Attempt to open second overlay when one exists. Unsupported.");
 
-			_currentOverlay = overlayName;
+			// The scene recorded is the one StartSceneRoutine loads, the hardwired variant if it is in the build.
+			var hwSceneName = string.Format(_hardwireFormat, overlayName);
+			_currentOverlay = Application.CanStreamedLevelBeLoaded(hwSceneName) ? hwSceneName : overlayName;
 			return StartCoroutine(StartSceneRoutine(overlayName, false, true));
 		}
 
