@@ -66,6 +66,10 @@ public class BootTests
 
         app.GoBack();
         Host.RunUntil(() => ActiveScene == "Street");
+        app.StartScene("Office");
+        Host.RunUntil(() => ActiveScene == "OfficeHardwired");
+        app.GoBack();
+        Host.RunUntil(() => ActiveScene == "Street");
         app.GoBack();
         Host.RunUntil(() => ActiveScene == Boot.MainMenuScene);
         Assert.False(Host.QuitRequested);

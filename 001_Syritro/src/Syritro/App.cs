@@ -207,8 +207,9 @@ namespace Syritro {
 			Log.Assert(Application.CanStreamedLevelBeLoaded(sceneToLoad), "Unable to load scene '{0}'", sceneToLoad);
 
 			// The intent being left is pushed, not the new one; on the very first transition
-			// Intent is null and nothing is pushed.
-			if (addToBackStack && Intent != null) { _backStack.Push(Intent); }
+			// Intent is null and nothing is pushed, nor is an intent already on top (where GoBack
+			// or a start outside build index 0 left it).
+			if (addToBackStack && Intent != null && (_backStack.Count == 0 || _backStack.Peek() != Intent)) { _backStack.Push(Intent); }
 
 			_listeningForInvalidSceneChange = false;
 			var appPrefs = Preferences.GetPreference<AppPreferences>();
