@@ -178,12 +178,11 @@ namespace Syritro {
 		}
 
 		public Coroutine StartScene(Intent sceneName, bool addToBackStack = true, bool isAdditive = false) {
-			// Calls made on a non-singleton App are forwarded, but only the scene name is passed,
-			// so the back-stack and additive arguments fall back to their defaults.
-			if (this != Instance) { return Instance.StartScene(sceneName); }
+			// Calls made on a non-singleton App are forwarded with all their arguments.
+			if (this != Instance) { return Instance.StartScene(sceneName, addToBackStack, isAdditive); }
 
 			// A non-additive load replaces any open overlay, so its record is cleared here.
-			_currentOverlay = null;
+			if (!isAdditive) { _currentOverlay = null; }
 			return StartCoroutine(StartSceneRoutine(sceneName, addToBackStack, isAdditive));
 		}
 
