@@ -61,8 +61,8 @@ public class HardwireNode : MonoBehaviour {
 				}
 				_asset.GetComponentInChildren<MeshRenderer>().sharedMaterial.mainTexture.filterMode = FilterMode.Bilinear;
 				
-				// Combines the loaded prefab rather than the instantiated clone _asset.
-				StaticBatchingUtility.Combine(_request.Asset.gameObject);
+				// Combines the instantiated clone in the scene, not the loaded prefab.
+				StaticBatchingUtility.Combine(_asset.gameObject);
 			}
 			if (_asset) {
 				RenderSettings.skybox = _asset.SkyboxMaterial;
