@@ -268,10 +268,13 @@ public class CharacterTests
         character.gameObject.SetActive(true);
         var owner = new GameObject("Graph").AddComponent<BehaviourTreeOwner>();
         var follow = new NodeCanvas.Tasks.Actions.FollowBezier { spline = new BBParameter<BezierSpline>(spline) };
+        int ended = 0;
+        character.OnActionEnded += () => ended++;
         GraphHost.Run(owner, follow, character.gameObject);
         Host.RunSeconds(4f);
         Assert.Equal(TaskStatus.Running, GraphHost.Status(follow));
         Assert.True(Host.RunUntil(() => GraphHost.Status(follow) == TaskStatus.Success, 3f));
+        Assert.Equal(1, ended);
         Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
         Assert.InRange(WwiseHost.Posted.Count(e => e.Name == "play_sx_npc_footstep_female"), 4, 7);
 
@@ -283,6 +286,7 @@ public class CharacterTests
         GraphHost.Run(owner, back, character.gameObject);
         Assert.True(Host.RunUntil(() => GraphHost.Status(back) == TaskStatus.Success, 5f));
         Assert.True(Vector3.Distance(spline.GetPoint(1f), character.transform.position) < 0.01f);
+        Assert.Equal(2, ended);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -325,6 +329,53 @@ public class CharacterTests
     }
 
     [Fact]
+    public void ARandomGestureIsPickedOnlyFromTheCharactersCurrentGraph()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var gestures = AnimationHost.Controller("Gestures");
+        AnimationHost.AddState(gestures, 0, "Stand_00", loop: true);
+        AnimationHost.AddState(gestures, 0, "Stand_00_IdleGesture_00");
+        var plain = AnimationHost.Controller("Plain");
+        AnimationHost.AddState(plain, 0, "Stand_00", loop: true);
+        var character = Character(gestures);
+        character.gameObject.SetActive(true);
+        Host.Frame();
+
+        character.SetAnimatorController(plain);
+        character.EvaluateAnimatorSupport();
+        Assert.False(character.SetRandomValidGesture(CharacterBehaviour.BehaviorState.Idle));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AnObjectLetGoFromTheHandStaysWhenTheHandTakesAnother()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var cup = Host.Prefab("Cup");
+        var serve = new AnimationClip { name = "Serve" };
+        serve.AddEvent(new AnimationEvent { time = 0.1f, functionName = "AE_SpawnInRightHand", objectReferenceParameter = cup });
+        serve.AddEvent(new AnimationEvent { time = 0.3f, functionName = "AE_DetachRightHand" });
+        serve.AddEvent(new AnimationEvent { time = 0.5f, functionName = "AE_SpawnInRightHand", objectReferenceParameter = cup });
+        var controller = AnimationHost.Controller("Serve");
+        AnimationHost.AddState(controller, 0, "Serve", 1f, false, serve);
+        var character = Character(controller);
+        var hand = new GameObject("RightHand").transform;
+        hand.SetParent(character.transform, false);
+        character.PropBoneRight = hand;
+        character.gameObject.AddComponent<CharAnimEvReciever>();
+        character.gameObject.SetActive(true);
+        Host.RunSeconds(0.2f);
+        var first = hand.GetChild(0).gameObject;
+        Host.RunSeconds(0.2f);
+        Assert.Null(first.transform.parent);
+        Host.RunSeconds(0.2f);
+        Assert.True(first);
+        Assert.Equal(1, hand.childCount);
+        Assert.NotSame(first, hand.GetChild(0).gameObject);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void TheBenchesSpawnCharactersAndTheirButtonsAndListsReachThem()
     {
         Boot.ToMainMenu(TestFolder.New());
@@ -349,7 +400,16 @@ public class CharacterTests
 
         GuiHost.Press("Blink");
         Host.RunFrames(3);
-        Assert.True(character.GetComponent<CharacterFaceFx>().Blink > 0f);
+        var face = character.GetComponent<CharacterFaceFx>();
+        Assert.True(face.Blink > 0f);
+        character.gameObject.SetActive(false);
+        character.gameObject.SetActive(true);
+        GuiHost.Press("Blink");
+        Host.RunFrames(3);
+        Assert.True(face.Blink > 0f);
+        Host.RunSeconds(0.5f);
+        Assert.Equal(0f, face.Blink);
+        Assert.False(face.ManualActivation);
         GuiHost.Press("Posture:0");
         Host.Frame();
         GuiHost.Press("Posture:1");

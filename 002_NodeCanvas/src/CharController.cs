@@ -786,6 +786,7 @@ public class CharController : ConversationTarget
 
             // Setup gestures and postures
             _validPostures.Clear();
+            _validGestures.Clear();
             
             int postureMax = GetLastAvailablePostureIndex();
             for (int j = 0; j <= postureMax; j++)
@@ -912,7 +913,8 @@ public class CharController : ConversationTarget
 
     /// <summary>
     /// Runs on every enable, because the controller or graph may have changed while disabled. Any
-    /// running action coroutine is stopped and the busy flag cleared so behaviours are not blocked.
+    /// running action coroutine is stopped and the busy flag cleared so behaviours are not blocked;
+    /// a blink cut off by the disable is dropped and gives back blink control, so Blink works again.
     /// </summary>
     void OnEnable()
     {
@@ -926,6 +928,11 @@ public class CharController : ConversationTarget
         if (_blinkingCR!=null)
         {
             StopCoroutine(_blinkingCR);
+            _blinkingCR = null;
+            if (_faceFx)
+            {
+                _faceFx.ManualActivation = false;
+            }
         }
    
     }
@@ -1397,6 +1404,8 @@ public class CharController : ConversationTarget
     public void ResetAction()
     {
         SetAction(new CharacterAction());
+        // SetAction ignores a busy character, but an ended action must not stay current.
+        currentAction = new CharacterAction();
         _movementSpeed = 0;
         _movementRotation = transform.localRotation;
     }
@@ -1642,7 +1651,8 @@ public class CharController : ConversationTarget
 
 
     /// <summary>
-    /// Unparents the held object, leaving it in the world where it is.
+    /// Unparents the held object, leaving it in the world where it is; the hand no longer holds it,
+    /// so a later spawn in that hand leaves it there.
     /// </summary>
     public void DetachHandObject(bool RightHand)
     {
@@ -1654,10 +1664,12 @@ public class CharController : ConversationTarget
         if (RightHand)
         {
             _handInstanceRight.transform.parent = null;
+            _handInstanceRight = null;
         }
         else
         {
             _handInstanceLeft.transform.parent = null;
+            _handInstanceLeft = null;
         }
     }
 
@@ -2304,6 +2316,8 @@ public class CharController : ConversationTarget
 
         _turnAmount = 0;
         _movementSpeed = 0;
+        // The move has ended, so nothing is left for SetAction to stop or report.
+        _actionCoroutine = null;
 
         if (actionCompleteCallback != null)
         {
@@ -3054,6 +3068,8 @@ public class CharController : ConversationTarget
                 yield return new WaitUntil(() => { return _animator.GetCurrentAnimatorStateInfo(0).IsName(stateName); });
                 yield return new WaitUntil(() => { return !_animator.GetCurrentAnimatorStateInfo(0).IsName(stateName); });
             }
+
+            _actionCoroutine = null;
 
             if (gestureCompleteCallback != null)
             {
