@@ -33,6 +33,11 @@ namespace NodeCanvas.Tasks.Actions
             }
         }
 
+        protected override void OnStop()
+        {
+            if (agent) agent.OnActionEnded -= OnActionFinished;
+        }
+
         private void OnActionFinished()
         {
             if(agent) agent.OnActionEnded -= OnActionFinished;

@@ -33,6 +33,12 @@ namespace NodeCanvas.Tasks.Actions
                 // move ended.
                 _controller.OnActionEnded += OnActionFinished;
             }
+            else EndAction(false);
+        }
+
+        protected override void OnStop()
+        {
+            if (_controller) _controller.OnActionEnded -= OnActionFinished;
         }
 
         private void OnActionFinished()
