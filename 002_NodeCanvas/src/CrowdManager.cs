@@ -69,7 +69,8 @@ public class CrowdManager : MonoBehaviour
 	{
 		if( _crowdActive )
 		{
-			for( int i = 0; i < _activePool.Count; ++i )
+			// Runs backwards, as a character that finishes here leaves the list.
+			for( int i = _activePool.Count - 1; i >= 0; --i )
 			{
 				// Characters advance only while the crowd is active, so a deactivated crowd
 				// freezes them in place.
@@ -123,8 +124,7 @@ public class CrowdManager : MonoBehaviour
 		character.gameObject.SetActive( false );
 		_recyclePool[prefab].Add( character );
 		
-		// The character is removed from the active list before the next Update pass; if
-		// DestroyMeFn fires from inside the Update loop, the list shifts under the running index.
+		// The character is removed from the active list at once, also from inside the Update loop.
 		_activePool.Remove( character );
 	}
 }
