@@ -193,7 +193,8 @@ public class CharacterTests
                 new GameObject("Ui").transform.SetParent(p.transform, false);
             }))
             .Set("_gunPlayBehaviour", ScriptableObject.CreateInstance<BehaviourTree>())
-            .Set("_gunPlayBlackboard", Host.Prefab<Blackboard>("GunPlay", b => b.AddVariable("Health", 3)));
+            .Set("_gunPlayBlackboard", Host.Prefab<Blackboard>("GunPlay", b => b.AddVariable("Health", 3)))
+            .Set("_gunPrefab", Host.Prefab<EnemyGun>("EnemyGun").gameObject);
         var engine = new GameObject("VK");
         engine.SetActive(false);
         var vk = engine.AddComponent<VKEngine>();
@@ -240,6 +241,23 @@ public class CharacterTests
         Assert.Null(go.GetComponent<Blackboard>());
         Assert.Null(go.transform.Find("Root/Neck/GP_HeadCollider"));
         Assert.Null(go.transform.Find("Root/GP_BodyCollider"));
+
+        var hand = new GameObject("Hand").transform;
+        hand.SetParent(go.transform.Find("Root"), false);
+        character.PropBoneRight = hand;
+        module.AddGunPlayModule2(go, null, true, true);
+        Assert.Equal(1, hand.childCount);
+        module.RemoveGunPlayModule(go);
+        Host.Frame();
+        Assert.Equal(0, hand.childCount);
+
+        var bare = Character().gameObject;
+        bare.SetActive(true);
+        module.AddGunPlayModule(bare);
+        module.RemoveGunPlayModule(bare);
+        Host.Frame();
+        Assert.Null(bare.GetComponent<BehaviourTreeOwner>());
+        Assert.Null(bare.GetComponent<Blackboard>());
         Assert.Empty(Host.Exceptions);
     }
 

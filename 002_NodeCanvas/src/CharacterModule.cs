@@ -301,7 +301,10 @@ public class CharacterModule : MonoBehaviour
         var gunPlayerReciever = controller ? ((Component)controller).gameObject.GetComponent<GunPlayAnimEvReciever>() : null;
         if (gunPlayerReciever)
         {
-            Destroy(gunPlayerReciever.Gun);
+            if (gunPlayerReciever.Gun)
+            {
+                Destroy(gunPlayerReciever.Gun.gameObject);
+            }
             Destroy(gunPlayerReciever);
         }
 
@@ -335,7 +338,7 @@ public class CharacterModule : MonoBehaviour
         SetConversationColliderActive(character, true);
 
         var collider = GetConversationCollider(character);
-        var gunCol = collider.GetComponent<GunplayCollissionHandler>();
+        var gunCol = collider ? collider.GetComponent<GunplayCollissionHandler>() : null;
         if (gunCol)
         {
             Destroy(gunCol);
