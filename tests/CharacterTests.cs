@@ -97,6 +97,11 @@ public class CharacterTests
         face.EventAnimations = new[] { squint };
         var skin = character.GetComponent<FaceFxSkin>();
         skin.BoneAnims[(int)FaceFxSkin.BoneAnimType.Squint].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 1, maxRot = Quaternion.Euler(0, 0, 20) } };
+        skin.FaceFxSkelData.BoneRemaps = new[] { 0, 1, 2 };
+        skin.FaceFxSkelData.ParentList = new[] { -1, 2, 0 };
+        skin.FaceFxSkelData.BindPoses = new[] { Matrix4x4.identity, Matrix4x4.identity, Matrix4x4.identity };
+        skin.BoneRefValues = skin.BoneRefValues.Concat(new[] { new FaceFxSkin.BoneRefValue { Rotation = Quaternion.identity } }).ToArray();
+        skin.BoneAnims[(int)FaceFxSkin.BoneAnimType.Blink].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 2, maxRot = Quaternion.Euler(30, 0, 0) } };
         var animator = character.GetComponent<Animator>();
         var byClip = ScriptableObject.CreateInstance<SetFacialAnimation>();
         byClip.NameBased = false;
@@ -114,10 +119,12 @@ public class CharacterTests
             animator.Play(state);
             Host.RunSeconds(0.5f);
             Assert.Equal(0.8f, face.Squint, 3);
-            Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            var squinting = material.GetMatrixArray("_SkinAnim")[1];
+            Assert.NotEqual(Matrix4x4.identity, squinting);
             character.Blink(10, 1);
             Host.RunSeconds(0.5f);
             Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            Assert.Equal(squinting, material.GetMatrixArray("_SkinAnim")[1]);
             animator.Play("Idle");
             Host.Frame();
             Assert.Equal(0f, face.Squint);

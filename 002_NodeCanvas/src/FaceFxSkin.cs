@@ -240,8 +240,9 @@ public class FaceFxSkin : MonoBehaviour {
         for (int i = 0; i < BoneAnims.Length; i++) {
             BoneAnim boneAnim = BoneAnims[i];
             float amount = _boneAnimAmounts[i];
-            // Near-zero amounts are skipped, so their bones stay out of the dirty set and later
-            // get identity skin matrices on the CPU path.
+            // Near-zero amounts stay out of the dirty set, so their bones get identity skin
+            // matrices on the CPU path; their local matrices go back to the reference pose, which
+            // dirty children and the GPU path read (a bone another channel moves is set below).
             if (Mathf.Abs(amount) > 0.0001f) {
                 for (int j = 0; j < boneAnim.BoneTransforms.Length; j++) {
                     BoneAnimTransform tm = boneAnim.BoneTransforms[j];
@@ -251,6 +252,11 @@ public class FaceFxSkin : MonoBehaviour {
                     // Rotations compose in channel order, so the result depends on BoneAnims order
                     // when several channels move one bone.
                     _localRotation[boneId] *= Quaternion.Lerp(Quaternion.identity, tm.maxRot, amount);
+                }
+            } else {
+                for (int j = 0; j < boneAnim.BoneTransforms.Length; j++) {
+                    int boneId = boneAnim.BoneTransforms[j].boneId;
+                    _localTms[boneId].SetTRS(_localBpPosition[boneId], _localBpRotation[boneId], Vector3.one);
                 }
             }
         }
