@@ -269,6 +269,42 @@ public class CharacterTests
     }
 
     [Fact]
+    public void AMoverWalksItsCharacterByItsMovementClipAndStopsAtItsEnd()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var move = new AnimationClip { name = "Move" };
+        move.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(2f, 2f, 1f, 1f)));
+        var controller = AnimationHost.Controller("Mover");
+        AnimationHost.AddState(controller, 0, "Move", clip: move);
+        var walk = new AnimationClip { name = "Walk" };
+        walk.SetCurve("Skel/Leg", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+        var stand = new AnimationClip { name = "Stand" };
+        stand.SetCurve("Skel/Leg", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+        var walker = new GameObject("Walker");
+        var skel = new GameObject("Skel").transform;
+        skel.SetParent(walker.transform, false);
+        var leg = new GameObject("Leg").transform;
+        leg.SetParent(skel, false);
+        var go = new GameObject("Mover");
+        go.SetActive(false);
+        go.AddComponent<Animator>().runtimeAnimatorController = controller;
+        var mover = go.AddComponent<CharacterMover>();
+        mover.Character = walker;
+        mover.CharacterSkel = skel;
+        mover.WalkAnim = walk;
+        mover.StandAnim = stand;
+        go.SetActive(true);
+
+        Host.RunSeconds(1f);
+        Assert.Equal(1f, skel.position.z, 1);
+        Assert.Equal(0.5f, leg.localPosition.y, 2);
+        Host.RunSeconds(1.5f);
+        Assert.True(mover.Paused);
+        Assert.Equal(2f, skel.position.z, 3);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void ASplineKeepsItsLengthAndModesAndCharactersWalkItToTheEnd()
     {
         Boot.ToMainMenu(TestFolder.New());

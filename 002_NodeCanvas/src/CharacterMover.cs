@@ -25,8 +25,9 @@ public class CharacterMover : MonoBehaviour
 	{
 		_movementAnimator = GetComponent<Animator>();
 
-		// Reads the clip playing on layer 0 before the animator is disabled; Awake assumes one is
-		// playing.
+		// Reads the clip playing on layer 0 before the animator is disabled; the animator has not
+		// evaluated yet in Awake, so it is evaluated once first to enter its default state.
+		_movementAnimator.Update(0);
 		var clips = _movementAnimator.GetCurrentAnimatorClipInfo(0);
 		if (clips.Length > 0)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed) and the host's states, bool transitions, bones and in-transition flags; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, the clips' animation events, OnStateUpdate, and the IK pass.
+// Stand-in for UnityEngine's Animator: keeps parameters, the state last played per layer (its normalizedTime runs with time and speed; its clip info only once the animator has evaluated, in the animation step or Update) and the host's states, bool transitions, bones and in-transition flags; no controller asset runs. Each frame it steps like the engine: the root motion of the base layer's clip, the clips' animation events, OnStateUpdate, and the IK pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,6 +103,7 @@ namespace UnityEngine
         [NonSerialized] private bool _running;
         [NonSerialized] private readonly Dictionary<Transform, Quaternion> _posed = new Dictionary<Transform, Quaternion>();
         [NonSerialized] private Vector3 _deltaPosition;
+        [NonSerialized] private bool _evaluated;
 
         public static int StringToHash(string name)
         {
@@ -179,7 +180,7 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            var clip = layerIndex >= 0 && layerIndex < Layers.Length ? Layers[layerIndex].State?.Clip : null;
+            var clip = _evaluated && layerIndex >= 0 && layerIndex < Layers.Length ? Layers[layerIndex].State?.Clip : null;
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip, 1f) };
         }
 
@@ -253,8 +254,12 @@ namespace UnityEngine
                 if (a.Awoken && !a.Destroyed && a.isActiveAndEnabled && a._controller != null) a.Step();
         }
 
+        /// <summary>Evaluates the animator now, as the engine does, so its clip info is there; its time still runs with the host's.</summary>
+        public void Update(float deltaTime) { _evaluated = true; }
+
         private void Step()
         {
+            _evaluated = true;
             // The animation writes the bones' pose again, undoing last frame's IK.
             foreach (var p in _posed) if (p.Key) p.Key.localRotation = p.Value;
             _posed.Clear();
