@@ -749,7 +749,7 @@ public class CharacterTest : MonoBehaviour {
                     var BTOwner = _charController.gameObject.GetComponent<BehaviourTreeOwner>();
                     // A character without its own tree gets DefaultBehaviour before the start
                     // event is sent.
-                    if (!BTOwner.behaviour)
+                    if (BTOwner && !BTOwner.behaviour)
                     {
                         BTOwner.behaviour = DefaultBehaviour;
                     }
@@ -945,6 +945,7 @@ public class CharacterTest : MonoBehaviour {
             {
                 Destroy(_speaker.gameObject);
                 _speaker = null;
+                _speakerSpeaking = false;
             }
         }
         if (GUI.Button(new Rect(210, 510, 100, 100), "Speaker speak"))

@@ -187,6 +187,12 @@ public class FaceFxSkin : MonoBehaviour {
         Reset();
     }
 
+    void OnDestroy() {
+        if (_dataBuffer != null) {
+            _dataBuffer.Release();
+        }
+    }
+
     /// <summary>
     /// Zeroes every channel and forces a rebuild on the next visible LateUpdate; does nothing
     /// before Awake.

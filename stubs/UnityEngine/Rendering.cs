@@ -287,6 +287,7 @@ namespace UnityEngine
         public ComputeBuffer(int count, int stride) { _data = new object[count]; }
         public void SetData(Array data) { Array.Copy(data, _data, Math.Min(data.Length, _data.Length)); }
         public void GetData(Array data) { for (int i = 0; i < Math.Min(data.Length, _data.Length); i++) if (_data.GetValue(i) != null) data.SetValue(_data.GetValue(i), i); }
+        public void Release() { }
     }
 
     public class ComputeShader : Object
