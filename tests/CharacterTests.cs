@@ -53,6 +53,14 @@ public class CharacterTests
         Assert.Equal(false, aborted);
         Assert.Equal(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Stand_00"));
+
+        speaker.PlayConversationLine("hello");
+        Host.RunSeconds(1f);
+        speaker.StopConversationLine();
+        Host.RunSeconds(0.2f);
+        speaker.Blink(10, 1);
+        Host.RunFrames(3);
+        Assert.Equal(0f, speaker.GetComponent<CharacterFaceFx>().open);
         Assert.Empty(Host.Exceptions);
     }
 

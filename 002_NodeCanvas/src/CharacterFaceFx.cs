@@ -459,6 +459,7 @@ public class CharacterFaceFx : MonoBehaviour
 
         SetBoneAnimsActive(false);
         this.play_state = play_state_enum.READY;
+        _currentAnimation = null;
 
         if (_finishedAction != null)
         {
