@@ -53,6 +53,14 @@ public class CharacterTests
         Assert.Equal(false, aborted);
         Assert.Equal(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Stand_00"));
+
+        speaker.PlayConversationLine("hello");
+        Host.RunSeconds(1f);
+        speaker.StopConversationLine();
+        Host.RunSeconds(0.2f);
+        speaker.Blink(10, 1);
+        Host.RunFrames(3);
+        Assert.Equal(0f, speaker.GetComponent<CharacterFaceFx>().open);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -97,6 +105,11 @@ public class CharacterTests
         face.EventAnimations = new[] { squint };
         var skin = character.GetComponent<FaceFxSkin>();
         skin.BoneAnims[(int)FaceFxSkin.BoneAnimType.Squint].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 1, maxRot = Quaternion.Euler(0, 0, 20) } };
+        skin.FaceFxSkelData.BoneRemaps = new[] { 0, 1, 2 };
+        skin.FaceFxSkelData.ParentList = new[] { -1, 2, 0 };
+        skin.FaceFxSkelData.BindPoses = new[] { Matrix4x4.identity, Matrix4x4.identity, Matrix4x4.identity };
+        skin.BoneRefValues = skin.BoneRefValues.Concat(new[] { new FaceFxSkin.BoneRefValue { Rotation = Quaternion.identity } }).ToArray();
+        skin.BoneAnims[(int)FaceFxSkin.BoneAnimType.Blink].BoneTransforms = new[] { new FaceFxSkin.BoneAnimTransform { boneId = 2, maxRot = Quaternion.Euler(30, 0, 0) } };
         var animator = character.GetComponent<Animator>();
         var byClip = ScriptableObject.CreateInstance<SetFacialAnimation>();
         byClip.NameBased = false;
@@ -114,10 +127,12 @@ public class CharacterTests
             animator.Play(state);
             Host.RunSeconds(0.5f);
             Assert.Equal(0.8f, face.Squint, 3);
-            Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            var squinting = material.GetMatrixArray("_SkinAnim")[1];
+            Assert.NotEqual(Matrix4x4.identity, squinting);
             character.Blink(10, 1);
             Host.RunSeconds(0.5f);
             Assert.NotEqual(Matrix4x4.identity, material.GetMatrixArray("_SkinAnim")[1]);
+            Assert.Equal(squinting, material.GetMatrixArray("_SkinAnim")[1]);
             animator.Play("Idle");
             Host.Frame();
             Assert.Equal(0f, face.Squint);
@@ -193,7 +208,8 @@ public class CharacterTests
                 new GameObject("Ui").transform.SetParent(p.transform, false);
             }))
             .Set("_gunPlayBehaviour", ScriptableObject.CreateInstance<BehaviourTree>())
-            .Set("_gunPlayBlackboard", Host.Prefab<Blackboard>("GunPlay", b => b.AddVariable("Health", 3)));
+            .Set("_gunPlayBlackboard", Host.Prefab<Blackboard>("GunPlay", b => b.AddVariable("Health", 3)))
+            .Set("_gunPrefab", Host.Prefab<EnemyGun>("EnemyGun").gameObject);
         var engine = new GameObject("VK");
         engine.SetActive(false);
         var vk = engine.AddComponent<VKEngine>();
@@ -240,6 +256,59 @@ public class CharacterTests
         Assert.Null(go.GetComponent<Blackboard>());
         Assert.Null(go.transform.Find("Root/Neck/GP_HeadCollider"));
         Assert.Null(go.transform.Find("Root/GP_BodyCollider"));
+
+        var hand = new GameObject("Hand").transform;
+        hand.SetParent(go.transform.Find("Root"), false);
+        character.PropBoneRight = hand;
+        module.AddGunPlayModule2(go, null, true, true);
+        Assert.Equal(1, hand.childCount);
+        module.RemoveGunPlayModule(go);
+        Host.Frame();
+        Assert.Equal(0, hand.childCount);
+
+        var bare = Character().gameObject;
+        bare.SetActive(true);
+        module.AddGunPlayModule(bare);
+        module.RemoveGunPlayModule(bare);
+        Host.Frame();
+        Assert.Null(bare.GetComponent<BehaviourTreeOwner>());
+        Assert.Null(bare.GetComponent<Blackboard>());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AMoverWalksItsCharacterByItsMovementClipAndStopsAtItsEnd()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var move = new AnimationClip { name = "Move" };
+        move.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(2f, 2f, 1f, 1f)));
+        var controller = AnimationHost.Controller("Mover");
+        AnimationHost.AddState(controller, 0, "Move", clip: move);
+        var walk = new AnimationClip { name = "Walk" };
+        walk.SetCurve("Skel/Leg", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+        var stand = new AnimationClip { name = "Stand" };
+        stand.SetCurve("Skel/Leg", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+        var walker = new GameObject("Walker");
+        var skel = new GameObject("Skel").transform;
+        skel.SetParent(walker.transform, false);
+        var leg = new GameObject("Leg").transform;
+        leg.SetParent(skel, false);
+        var go = new GameObject("Mover");
+        go.SetActive(false);
+        go.AddComponent<Animator>().runtimeAnimatorController = controller;
+        var mover = go.AddComponent<CharacterMover>();
+        mover.Character = walker;
+        mover.CharacterSkel = skel;
+        mover.WalkAnim = walk;
+        mover.StandAnim = stand;
+        go.SetActive(true);
+
+        Host.RunSeconds(1f);
+        Assert.Equal(1f, skel.position.z, 1);
+        Assert.Equal(0.5f, leg.localPosition.y, 2);
+        Host.RunSeconds(1.5f);
+        Assert.True(mover.Paused);
+        Assert.Equal(2f, skel.position.z, 3);
         Assert.Empty(Host.Exceptions);
     }
 
