@@ -106,7 +106,14 @@ public class NodeTests
     [Fact]
     public void ADisabledNodeCannotBeReached()
     {
-        var app = NodeScene();
+        var app = NodeScene(root =>
+        {
+            // D starts inactive, so it never registers, and is A's first neighbour.
+            var d = Prefabs.Child<BoxCollider>("D", root.transform);
+            d.gameObject.AddComponent<TeleportNode>();
+            d.gameObject.SetActive(false);
+            root.transform.Find("A").GetComponent<TeleportNode>().Set("_colliderToggles", new List<Collider> { d, root.transform.Find("B").GetComponent<Collider>() });
+        });
         var manager = app.NodeManager;
         var b = Node("B");
         manager.DisableNode("B");
@@ -136,6 +143,10 @@ public class NodeTests
         Host.RunSeconds(1f);
         Assert.Equal("A", manager.CurrentNode.name);
         Assert.Equal(1f, Vector3.Dot(Camera.main.transform.forward, Vector3.right), 3);
+
+        Object.Destroy(Node("C").gameObject);
+        Host.Frame();
+        Assert.False(manager.Teleport("C") || manager.IsNodeAvailable("C") || manager.GetNodeByName("C", out _));
         Assert.Empty(Host.Exceptions);
     }
 

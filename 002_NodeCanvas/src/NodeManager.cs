@@ -28,8 +28,8 @@ public class NodeManager : MonoBehaviour
     /// </summary>
     private readonly Dictionary<string, TeleportNodeEvents> _nodeEvents = new Dictionary<string, TeleportNodeEvents>();
     /// <summary>
-    /// Keyed by the node's GameObject name. UnregisterNode sets the value to null rather than
-    /// removing the key, so ContainsKey and TryGetValue still succeed for unregistered names.
+    /// Keyed by the node's GameObject name. UnregisterNode removes the key, so lookups fail for
+    /// unregistered names.
     /// </summary>
     private readonly Dictionary<string, TeleportNode> _nodes = new Dictionary<string, TeleportNode>();
     /// <summary>
@@ -142,9 +142,8 @@ public class NodeManager : MonoBehaviour
     [UsedImplicitly]
     public void EnableNode( string nodeName )
     {
-        // The indexer throws KeyNotFoundException for a name that never registered; unlike
-        // DisableNode, nothing is deferred.
-        TeleportNode node = _nodes[nodeName];
+        // A name that never registered is skipped; unlike DisableNode, nothing is deferred.
+        _nodes.TryGetValue( nodeName, out TeleportNode node );
         if( node )
             node.gameObject.SetActive( true );
     }
@@ -155,7 +154,7 @@ public class NodeManager : MonoBehaviour
     /// </summary>
     public void ToggleAllNeighbouringNodes( string parentNode, bool setValue )
     {
-        TeleportNode node = _nodes[parentNode];
+        _nodes.TryGetValue( parentNode, out TeleportNode node );
         
         if(!node)
             return;
@@ -218,9 +217,7 @@ public class NodeManager : MonoBehaviour
     /// <param name="node">Node to remove.</param>
     public void UnregisterNode( TeleportNode node)
     {
-        // Leaves the key mapped to null. Name lookups then return true with a null node, and
-        // EnableNode and DisableNode skip it through their null checks.
-        _nodes[node.name] = null;
+        _nodes.Remove( node.name );
     }
 
     /// <summary>
