@@ -162,8 +162,16 @@ public class GrabTests
         var stack = app.ToolStack;
         var objects = new[] { "key", "badge", "photo" }.Select(key =>
         {
-            var item = new GameObject(key).AddComponent<InventoryObject>();
+            // Each object is placed turned in the scene and held by a grip beside its pivot.
+            var go = new GameObject(key);
+            go.SetActive(false);
+            go.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            var item = go.AddComponent<InventoryObject>();
             item.Key = key;
+            item.OffsetTransform = new GameObject("Grip").transform;
+            item.OffsetTransform.SetParent(go.transform, false);
+            item.OffsetTransform.localPosition = new Vector3(0.1f, 0f, 0f);
+            go.SetActive(true);
             return item;
         }).ToArray();
         var door = InFrontOfLaser("Door").AddComponent<InventoryObjectSelectedPointerClickTrigger>();
@@ -187,7 +195,7 @@ public class GrabTests
         var first = inventory.Paginator.CurrentPage;
         Assert.True(first.activeSelf);
         var controller = app.Player.GvrController.transform;
-        Assert.Equal(controller.position + controller.forward * 0.125f, first.transform.position);
+        Assert.True(Vector3.Distance(controller.position + controller.forward * 0.125f, first.GetComponent<InventoryObject>().OffsetTransform.position) < 1e-4f);
 
         Click(new Vector2(0.9f, 0.5f));
         Assert.NotSame(first, inventory.Paginator.CurrentPage);

@@ -31,7 +31,7 @@ public class InventoryObject : MonoBehaviour {
         _rotationOffset = OffsetTransform == null
             ? Quaternion.identity
             : Quaternion.Inverse(OffsetTransform.transform.rotation) * _transform.rotation;
-        _positionOffset = OffsetTransform == null ? Vector3.zero : OffsetTransform.position - _transform.position;
+        _positionOffset = OffsetTransform == null ? Vector3.zero : Quaternion.Inverse(_transform.rotation) * (OffsetTransform.position - _transform.position);
     }
 
     private IEnumerator Start() {
