@@ -122,6 +122,11 @@ public class GrabTests
         Assert.True(icon.enabled);
         var text = Assert.Single(lighter.GetComponentsInChildren<TMPro.TextMeshPro>(true));
         Assert.StartsWith("Next", text.text);
+        lighter.gameObject.SetActive(false);
+        lighter.gameObject.SetActive(true);
+        Host.RunSeconds(1f);
+        text = Assert.Single(lighter.GetComponentsInChildren<TMPro.TextMeshPro>(true));
+        Assert.StartsWith("Next", text.text);
         head.rotation = Quaternion.identity;
         Host.RunSeconds(1f);
         Assert.False(icon.enabled);

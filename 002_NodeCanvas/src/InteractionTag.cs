@@ -207,7 +207,23 @@ public class InteractionTag : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 			if (_uiInsatnce != null)
 			{
 				Destroy(_uiInsatnce.gameObject);
+				_uiInsatnce = null;
 			}
+
+			// The animation of the destroyed UI is stopped and forgotten, so the next enable
+			// animates its new UI.
+			if (_showCoroutine != null)
+			{
+				StopCoroutine(_showCoroutine);
+			}
+
+			if (_hideCoroutine != null)
+			{
+				StopCoroutine(_hideCoroutine);
+			}
+
+			_showCoroutine = null;
+			_hideCoroutine = null;
 		}
 	}
 
