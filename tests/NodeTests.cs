@@ -151,6 +151,31 @@ public class NodeTests
     }
 
     [Fact]
+    public void TheSceneEffectMeshesAreBakedIntoOneBatchedMaterial()
+    {
+        var runtime = Shader.Find("Effects/Runtime");
+        NodeScene(root =>
+        {
+            var editor = Shader.Find("Effects/Editor");
+            var quad = new Mesh { name = "Quad", vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one } };
+            quad.SetUVs(0, new List<Vector4> { new Vector4(0, 0, 0, 0), new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(1, 1, 0, 0) });
+            var glow = Prefabs.Child<EffectsMeshGenerator>("Glow", root.transform).Set("_blend", -0.5f);
+            glow.GetComponent<MeshFilter>().sharedMesh = quad;
+            glow.Renderer = glow.GetComponent<MeshRenderer>();
+            glow.Renderer.sharedMaterial = new Material(editor);
+            glow.Set("_filter", glow.GetComponent<MeshFilter>());
+            Prefabs.Child<EffectsMeshBatcher>("Effects", root.transform).Set("_editorShader", editor).Set("_runtimeShader", runtime)
+                .Set("_effectsMeshes", new List<EffectsMeshGenerator> { glow });
+        });
+        var baked = Object.FindObjectOfType<EffectsMeshGenerator>();
+        Assert.Same(runtime, baked.Renderer.sharedMaterial.shader);
+        var colors = baked.GetComponent<MeshFilter>().sharedMesh.colors32;
+        Assert.Equal(4, colors.Length);
+        Assert.All(colors, color => Assert.Equal(0, color.a));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void ListenersFollowTheirNodes()
     {
         var app = NodeScene(root =>

@@ -98,9 +98,9 @@ public class EffectsMeshGenerator : MonoBehaviour
 
         var color = (Color32) _color.linear;
         var uvSpeed = new Vector4(_xSpeed, _ySpeed, _mulXSpeed, _mulYSpeed);
-        // Alpha carries the blend value, and a negative _blend wraps when cast to byte. Example:
-        // 0.5 gives 127.
-        color.a = (byte) (255 * _blend);
+        // Alpha carries the blend value, which a byte holds only from 0 to 1, so a negative _blend
+        // gives 0. Example: 0.5 gives 127.
+        color.a = (byte) (255 * Mathf.Clamp01(_blend));
 
         var colors = new Color32[_origMesh.vertexCount];
         var uvSpeeds = new System.Collections.Generic.List<Vector4>(_origMesh.vertexCount);
