@@ -53,9 +53,9 @@ public class InteractionTagUi : MonoBehaviour
 		_textString = text ?? string.Empty;
 		_textStringWithCursor = text + "_";
 		// The delete step scales with text length so the deletion takes about 0.25/1.5 s in total;
-		// 10 characters give 0.0167 s per step. An empty text divides by zero and gives an
-		// infinite wait.
-		_textAnimWaitHide = new WaitForSeconds(0.25f / (_textString.Length * 1.5f));
+		// 10 characters give 0.0167 s per step. An empty text counts as one character, so deleting
+		// its cursor still ends.
+		_textAnimWaitHide = new WaitForSeconds(0.25f / (Mathf.Max(_textString.Length, 1) * 1.5f));
 	}
 
 	/// <summary>
@@ -119,7 +119,8 @@ public class InteractionTagUi : MonoBehaviour
 	private System.Collections.IEnumerator TurnOffIconAfterAnimation()
 	{
 		yield return _waitUntilAnimationOff;
-		_iconRenderer.gameObject.SetActive(false);
+		// A request to show the icon made while waiting keeps it on.
+		_iconRenderer.gameObject.SetActive(_iconVisible);
 		_turnOffIconAfterAnimRoutine = null;
 	}
 
