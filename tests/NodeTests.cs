@@ -106,7 +106,14 @@ public class NodeTests
     [Fact]
     public void ADisabledNodeCannotBeReached()
     {
-        var app = NodeScene();
+        var app = NodeScene(root =>
+        {
+            // D starts inactive, so it never registers, and is A's first neighbour.
+            var d = Prefabs.Child<BoxCollider>("D", root.transform);
+            d.gameObject.AddComponent<TeleportNode>();
+            d.gameObject.SetActive(false);
+            root.transform.Find("A").GetComponent<TeleportNode>().Set("_colliderToggles", new List<Collider> { d, root.transform.Find("B").GetComponent<Collider>() });
+        });
         var manager = app.NodeManager;
         var b = Node("B");
         manager.DisableNode("B");
@@ -136,6 +143,35 @@ public class NodeTests
         Host.RunSeconds(1f);
         Assert.Equal("A", manager.CurrentNode.name);
         Assert.Equal(1f, Vector3.Dot(Camera.main.transform.forward, Vector3.right), 3);
+
+        Object.Destroy(Node("C").gameObject);
+        Host.Frame();
+        Assert.False(manager.Teleport("C") || manager.IsNodeAvailable("C") || manager.GetNodeByName("C", out _));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheSceneEffectMeshesAreBakedIntoOneBatchedMaterial()
+    {
+        var runtime = Shader.Find("Effects/Runtime");
+        NodeScene(root =>
+        {
+            var editor = Shader.Find("Effects/Editor");
+            var quad = new Mesh { name = "Quad", vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one } };
+            quad.SetUVs(0, new List<Vector4> { new Vector4(0, 0, 0, 0), new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(1, 1, 0, 0) });
+            var glow = Prefabs.Child<EffectsMeshGenerator>("Glow", root.transform).Set("_blend", -0.5f);
+            glow.GetComponent<MeshFilter>().sharedMesh = quad;
+            glow.Renderer = glow.GetComponent<MeshRenderer>();
+            glow.Renderer.sharedMaterial = new Material(editor);
+            glow.Set("_filter", glow.GetComponent<MeshFilter>());
+            Prefabs.Child<EffectsMeshBatcher>("Effects", root.transform).Set("_editorShader", editor).Set("_runtimeShader", runtime)
+                .Set("_effectsMeshes", new List<EffectsMeshGenerator> { glow });
+        });
+        var baked = Object.FindObjectOfType<EffectsMeshGenerator>();
+        Assert.Same(runtime, baked.Renderer.sharedMaterial.shader);
+        var colors = baked.GetComponent<MeshFilter>().sharedMesh.colors32;
+        Assert.Equal(4, colors.Length);
+        Assert.All(colors, color => Assert.Equal(0, color.a));
         Assert.Empty(Host.Exceptions);
     }
 
