@@ -176,7 +176,14 @@ public class PlayerFader : MonoBehaviour
         FadeAnimator.enabled = true;
 
         if (overrideFadeTime != null)
-            FadeAnimator.SetFloat(_fadeToInvisibleSpeedParam, _clipLength / overrideFadeTime.Value);
+        {
+            // A near-zero time jumps straight to the end of the Invisible state, avoiding a divide
+            // by zero.
+            if (overrideFadeTime.Value < float.Epsilon)
+                FadeAnimator.Play(_invisibleStateName, 0, 1.0f);
+            else
+                FadeAnimator.SetFloat(_fadeToInvisibleSpeedParam, _clipLength / overrideFadeTime.Value);
+        }
         else
             FadeAnimator.SetFloat(_fadeToInvisibleSpeedParam, _clipLength / DefaultFadeToInvisibleTime);
 
