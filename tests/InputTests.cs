@@ -219,6 +219,37 @@ public class InputTests
         Assert.Same(selection, app.InputModule.EventExecutor.Tool);
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static System.WeakReference VisitTheStartMenu(DollyApp app)
+    {
+        app.StartScene("StartMenu");
+        Assert.True(Host.RunUntil(() => app.ToolStack.GetCurrentTool() is StartMenuTool));
+        var setter = new System.WeakReference(Object.FindObjectOfType<SetStartMenuTool>());
+        app.StartScene("Precinct");
+        Assert.True(Host.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Precinct" && !(setter.Target as SetStartMenuTool)));
+        Assert.Same(app.ToolStack.SelectionTool, app.ToolStack.GetCurrentTool());
+        return setter;
+    }
+
+    [Fact]
+    public void TheStartMenuToolIsCurrentOnlyInItsSceneAndGoesWithIt()
+    {
+        var app = Boot.ToMainMenu(TestFolder.New());
+        Host.RegisterScene("StartMenu", () =>
+        {
+            var menu = new GameObject("StartMenu");
+            menu.AddComponent<SetStartMenuTool>().Set("_startMenuTool", menu.AddComponent<StartMenuTool>());
+        });
+        Host.RegisterScene("Precinct");
+
+        var setter = VisitTheStartMenu(app);
+        System.GC.Collect();
+        System.GC.WaitForPendingFinalizers();
+        System.GC.Collect();
+        Assert.False(setter.IsAlive);
+        Assert.Empty(Host.Exceptions);
+    }
+
     [Fact]
     public void AFadeTakesItsLengthInGameTimeAndAFadeOfNoLengthNone()
     {

@@ -20,6 +20,11 @@ public class SetStartMenuTool : MonoBehaviour
         SceneManager.activeSceneChanged += OnSceneChange;
     }
 
+    private void OnDestroy()
+    {
+        SceneManager.activeSceneChanged -= OnSceneChange;
+    }
+
     private void OnSceneChange(Scene from, Scene to)
     {
         // Removes the tool on a scene change only while an App instance exists.
