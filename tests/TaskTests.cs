@@ -58,9 +58,11 @@ public class TaskTests
     {
         Boot.ToMainMenu(TestFolder.New());
         var owner = Owner();
-        var controller = AnimationHost.Controller("Door");
+        var controller = AnimationHost.Controller("Door", "Base Layer", "Handle");
         AnimationHost.AddState(controller, 0, "Idle", 1f, true);
         AnimationHost.AddState(controller, 0, "Open", 0.5f);
+        AnimationHost.AddState(controller, 1, "Rest");
+        AnimationHost.AddState(controller, 1, "Turn", 0.5f);
         var animator = new GameObject("Door").AddComponent<Animator>();
         animator.runtimeAnimatorController = controller;
         var finished = new WaitForAnimatorState { StateName = "Open", Finished = true };
@@ -84,6 +86,16 @@ public class TaskTests
         animator.Play("Idle");
         Host.RunFrames(3);
         Assert.Equal(TaskStatus.Success, GraphHost.Status(enterAndExit));
+
+        var turned = new WaitForAnimatorState { Layer = 1, StateName = "Turn", FinishedTransition = true };
+        GraphHost.Run(owner, turned, animator.gameObject);
+        animator.Play("Turn");
+        AnimationHost.SetInTransition(animator, 1, true);
+        Host.RunFrames(3);
+        Assert.Equal(TaskStatus.Running, GraphHost.Status(turned));
+        AnimationHost.SetInTransition(animator, 1, false);
+        Host.RunFrames(3);
+        Assert.Equal(TaskStatus.Success, GraphHost.Status(turned));
     }
 
     [Fact]

@@ -46,8 +46,7 @@ namespace NodeCanvas.Tasks.Actions {
         yield return new WaitUntil(() => agent.GetCurrentAnimatorStateInfo(Layer).IsName(stateName));
         if (FinishedTransition)
         {
-          // Checks layer 0 whatever Layer is set to.
-          yield return new WaitUntil(() => !agent.IsInTransition(0));
+          yield return new WaitUntil(() => !agent.IsInTransition(Layer));
         }
 
         if (Exit) {
