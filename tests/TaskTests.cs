@@ -99,6 +99,25 @@ public class TaskTests
     }
 
     [Fact]
+    public void APostedEventEndsOnlyTheRunThatPostedIt()
+    {
+        Boot.ToMainMenu(TestFolder.New());
+        var owner = Owner();
+        var speaker = new GameObject("Radio").AddComponent<AkGameObj>();
+        WwiseHost.SetDuration("play_radio", 2f);
+        var post = new PostWwiseEvent { eventName = "play_radio" };
+
+        Assert.Equal(TaskStatus.Running, GraphHost.Run(owner, post, speaker.gameObject));
+        Host.RunSeconds(1f);
+        owner.StopBehaviour();
+        Assert.Equal(TaskStatus.Running, GraphHost.Run(owner, post, speaker.gameObject));
+        Host.RunSeconds(1.5f);
+        Assert.Equal(TaskStatus.Running, GraphHost.Status(post));
+        Host.RunSeconds(1f);
+        Assert.Equal(TaskStatus.Success, GraphHost.Status(post));
+    }
+
+    [Fact]
     public void SaveDataConditionHoldsOnlyAboveItsValue()
     {
         var app = Boot.ToMainMenu(TestFolder.New());

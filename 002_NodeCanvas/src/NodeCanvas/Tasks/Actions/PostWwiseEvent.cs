@@ -11,11 +11,13 @@ namespace NodeCanvas.Tasks.Actions
 
         public string eventName;
 
+        private uint _playingId;
+
         protected override void OnExecute()
         {
             // With EndActionOnPlay set, the action ends right after posting. Otherwise it ends
-            // when Wwise reports the end of the event.
-            AkSoundEngine.PostEvent(eventName, agent.gameObject, (uint) AkCallbackType.AK_EndOfEvent, EndOfEventCallback,
+            // when Wwise reports the end of the event that this execution posted.
+            _playingId = AkSoundEngine.PostEvent(eventName, agent.gameObject, (uint) AkCallbackType.AK_EndOfEvent, EndOfEventCallback,
                 null);
             if (EndActionOnPlay)
                 EndAction();
@@ -23,7 +25,8 @@ namespace NodeCanvas.Tasks.Actions
 
         private void EndOfEventCallback(object cookie, AkCallbackType type, object info)
         {
-            EndAction();
+            if (((AkEventCallbackInfo)info).playingID == _playingId)
+                EndAction();
         }
     }
 }
