@@ -14,7 +14,7 @@ public class ControllerButton : MonoBehaviour, IConversationButton
         Disabled,
     }
 
-    private SelectionState _state = SelectionState.Normal;
+    private SelectionState _state = SelectionState.Disabled;
 
     [SerializeField]
     private Image _normalImage;
