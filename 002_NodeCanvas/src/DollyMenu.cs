@@ -120,6 +120,10 @@ public class DollyMenu : MonoBehaviour
         // _camParent is only set in Start, but OnSceneLoaded can call this earlier because
         // OnEnable subscribes first.
         if (!_menuLoaded) return;
+        if (_setIPDRoutine != null)
+        {
+            StopCoroutine(_setIPDRoutine);
+        }
         _animator.SetBool(_animatorOpenId, false);
         _camParent.localScale = Vector3.one;
         OnCloseAnimationFinished();
