@@ -153,8 +153,9 @@ public class GlobalEventHandler : MonoBehaviour, IPointerDownHandler, IPointerUp
     /// </summary>
     private void InvokeHandler(IList<DollyPointerEventHandler> handlers, DollyPointerEventData input)
     {
-        // Count is read on every pass; a handler that adds or removes a subscriber during dispatch
-        // shifts the indices, so a handler can be skipped or called twice within that same event.
+        // Walks a copy, so a handler that adds or removes a subscriber during dispatch changes only
+        // the later events.
+        handlers = new List<DollyPointerEventHandler>(handlers);
         for (var i = 0; i < handlers.Count; i++)
         {
             var handler = handlers[i];
@@ -182,6 +183,7 @@ public class GlobalEventHandler : MonoBehaviour, IPointerDownHandler, IPointerUp
     /// </summary>
     private void InvokeHandler(IList<DollyGazeEventHandler> handlers, DollyGazeEventData input)
     {
+        handlers = new List<DollyGazeEventHandler>(handlers);
         for (var i = 0; i < handlers.Count; i++)
         {
             var handler = handlers[i];
@@ -208,6 +210,7 @@ public class GlobalEventHandler : MonoBehaviour, IPointerDownHandler, IPointerUp
     /// </summary>
     private void InvokeHandler(IList<PointerEventHandler> handlers, PointerEventData input)
     {
+        handlers = new List<PointerEventHandler>(handlers);
         for (var i = 0; i < handlers.Count; i++)
         {
             var handler = handlers[i];
