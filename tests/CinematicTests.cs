@@ -189,6 +189,12 @@ public class CinematicTests
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Next"));
         Assert.Equal("stop_all_sound", WwiseHost.Posted.Last().Name);
         Assert.IsType<SelectionTool>(app.ToolStack.GetCurrentTool());
+
+        // A video that the player cannot start moves on to the next scene all the same.
+        data.Video = "missing.mp4";
+        Assert.Equal(TaskStatus.Success, GraphHost.Run(new GameObject("Graph").AddComponent<FSMOwner>(), task));
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "SpinnerSequence"));
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Next"));
         Assert.Empty(Host.Exceptions);
     }
 

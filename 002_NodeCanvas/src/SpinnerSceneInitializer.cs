@@ -306,9 +306,9 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
         {
             _playableDirector.playableAsset = sequenceData.TimelineAsset;
         }
-        // Waits for a position past zero. Both video and timeline are then paused, so playback
-        // resumes only on the first click.
-        while (CurrentPosition() <= 0)
+        // Waits for a position past zero, or for a player that failed to start. Both video and
+        // timeline are then paused, so playback resumes only on the first click.
+        while (CurrentPosition() <= 0 && !VideoComplete())
         {
             yield return null;
         }
