@@ -68,6 +68,7 @@ public class CinematicTests
         sound.start = 3;
         sound.duration = 0.5;
         ((WwiseClip)sound.asset).SndEvent = "Play_Thunder";
+        timeline.CreateTrack<FaceFxTrack>("Absent face");
         var manager = new GameObject("TimeLineManager").AddComponent<TimeLineManager>();
         Host.Frame();
 
@@ -75,7 +76,8 @@ public class CinematicTests
         {
             new TimeLineController.ExtendedTLBinding { Obj = character.gameObject, postureIndex = -1, destPostureIndex = -1 },
             new TimeLineController.ExtendedTLBinding(),
-            new TimeLineController.ExtendedTLBinding { Obj = speaker, postureIndex = -1, destPostureIndex = -1 }
+            new TimeLineController.ExtendedTLBinding { Obj = speaker, postureIndex = -1, destPostureIndex = -1 },
+            new TimeLineController.ExtendedTLBinding()
         }, 0.1f, 0.1f);
         var director = controller.GetComponent<PlayableDirector>();
         var animator = character.GetComponent<Animator>();

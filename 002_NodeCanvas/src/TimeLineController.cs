@@ -130,7 +130,7 @@ public class TimeLineController : MonoBehaviour {
       // unbound.
       GameObject trackAnim_obj = (n >= bindings.Length ? null : bindings[n].Obj);
       Component tgt = null;
-      if (track is FaceFxTrack && n < bindings.Length)
+      if (track is FaceFxTrack && trackAnim_obj)
       {
         // Special case: for FaceFx track, set 'facefx' as the target so it can control the head properly
         tgt = bindings[n].Obj.GetComponent<CharacterFaceFx>();
