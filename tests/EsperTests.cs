@@ -19,6 +19,8 @@ public class EsperTests
         var app = Boot.ToMainMenu(TestFolder.New());
         WwiseHost.SetDuration("play_voice", 10f);
         WwiseHost.SetDuration("play_ambience", 10f);
+        WwiseHost.SetDuration("play_music", 10f);
+        WwiseHost.SetDuration("play_foley", 10f);
         var (manager, scrubber, totem) = BuildEsper();
         Host.RunFrames(2);
         totem.SetTotemShowState(true);
@@ -65,6 +67,8 @@ public class EsperTests
         Assert.Equal(new[] { "play_sx_ui_esper_playback", "Stop_Rewind" }, Posted().Skip(18));
         Assert.Equal(new[] { "play_ambience", "pause_ambience", "resume_ambience", "pause_ambience", "resume_ambience" }, Posted("Ambience").Where(e => e != "play_sx_ui_esper_playback"));
         Assert.Equal(4, WwiseHost.Seeks.Count(x => x.Name == "play_ambience"));
+        Assert.Equal(new[] { "play_music", "pause_music", "resume_music", "pause_music", "resume_music" }, Posted("Music"));
+        Assert.Equal(new[] { "play_foley", "pause_foley", "resume_foley", "pause_foley", "resume_foley" }, WwiseHost.Posted.Select(e => e.Name).Where(e => e.EndsWith("foley")));
         Host.Frame();
         Assert.Equal("First", ActiveBuild());
         Assert.Equal(1f, Shader.GetGlobalFloat("EsperGlow"));
@@ -92,7 +96,7 @@ public class EsperTests
 
     private static IEnumerable<string> Posted(string on = null)
     {
-        return WwiseHost.Posted.Where(e => (e.GameObject.name == "Ambience") == (on != null)).Select(e => e.Name);
+        return WwiseHost.Posted.Where(e => on != null ? e.GameObject.name == on : e.GameObject.name != "Ambience" && e.GameObject.name != "Music" && !e.Name.EndsWith("foley")).Select(e => e.Name);
     }
 
     /// <summary>
@@ -116,8 +120,9 @@ public class EsperTests
 
     /// <summary>
     /// The scene's Esper objects: the two builds played back to back with their sounds, the Dvr
-    /// tool with its audio scrubber, saturation and rewind sound wired as the scene wires them, the
-    /// manager and a totem.
+    /// tool with its audio scrubber, saturation and rewind sound wired as the scene wires them, a
+    /// second audio scrubber and a second single-object one that play and pause with the
+    /// scrubbing, the manager and a totem.
     /// </summary>
     private static (EsperManager, EsperScrubberDvr, EsperTotem) BuildEsper()
     {
@@ -126,9 +131,10 @@ public class EsperTests
             c.EsperBuilds = new[] { Build("First", 2f, 1f), Build("Second", 3f, 0.5f) };
             var voice = Prefabs.Child<EsperSoundContainer>("Voice", c.transform);
             var source = voice.gameObject.AddComponent<EsperSoundSource>();
-            source.SoundEvents = new[] { "Play_Voice" };
+            source.SoundEvents = new[] { "Play_Breath", "Play_Voice" };
             source.EndTime = 5f;
-            source.CurrentAnim = 0;
+            // An animation on its way from the first sound to the second.
+            source.CurrentAnim = 0.6f;
             voice.SoundSources = new[] { source };
             var sources = c.gameObject.AddComponent<EsperSoundSources>();
             sources.SoundSources = new[] { voice.transform };
@@ -165,6 +171,11 @@ public class EsperTests
         scrubber.SpeedChanged.AddListener(rewind.OnSpeedChanged);
         scrubber.StartScrubbing.AddListener(audio.StartPlayback);
         scrubber.StopScrubbing.AddListener(audio.StopPlayback);
+        var foley = go.AddComponent<EsperAudioScrubber>();
+        foley.wwiseEvent = new[] { "foley" };
+        foley.maxTimeInMS = 10000;
+        scrubber.StartScrubbing.AddListener(foley.StartPlayback);
+        scrubber.StopScrubbing.AddListener(foley.StopPlayback);
         var single = new GameObject("Ambience").AddComponent<EsperAudioScrubberSingleObj>();
         single.wwiseEvent = "ambience";
         single.ObjectToPostTo = single.gameObject;
@@ -172,6 +183,12 @@ public class EsperTests
         scrubber.SpeedChanged.AddListener(single.PlaybackChangedSingleObj);
         scrubber.StartScrubbing.AddListener(single.StartPlayback);
         scrubber.StopScrubbing.AddListener(single.StopPlayback);
+        var music = new GameObject("Music").AddComponent<EsperAudioScrubberSingleObj>();
+        music.wwiseEvent = "music";
+        music.ObjectToPostTo = music.gameObject;
+        music.maxTimeInMS = 10000;
+        scrubber.StartScrubbing.AddListener(music.StartPlayback);
+        scrubber.StopScrubbing.AddListener(music.StopPlayback);
         go.SetActive(true);
 
         var totem = new GameObject("Totem").AddComponent<EsperTotem>();

@@ -10,9 +10,9 @@ public class EsperAudioScrubber : MonoBehaviour
 
     private int playbackPos;
     /// <summary>
-    /// Static, so every instance shares and overwrites the same playing IDs.
+    /// This scrubber's own playing IDs, one per sound source.
     /// </summary>
-    static uint[] eventID;
+    uint[] eventID;
     public string[] wwiseEvent;
 
     bool[] playingFoward;

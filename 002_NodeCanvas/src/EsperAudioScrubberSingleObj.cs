@@ -7,9 +7,9 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
 {
     int playbackPos;
     /// <summary>
-    /// Static, so every instance shares this playing ID.
+    /// This scrubber's own playing ID.
     /// </summary>
-    static uint eventID;
+    uint eventID;
     public string wwiseEvent;
     public GameObject ObjectToPostTo;
 

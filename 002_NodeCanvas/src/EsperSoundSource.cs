@@ -22,14 +22,14 @@ public class EsperSoundSource : MonoBehaviour
 
 	public void UpdateTime(float time, float timeScale)
 	{
-		// A CurrentAnim value of -1 means no sound. Any other value is also used directly as an
-		// index into SoundEvents.
+		// A CurrentAnim value of -1 means no sound. Any other value, rounded to the nearest whole
+		// number, is the index into SoundEvents.
 		int animIndex = Mathf.RoundToInt(this.CurrentAnim);
 		// A new sound starts only while time is moving forward, measured against the previous
 		// frame.
 		if (animIndex != -1 && _currentPlayingID == 0 && timeScale != 0 && _lastTime < time)
 		{
-			_currentPlayingID = AkSoundEngine.PostEvent(SoundEvents[(int)CurrentAnim], gameObject, (uint)AkCallbackType.AK_Duration, SoundStarted, null);
+			_currentPlayingID = AkSoundEngine.PostEvent(SoundEvents[animIndex], gameObject, (uint)AkCallbackType.AK_Duration, SoundStarted, null);
 		}
 
 		if (_currentPlayingID != 0)
@@ -46,7 +46,7 @@ public class EsperSoundSource : MonoBehaviour
 		// its window; for example, time 15 in a 10 to 20 window seeks to 0.5.
 		if (_currentPlayingID != 0 && _lastTimeScale <= 0 && timeScale > 0 && time >= StartTime && time < EndTime)
 		{
-			AkSoundEngine.SeekOnEvent(SoundEvents[(int)CurrentAnim], gameObject, (time - StartTime) / (EndTime - StartTime), false, _currentPlayingID);
+			AkSoundEngine.SeekOnEvent(SoundEvents[animIndex], gameObject, (time - StartTime) / (EndTime - StartTime), false, _currentPlayingID);
 		}
 		
 		if (_currentPlayingID != 0)
