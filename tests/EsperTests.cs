@@ -17,6 +17,7 @@ public class EsperTests
     public void EsperRewindsOnLoadPlaysScrubsBackAndExitsAtTheEnd()
     {
         var app = Boot.ToMainMenu(TestFolder.New());
+        PlayerPrefs.SetInt("UserSettings_ShowSubtitles", 1);
         WwiseHost.SetDuration("play_voice", 10f);
         WwiseHost.SetDuration("play_ambience", 10f);
         WwiseHost.SetDuration("play_music", 10f);
@@ -31,9 +32,11 @@ public class EsperTests
         var container = (EsperBuildCollection)scrubber.CurrentEsperContainer;
         Assert.True(container.gameObject.activeSelf);
         Assert.False(totem.gameObject.activeSelf);
-        Host.RunFrames(5);
+        Host.Frame();
+        Assert.Equal("Second", ActiveBuild());
+        Host.RunFrames(4);
         Assert.Equal(-2f, scrubber.ScrubSpeed);
-        Assert.InRange(scrubber.TimeInTimeline, 0.5f, 0.99f);
+        Assert.InRange(scrubber.TimeInTimeline, 4.5f, 4.99f);
         Assert.Equal(new[] { "play_sx_ui_esper_playback", "Play_Rewind" }, Posted());
 
         Host.RunUntil(() => scrubber.ScrubSpeed == 1f);
@@ -47,7 +50,10 @@ public class EsperTests
         Assert.Equal(0f, scrubber.ScrubSpeed);
         Assert.Equal(0.33f, Shader.GetGlobalFloat("Saturation"));
         Click(Top);
-        Host.RunSeconds(2.5f);
+        var subtitle = app.Player.SubtitleManager.GetComponentInChildren<TMPro.TextMeshPro>(true);
+        Host.RunSeconds(1f);
+        Assert.Equal("#Rachel: #esper1\n", subtitle.text);
+        Host.RunSeconds(1.5f);
         Assert.Equal(new[] { "Play_Voice", "play_sx_ui_esper_playback", "pause_voice", "play_sx_ui_esper_playback", "resume_voice", "Play_Voice" }, Posted().Skip(5));
         Assert.Equal("Play_Voice", WwiseHost.Seeks.Last().Name);
         Assert.InRange(WwiseHost.Seeks.Last().Percent, 0.005f, 0.02f);
@@ -100,9 +106,10 @@ public class EsperTests
     }
 
     /// <summary>
-    /// An Esper build whose timeline pushes one material value for its whole length.
+    /// An Esper build whose timeline pushes one material value for its whole length and, given a
+    /// line, shows it as a subtitle from 0.5 s for 1 s.
     /// </summary>
-    private static EsperBuild Build(string name, float length, float glow)
+    private static EsperBuild Build(string name, float length, float glow, string line = null)
     {
         return Host.Prefab<EsperBuild>(name, build =>
         {
@@ -112,6 +119,14 @@ public class EsperTests
             clip.duration = length;
             ((EsperMtrlClip)clip.asset).Parameter = "EsperGlow";
             ((EsperMtrlClip)clip.asset).Value = glow;
+            if (line != null)
+            {
+                var subtitle = timeline.CreateTrack<SubtitleTrack>("Subtitles").CreateClip<SubtitleClip>();
+                subtitle.start = 0.5;
+                subtitle.duration = 1;
+                ((SubtitleClip)subtitle.asset).ActorName = "Rachel";
+                ((SubtitleClip)subtitle.asset).Line = line;
+            }
             build.Director = build.gameObject.AddComponent<PlayableDirector>();
             build.Director.playableAsset = timeline;
             build.Director.SetGenericBinding(track, build.gameObject.AddComponent<EsperMaterialController>());
@@ -128,7 +143,7 @@ public class EsperTests
     {
         var collection = Host.Prefab<EsperBuildCollection>("Esper", c =>
         {
-            c.EsperBuilds = new[] { Build("First", 2f, 1f), Build("Second", 3f, 0.5f) };
+            c.EsperBuilds = new[] { Build("First", 2f, 1f, "esper1"), Build("Second", 3f, 0.5f) };
             var voice = Prefabs.Child<EsperSoundContainer>("Voice", c.transform);
             var source = voice.gameObject.AddComponent<EsperSoundSource>();
             source.SoundEvents = new[] { "Play_Breath", "Play_Voice" };
@@ -159,7 +174,7 @@ public class EsperTests
             .Set("_animController", go.AddComponent<PlaybackAnimation>())
             .Set("_esperToolControllerPrefab", controller)
             .Set("_laserPointerPrefab", Boot.Prefabs.Laser)
-            .Set("_startAnimationTime", 1f)
+            .Set("_startAnimationTime", 5f)
             .Set("_rewindToBeginningOnLoad", true)
             .Set("_rewindSpeedCurve", new AnimationCurve(new Keyframe(0f, 2f), new Keyframe(5f, 2f)));
         var audio = go.AddComponent<EsperAudioScrubber>();

@@ -93,9 +93,9 @@ public class EsperBuildCollection : EsperBuildContainer
 
     public override void UpdateTime(float time, float timeScale)
     {
-        // A time at or past the total keeps the current segment. Times that are too large are
-        // therefore clamped inside that segment by EsperBuild.UpdateTime.
-        int currentEsper = _currentEsperContiner;
+        // A time at or past the total goes to the last segment, where EsperBuild.UpdateTime clamps
+        // it to that build's end.
+        int currentEsper = EsperBuilds.Length - 1;
         float totalTime = 0;
         for (int i = 0; i < EsperBuilds.Length; i++)
         {

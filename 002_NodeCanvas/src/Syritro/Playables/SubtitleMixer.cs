@@ -23,8 +23,8 @@ namespace Syritro.Playables
 
                 if (inputWeight > 0f)
                 {
-                    // ShowSub fires once each time the last-shown behaviour changes, not every
-                    // frame the clip is active.
+                    // ShowSub fires once each time a clip becomes the shown one, not every frame the
+                    // clip is active; hiding a clip lets it be shown again when it returns.
                     if (_lastBehavior != input)
                     {
                         _lastBehavior = input;
@@ -34,6 +34,10 @@ namespace Syritro.Playables
                 else
                 {
                     input.HideSub();
+                    if (_lastBehavior == input)
+                    {
+                        _lastBehavior = null;
+                    }
                 }
             }
         }
