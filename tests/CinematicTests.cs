@@ -68,6 +68,7 @@ public class CinematicTests
         sound.start = 3;
         sound.duration = 0.5;
         ((WwiseClip)sound.asset).SndEvent = "Play_Thunder";
+        timeline.CreateTrack<FaceFxTrack>("Absent face");
         var manager = new GameObject("TimeLineManager").AddComponent<TimeLineManager>();
         Host.Frame();
 
@@ -75,7 +76,8 @@ public class CinematicTests
         {
             new TimeLineController.ExtendedTLBinding { Obj = character.gameObject, postureIndex = -1, destPostureIndex = -1 },
             new TimeLineController.ExtendedTLBinding(),
-            new TimeLineController.ExtendedTLBinding { Obj = speaker, postureIndex = -1, destPostureIndex = -1 }
+            new TimeLineController.ExtendedTLBinding { Obj = speaker, postureIndex = -1, destPostureIndex = -1 },
+            new TimeLineController.ExtendedTLBinding()
         }, 0.1f, 0.1f);
         var director = controller.GetComponent<PlayableDirector>();
         var animator = character.GetComponent<Animator>();
@@ -189,6 +191,12 @@ public class CinematicTests
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Next"));
         Assert.Equal("stop_all_sound", WwiseHost.Posted.Last().Name);
         Assert.IsType<SelectionTool>(app.ToolStack.GetCurrentTool());
+
+        // A video that the player cannot start moves on to the next scene all the same.
+        data.Video = "missing.mp4";
+        Assert.Equal(TaskStatus.Success, GraphHost.Run(new GameObject("Graph").AddComponent<FSMOwner>(), task));
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "SpinnerSequence"));
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Next"));
         Assert.Empty(Host.Exceptions);
     }
 

@@ -17,8 +17,11 @@ public class EsperTests
     public void EsperRewindsOnLoadPlaysScrubsBackAndExitsAtTheEnd()
     {
         var app = Boot.ToMainMenu(TestFolder.New());
+        PlayerPrefs.SetInt("UserSettings_ShowSubtitles", 1);
         WwiseHost.SetDuration("play_voice", 10f);
         WwiseHost.SetDuration("play_ambience", 10f);
+        WwiseHost.SetDuration("play_music", 10f);
+        WwiseHost.SetDuration("play_foley", 10f);
         var (manager, scrubber, totem) = BuildEsper();
         Host.RunFrames(2);
         totem.SetTotemShowState(true);
@@ -29,9 +32,11 @@ public class EsperTests
         var container = (EsperBuildCollection)scrubber.CurrentEsperContainer;
         Assert.True(container.gameObject.activeSelf);
         Assert.False(totem.gameObject.activeSelf);
-        Host.RunFrames(5);
+        Host.Frame();
+        Assert.Equal("Second", ActiveBuild());
+        Host.RunFrames(4);
         Assert.Equal(-2f, scrubber.ScrubSpeed);
-        Assert.InRange(scrubber.TimeInTimeline, 0.5f, 0.99f);
+        Assert.InRange(scrubber.TimeInTimeline, 4.5f, 4.99f);
         Assert.Equal(new[] { "play_sx_ui_esper_playback", "Play_Rewind" }, Posted());
 
         Host.RunUntil(() => scrubber.ScrubSpeed == 1f);
@@ -45,7 +50,10 @@ public class EsperTests
         Assert.Equal(0f, scrubber.ScrubSpeed);
         Assert.Equal(0.33f, Shader.GetGlobalFloat("Saturation"));
         Click(Top);
-        Host.RunSeconds(2.5f);
+        var subtitle = app.Player.SubtitleManager.GetComponentInChildren<TMPro.TextMeshPro>(true);
+        Host.RunSeconds(1f);
+        Assert.Equal("#Rachel: #esper1\n", subtitle.text);
+        Host.RunSeconds(1.5f);
         Assert.Equal(new[] { "Play_Voice", "play_sx_ui_esper_playback", "pause_voice", "play_sx_ui_esper_playback", "resume_voice", "Play_Voice" }, Posted().Skip(5));
         Assert.Equal("Play_Voice", WwiseHost.Seeks.Last().Name);
         Assert.InRange(WwiseHost.Seeks.Last().Percent, 0.005f, 0.02f);
@@ -65,6 +73,8 @@ public class EsperTests
         Assert.Equal(new[] { "play_sx_ui_esper_playback", "Stop_Rewind" }, Posted().Skip(18));
         Assert.Equal(new[] { "play_ambience", "pause_ambience", "resume_ambience", "pause_ambience", "resume_ambience" }, Posted("Ambience").Where(e => e != "play_sx_ui_esper_playback"));
         Assert.Equal(4, WwiseHost.Seeks.Count(x => x.Name == "play_ambience"));
+        Assert.Equal(new[] { "play_music", "pause_music", "resume_music", "pause_music", "resume_music" }, Posted("Music"));
+        Assert.Equal(new[] { "play_foley", "pause_foley", "resume_foley", "pause_foley", "resume_foley" }, WwiseHost.Posted.Select(e => e.Name).Where(e => e.EndsWith("foley")));
         Host.Frame();
         Assert.Equal("First", ActiveBuild());
         Assert.Equal(1f, Shader.GetGlobalFloat("EsperGlow"));
@@ -92,13 +102,14 @@ public class EsperTests
 
     private static IEnumerable<string> Posted(string on = null)
     {
-        return WwiseHost.Posted.Where(e => (e.GameObject.name == "Ambience") == (on != null)).Select(e => e.Name);
+        return WwiseHost.Posted.Where(e => on != null ? e.GameObject.name == on : e.GameObject.name != "Ambience" && e.GameObject.name != "Music" && !e.Name.EndsWith("foley")).Select(e => e.Name);
     }
 
     /// <summary>
-    /// An Esper build whose timeline pushes one material value for its whole length.
+    /// An Esper build whose timeline pushes one material value for its whole length and, given a
+    /// line, shows it as a subtitle from 0.5 s for 1 s.
     /// </summary>
-    private static EsperBuild Build(string name, float length, float glow)
+    private static EsperBuild Build(string name, float length, float glow, string line = null)
     {
         return Host.Prefab<EsperBuild>(name, build =>
         {
@@ -108,6 +119,14 @@ public class EsperTests
             clip.duration = length;
             ((EsperMtrlClip)clip.asset).Parameter = "EsperGlow";
             ((EsperMtrlClip)clip.asset).Value = glow;
+            if (line != null)
+            {
+                var subtitle = timeline.CreateTrack<SubtitleTrack>("Subtitles").CreateClip<SubtitleClip>();
+                subtitle.start = 0.5;
+                subtitle.duration = 1;
+                ((SubtitleClip)subtitle.asset).ActorName = "Rachel";
+                ((SubtitleClip)subtitle.asset).Line = line;
+            }
             build.Director = build.gameObject.AddComponent<PlayableDirector>();
             build.Director.playableAsset = timeline;
             build.Director.SetGenericBinding(track, build.gameObject.AddComponent<EsperMaterialController>());
@@ -116,19 +135,21 @@ public class EsperTests
 
     /// <summary>
     /// The scene's Esper objects: the two builds played back to back with their sounds, the Dvr
-    /// tool with its audio scrubber, saturation and rewind sound wired as the scene wires them, the
-    /// manager and a totem.
+    /// tool with its audio scrubber, saturation and rewind sound wired as the scene wires them, a
+    /// second audio scrubber and a second single-object one that play and pause with the
+    /// scrubbing, the manager and a totem.
     /// </summary>
     private static (EsperManager, EsperScrubberDvr, EsperTotem) BuildEsper()
     {
         var collection = Host.Prefab<EsperBuildCollection>("Esper", c =>
         {
-            c.EsperBuilds = new[] { Build("First", 2f, 1f), Build("Second", 3f, 0.5f) };
+            c.EsperBuilds = new[] { Build("First", 2f, 1f, "esper1"), Build("Second", 3f, 0.5f) };
             var voice = Prefabs.Child<EsperSoundContainer>("Voice", c.transform);
             var source = voice.gameObject.AddComponent<EsperSoundSource>();
-            source.SoundEvents = new[] { "Play_Voice" };
+            source.SoundEvents = new[] { "Play_Breath", "Play_Voice" };
             source.EndTime = 5f;
-            source.CurrentAnim = 0;
+            // An animation on its way from the first sound to the second.
+            source.CurrentAnim = 0.6f;
             voice.SoundSources = new[] { source };
             var sources = c.gameObject.AddComponent<EsperSoundSources>();
             sources.SoundSources = new[] { voice.transform };
@@ -153,7 +174,7 @@ public class EsperTests
             .Set("_animController", go.AddComponent<PlaybackAnimation>())
             .Set("_esperToolControllerPrefab", controller)
             .Set("_laserPointerPrefab", Boot.Prefabs.Laser)
-            .Set("_startAnimationTime", 1f)
+            .Set("_startAnimationTime", 5f)
             .Set("_rewindToBeginningOnLoad", true)
             .Set("_rewindSpeedCurve", new AnimationCurve(new Keyframe(0f, 2f), new Keyframe(5f, 2f)));
         var audio = go.AddComponent<EsperAudioScrubber>();
@@ -165,6 +186,11 @@ public class EsperTests
         scrubber.SpeedChanged.AddListener(rewind.OnSpeedChanged);
         scrubber.StartScrubbing.AddListener(audio.StartPlayback);
         scrubber.StopScrubbing.AddListener(audio.StopPlayback);
+        var foley = go.AddComponent<EsperAudioScrubber>();
+        foley.wwiseEvent = new[] { "foley" };
+        foley.maxTimeInMS = 10000;
+        scrubber.StartScrubbing.AddListener(foley.StartPlayback);
+        scrubber.StopScrubbing.AddListener(foley.StopPlayback);
         var single = new GameObject("Ambience").AddComponent<EsperAudioScrubberSingleObj>();
         single.wwiseEvent = "ambience";
         single.ObjectToPostTo = single.gameObject;
@@ -172,6 +198,12 @@ public class EsperTests
         scrubber.SpeedChanged.AddListener(single.PlaybackChangedSingleObj);
         scrubber.StartScrubbing.AddListener(single.StartPlayback);
         scrubber.StopScrubbing.AddListener(single.StopPlayback);
+        var music = new GameObject("Music").AddComponent<EsperAudioScrubberSingleObj>();
+        music.wwiseEvent = "music";
+        music.ObjectToPostTo = music.gameObject;
+        music.maxTimeInMS = 10000;
+        scrubber.StartScrubbing.AddListener(music.StartPlayback);
+        scrubber.StopScrubbing.AddListener(music.StopPlayback);
         go.SetActive(true);
 
         var totem = new GameObject("Totem").AddComponent<EsperTotem>();
