@@ -27,7 +27,7 @@ public class ConversationTests
     /// A character as a scene holds it: a clickable actor that speaks through a ConversationItem,
     /// with its conversation tool and dialog box.
     /// </summary>
-    private static ConversationActor Actor(RuleEngine engine, string name = "Bob")
+    private static ConversationActor Actor(RuleEngine engine, string name = "Bob", bool dialogBox = true)
     {
         var go = new GameObject(name) { layer = 10 };
         go.SetActive(false);
@@ -40,7 +40,7 @@ public class ConversationTests
         ui.GetComponent<ConversationActorUITextController>().Set("_text", ui.gameObject.AddComponent<Text>());
         ui.Set("_dialogCanvas", ui.gameObject.AddComponent<Canvas>()).Set("_textController", ui.GetComponent<ConversationActorUITextController>());
         actor.ConversationTool = Prefabs.Child<ConversationTool>("ConversationTool", go.transform)
-            .Set("_conversationUi", ui)
+            .Set("_conversationUi", dialogBox ? ui : null)
             .Set("_controllerVisualPrefab", TestCharacters.ConversationVisual());
         go.SetActive(true);
         return actor;
@@ -51,6 +51,14 @@ public class ConversationTests
     [Fact]
     public void TheMostSpecificRuleSpeaksItsCommandsRunAndTimedValuesExpire()
     {
+        Host.Reset();
+        var alone = Actor(Engine("Lines"));
+        Host.RunFrames(2);
+        alone.PerformLine("hello");
+        Host.RunSeconds(0.5f);
+        Assert.Equal(new[] { "Play_hi" }, Lines());
+        Assert.Empty(Host.Exceptions);
+
         var app = Boot.ToMainMenu(TestFolder.New());
         var engine = Engine("Broken", "Lines");
         var actor = Actor(engine);
@@ -77,6 +85,14 @@ public class ConversationTests
         Assert.Equal(new[] { "Play_hi_again", "Play_hi_once_more", "Play_counted", "Play_hi" }, Lines());
         Assert.Contains(Host.Log, l => l.Message.StartsWith("JsonReaderException"));
         Assert.Contains(Host.Log, l => l.Message.Contains("Rule silent has no DialogKey"));
+
+        var mute = Actor(engine, "Ann", dialogBox: false);
+        engine.SetVar("met", 1, 4f);
+        app.SaveData.SetFloat("after", 0);
+        mute.PerformLine("hello");
+        Host.RunSeconds(0.5f);
+        Assert.Equal("Play_hi_once_more", Lines().Last());
+        Assert.Equal(3.5f, app.SaveData.GetFloat("after"));
     }
 
     private static string Tooltip(GvrControllerVisual visual, string button) =>

@@ -404,7 +404,7 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
                 {
                     App.Instance.Player.SubtitleManager.SetText( dialog );
                 }
-                else
+                else if (_conversationUi != null)
                 {
                     _conversationUi.SetActorDialog(dialog);
                 }
@@ -418,8 +418,14 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
 
     private void ClearDialogText()
     {
-        App.Instance.Player.SubtitleManager.ClearText();
-        _conversationUi.SetActorDialog( null );
+        if (App.Instance)
+        {
+            App.Instance.Player.SubtitleManager.ClearText();
+        }
+        if (_conversationUi != null)
+        {
+            _conversationUi.SetActorDialog( null );
+        }
     }
 
     void IActor.SendMessage(string message)
