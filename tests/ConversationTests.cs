@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NodeCanvas.Framework;
@@ -60,9 +61,20 @@ public class ConversationTests
         Assert.Empty(Host.Exceptions);
 
         var app = Boot.ToMainMenu(TestFolder.New());
-        var engine = Engine("Broken", "Lines");
-        var actor = Actor(engine);
-        Host.RunFrames(2);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        RuleEngine engine;
+        ConversationActor actor;
+        try
+        {
+            engine = Engine("Broken", "Lines");
+            actor = Actor(engine);
+            Host.RunFrames(2);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         WwiseHost.SetDuration("Play_hi_again", 1f);
 
         engine.SetVar("met", 1, 4f);

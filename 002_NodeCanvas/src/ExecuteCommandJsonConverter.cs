@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
@@ -87,7 +88,7 @@ public class ExecuteCommandJsonConverter : JsonConverter {
                             methodInfo = null;
                         }
                     } else if (typeof(float).IsAssignableFrom(type)) {
-                        if (float.TryParse(parms[i], out var val)) {
+                        if (float.TryParse(parms[i], NumberStyles.Float, CultureInfo.InvariantCulture, out var val)) {
                             castParams[i] = val;
                         } else {
                             methodInfo = null;

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using ParadoxNotion.Serialization;
 using Syritro;
@@ -429,7 +430,7 @@ public class RuleEngine : MonoBehaviour {
                     parsedCondition.LowerBound = Single.Epsilon;
                 }
 
-                comparisonValue = Single.Parse(split[1]);
+                comparisonValue = Single.Parse(split[1], CultureInfo.InvariantCulture);
             } else if (condition.Contains("<")) {
                 
                 var split = condition.Split('<');
@@ -442,11 +443,11 @@ public class RuleEngine : MonoBehaviour {
                 }
 
                 parsedCondition.LowerBound = Single.NegativeInfinity;
-                comparisonValue = Single.Parse(split[1]);
+                comparisonValue = Single.Parse(split[1], CultureInfo.InvariantCulture);
             } else if (condition.Contains("=")) {
                 var split = condition.Split('=');
                 parsedCondition.Variable = split[0];
-                comparisonValue = Single.Parse(split[1]);
+                comparisonValue = Single.Parse(split[1], CultureInfo.InvariantCulture);
                 parsedCondition.LowerBound = 0;
                 parsedCondition.UpperBound = 0;
             }
