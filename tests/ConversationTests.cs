@@ -132,7 +132,7 @@ public class ConversationTests
         Assert.Equal("<color=#fde45a>#tag_Bob: #greet</color>", dialog.text);
         Host.RunSeconds(1f);
         Assert.Equal("#say_yes_short", Tooltip(tool.ControllerInstance, "Left"));
-        Assert.Equal("#say_no_short", Tooltip(tool.ControllerInstance, "Right"));
+        Assert.Equal("#not_now", Tooltip(tool.ControllerInstance, "Right"));
         Click(Center);
         Host.RunFrames(2);
         Assert.True(tool.ControllerInstance.GetComponent<Animator>().GetBool("isActive"));

@@ -43,7 +43,7 @@ public class UserChoice {
     [UsedImplicitly, JsonConstructor]
     public UserChoice(string key, string dialogKey, string shortText, string fullText) : this(key, shortText, fullText) {
         DialogKey = dialogKey;
-        ShortText = $"{DialogKey}_short" ?? "null";
+        ShortText = shortText ?? (DialogKey != null ? $"{DialogKey}_short" : "null");
     }
 
     public override bool Equals(object obj) {
