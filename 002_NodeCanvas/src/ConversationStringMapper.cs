@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 /// <summary>
@@ -10,8 +11,8 @@ public class ConversationStringMapper<T> {
     private readonly Func<int, T> _idCreator;
 
     private int _nextIndex = 0;
-    private readonly Dictionary<string, int> _stringToIndex = new Dictionary<string, int>();
-    private readonly Dictionary<int, string> _indexToString = new Dictionary<int, string>();
+    private readonly ConcurrentDictionary<string, int> _stringToIndex = new ConcurrentDictionary<string, int>();
+    private readonly ConcurrentDictionary<int, string> _indexToString = new ConcurrentDictionary<int, string>();
     
     public ConversationStringMapper(Func<int, T> idCreator) {
         _idCreator = idCreator;
@@ -29,15 +30,14 @@ public class ConversationStringMapper<T> {
             if (!_stringToIndex.TryGetValue(key, out var index)) {
                 lock ( _stringToIndex ) {
                     if (!_stringToIndex.TryGetValue(key, out index) ) {
-                        index = _nextIndex;
-                        ++_nextIndex;
-                        _stringToIndex.Add(key, index); 
-                        _indexToString.Add(index, key);
-                        // The key is recorded before this throws, so once MaxId is reached every
-                        // new name fails here.
+                        // Ids end at MaxId - 1; a new name past it fails here and is not recorded.
                         if (_nextIndex >= MaxId) {
                             throw new Exception("Out Of String Ids");
                         }
+                        index = _nextIndex;
+                        ++_nextIndex;
+                        _stringToIndex.TryAdd(key, index); 
+                        _indexToString.TryAdd(index, key);
                     }
                 }
             }
