@@ -271,13 +271,13 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
 
         if (!string.IsNullOrEmpty(animName))
         {
-            // The callback's aborted flag becomes Canceled, so onComplete receives true only for
-            // an uninterrupted line.
+            // An aborted callback also marks the line Canceled, so onComplete receives true only
+            // for a line that was neither aborted nor replaced.
             animFound = ConversationTarget.PlayConversationLine(animName,
                 (aborted) =>
                 {
                     thisAnim.Complete = true;
-                    thisAnim.Canceled = aborted;
+                    thisAnim.Canceled |= aborted;
                 });
         }
 

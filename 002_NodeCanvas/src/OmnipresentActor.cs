@@ -250,12 +250,18 @@ public class OmnipresentActor : MonoBehaviour, IActor
             }
         }
 
-        DollyApp.Instance.Player.SubtitleManager.ClearText(_subtitleId);
+        if (DollyApp.Instance)
+        {
+            DollyApp.Instance.Player.SubtitleManager.ClearText(_subtitleId);
+        }
     }
 
     private void ClearDialogText(int subtitleTextId)
     {
-        DollyApp.Instance.Player.SubtitleManager.ClearText(subtitleTextId);
+        if (DollyApp.Instance)
+        {
+            DollyApp.Instance.Player.SubtitleManager.ClearText(subtitleTextId);
+        }
     }
 
     public void AddTransientUserInputs(string keyword) { }

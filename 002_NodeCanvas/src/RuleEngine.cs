@@ -144,7 +144,7 @@ public class RuleEngine : MonoBehaviour {
                 }
             }
             _parsedRules.Add( new ParsedRule {
-                Id = rule.Id, Tag = rule.Tag, Actions = rule.Actions, ParsedConditions = conditions});
+                Id = rule.Id, Tag = rule.Tag, Conditions = rule.Conditions, Actions = rule.Actions, ParsedConditions = conditions});
         }
 
         if ( VoiceRecognizer ) {
@@ -394,7 +394,7 @@ public class RuleEngine : MonoBehaviour {
 
         if (validRules != null) {
             foreach (var rule in validRules) {
-                sb += $"{rule.Id} " + JSONSerializer.Serialize(typeof(List<string>), rule.Conditions);
+                sb += $"{rule.Id} " + JSONSerializer.Serialize(typeof(string[]), rule.Conditions);
             }
         }
 

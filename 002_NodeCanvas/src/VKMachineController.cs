@@ -146,6 +146,7 @@ public class VKMachineController : MonoBehaviour
         if(_charController)
         {
             _charController.OnBlinkCb -= OnBlink;
+            _charEye = null;
         }
 
         _charController = charController;

@@ -160,7 +160,7 @@ public class VKResponseActor : MonoBehaviour, IActor
             animFound = CharController.PlayConversationLine(animName, delegate(bool aborted)
             {
                 thisAnim.Complete = true;
-                thisAnim.Cancelled = aborted;
+                thisAnim.Cancelled |= aborted;
             });
         }
 
