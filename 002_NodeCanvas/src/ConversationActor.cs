@@ -271,13 +271,13 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
 
         if (!string.IsNullOrEmpty(animName))
         {
-            // The callback's aborted flag becomes Canceled, so onComplete receives true only for
-            // an uninterrupted line.
+            // An aborted callback also marks the line Canceled, so onComplete receives true only
+            // for a line that was neither aborted nor replaced.
             animFound = ConversationTarget.PlayConversationLine(animName,
                 (aborted) =>
                 {
                     thisAnim.Complete = true;
-                    thisAnim.Canceled = aborted;
+                    thisAnim.Canceled |= aborted;
                 });
         }
 
@@ -404,7 +404,7 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
                 {
                     App.Instance.Player.SubtitleManager.SetText( dialog );
                 }
-                else
+                else if (_conversationUi != null)
                 {
                     _conversationUi.SetActorDialog(dialog);
                 }
@@ -418,8 +418,14 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
 
     private void ClearDialogText()
     {
-        App.Instance.Player.SubtitleManager.ClearText();
-        _conversationUi.SetActorDialog( null );
+        if (App.Instance)
+        {
+            App.Instance.Player.SubtitleManager.ClearText();
+        }
+        if (_conversationUi != null)
+        {
+            _conversationUi.SetActorDialog( null );
+        }
     }
 
     void IActor.SendMessage(string message)
