@@ -72,13 +72,14 @@ public class CinematicTests
         var manager = new GameObject("TimeLineManager").AddComponent<TimeLineManager>();
         Host.Frame();
 
-        var controller = manager.ActivateTimeLineAdvanced(timeline, true, character.gameObject, -1, new[]
+        var bindings = new[]
         {
             new TimeLineController.ExtendedTLBinding { Obj = character.gameObject, postureIndex = -1, destPostureIndex = -1 },
             new TimeLineController.ExtendedTLBinding(),
             new TimeLineController.ExtendedTLBinding { Obj = speaker, postureIndex = -1, destPostureIndex = -1 },
             new TimeLineController.ExtendedTLBinding()
-        }, 0.1f, 0.1f);
+        };
+        var controller = manager.ActivateTimeLineAdvanced(timeline, true, character.gameObject, -1, bindings, 0.1f, 0.1f);
         var director = controller.GetComponent<PlayableDirector>();
         var animator = character.GetComponent<Animator>();
         var faceFx = character.GetComponent<CharacterFaceFx>();
@@ -109,6 +110,13 @@ public class CinematicTests
         Assert.Equal(0f, faceFx.open);
         Assert.Equal(0.5, body.mixOutDuration);
         Assert.Equal(2, WwiseHost.Posted.Count);
+
+        // An end clip with no blend-out restores its actor when the held timeline reaches its end.
+        body.blendOutDuration = body.easeOutDuration = 0;
+        controller = manager.ActivateTimeLineAdvanced(timeline, true, character.gameObject, -1, bindings, 0.1f, 0.1f);
+        Assert.True(Host.RunUntil(() => controller == null, 10f));
+        Assert.NotNull(animator.runtimeAnimatorController);
+        Assert.True(tree.enabled);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -271,10 +271,10 @@ public class TimeLineController : MonoBehaviour {
       while (unrestoredActors.Count > 0) {
         for (int i = 0; i < unrestoredActors.Count; i++) {
           var actor = _actors[unrestoredActors[i]];
-          // An actor is restored once the time left is below its RestoreTime, or when playback
-          // stops early. An actor with RestoreTime 0 waits for the stop. Example: duration 10 s
+          // An actor is restored once the time left is at most its RestoreTime, or when playback
+          // stops early. An actor with RestoreTime 0 waits for the end. Example: duration 10 s
           // and RestoreTime 0.5 s means the restore starts after 9.5 s.
-          if (_director.duration - _director.time < actor.RestoreTime || _director.state != PlayState.Playing) {
+          if (_director.duration - _director.time <= actor.RestoreTime || _director.state != PlayState.Playing) {
             if (actor.destAnimCtrl) {
               actor.Controller.SetAnimatorController(actor.destAnimCtrl);
             }

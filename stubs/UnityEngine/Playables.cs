@@ -192,8 +192,9 @@ namespace UnityEngine.Playables
                 EvaluateAt(next, Time.deltaTime);
                 return;
             }
+            // A director added in code holds its last frame at the end (the engine's default wrap mode).
+            _time = duration;
             EvaluateAt(duration, Time.deltaTime);
-            Stop();
         }
 
         private void OnDestroy()
