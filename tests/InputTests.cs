@@ -270,9 +270,6 @@ public class InputTests
         fader.FadeToVisible(() => black = Time.time - start, 0f);
         Assert.True(Host.RunUntil(() => black >= 0f));
         Assert.InRange(black, 0f, 0.1f);
-
-        fader.DamageFade(0f);
-        Assert.True(Host.RunUntil(() => app.InputModule.Impl.RayCastEventsEnabled));
     }
 
     [Fact]

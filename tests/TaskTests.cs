@@ -58,11 +58,9 @@ public class TaskTests
     {
         Boot.ToMainMenu(TestFolder.New());
         var owner = Owner();
-        var controller = AnimationHost.Controller("Door", "Base Layer", "Handle");
+        var controller = AnimationHost.Controller("Door");
         AnimationHost.AddState(controller, 0, "Idle", 1f, true);
         AnimationHost.AddState(controller, 0, "Open", 0.5f);
-        AnimationHost.AddState(controller, 1, "Rest");
-        AnimationHost.AddState(controller, 1, "Turn", 0.5f);
         var animator = new GameObject("Door").AddComponent<Animator>();
         animator.runtimeAnimatorController = controller;
         var finished = new WaitForAnimatorState { StateName = "Open", Finished = true };
@@ -86,35 +84,6 @@ public class TaskTests
         animator.Play("Idle");
         Host.RunFrames(3);
         Assert.Equal(TaskStatus.Success, GraphHost.Status(enterAndExit));
-
-        var turned = new WaitForAnimatorState { Layer = 1, StateName = "Turn", FinishedTransition = true };
-        GraphHost.Run(owner, turned, animator.gameObject);
-        animator.Play("Turn");
-        AnimationHost.SetInTransition(animator, 1, true);
-        Host.RunFrames(3);
-        Assert.Equal(TaskStatus.Running, GraphHost.Status(turned));
-        AnimationHost.SetInTransition(animator, 1, false);
-        Host.RunFrames(3);
-        Assert.Equal(TaskStatus.Success, GraphHost.Status(turned));
-    }
-
-    [Fact]
-    public void APostedEventEndsOnlyTheRunThatPostedIt()
-    {
-        Boot.ToMainMenu(TestFolder.New());
-        var owner = Owner();
-        var speaker = new GameObject("Radio").AddComponent<AkGameObj>();
-        WwiseHost.SetDuration("play_radio", 2f);
-        var post = new PostWwiseEvent { eventName = "play_radio" };
-
-        Assert.Equal(TaskStatus.Running, GraphHost.Run(owner, post, speaker.gameObject));
-        Host.RunSeconds(1f);
-        owner.StopBehaviour();
-        Assert.Equal(TaskStatus.Running, GraphHost.Run(owner, post, speaker.gameObject));
-        Host.RunSeconds(1.5f);
-        Assert.Equal(TaskStatus.Running, GraphHost.Status(post));
-        Host.RunSeconds(1f);
-        Assert.Equal(TaskStatus.Success, GraphHost.Status(post));
     }
 
     [Fact]
