@@ -29,8 +29,7 @@ public abstract class AssetStub : ScriptableObject {
 	/// The result is rebuilt on every access; for example, "&lt;streamingAssetsPath&gt;/Stubs".
 	/// </summary>
 	public string AssetBundleDir { get {
-			string path = string.Format(RuntimeStreamingAssetPathFormat, Application.streamingAssetsPath);
-			return path;
+			return string.Format(RuntimeStreamingAssetPathFormat, Application.streamingAssetsPath);
 		} }
 
 	/// <summary>

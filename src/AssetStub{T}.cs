@@ -46,7 +46,7 @@ public abstract class AssetStub<T> : AssetStub where T : UnityEngine.Object {
 		/// </summary>
 		/// <param name="request">Request.</param>
 		public ResourceAssetRequest(ResourceRequest request) {
-			// Resources request; nothing in the shown code creates this type.
+			// Resources request; nothing in the project creates this type.
 			_request = request;
 		}
 		/// <summary>
@@ -236,12 +236,12 @@ public abstract class AssetStub<T> : AssetStub where T : UnityEngine.Object {
 	/// </summary>
 	public T Load() {
 		// Synchronous, blocking load; returns null when the file is missing or unreadable.
-		AssetBundle stream = AssetBundle.LoadFromFile(string.Format("{0}/{1}", AssetBundleDir, AssetId));
-		if(stream) {
+		AssetBundle bundle = AssetBundle.LoadFromFile(string.Format("{0}/{1}", AssetBundleDir, AssetId));
+		if(bundle) {
 			// Throws IndexOutOfRangeException when the bundle holds no asset of type T.
-			T result = stream.LoadAllAssets<T>()[0];
+			T result = bundle.LoadAllAssets<T>()[0];
 			// Unload(false) keeps the loaded asset alive after the bundle is released.
-			stream.Unload(false);
+			bundle.Unload(false);
 			return result;
 		}
 		return null;

@@ -7,7 +7,7 @@ using UnityEngine;
 [Serializable]
 public class HardwireAssetData {
 	/// <summary>
-	/// A hash string; nothing in the shown code reads or writes it.
+	/// A hash string; nothing in the project reads or writes it.
 	/// </summary>
 	public string MasterSceneHash;
 }

@@ -10,7 +10,7 @@ public class HardwiredAsset : MonoBehaviour {
 	public Material SkyboxMaterial;
 
 	/// <summary>
-	/// Shown code never reads or writes this value.
+	/// Nothing in the project reads or writes this value.
 	/// </summary>
 	public Vector3 NodePosition;
 }

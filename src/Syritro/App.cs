@@ -132,13 +132,13 @@ namespace Syritro {
 			Log.Info(_appTag, "About to start running coroutines at {0}", Time.time);
 			// All child routines start at once and are then awaited in order, so they run
 			// concurrently and the total wait is roughly that of the slowest one.
-			IAppRunRoutineOnStart[] runner = gameObject.GetComponentsInChildren<IAppRunRoutineOnStart>();
-			var routines = new List<Coroutine>(runner.Length);
-			for (int i = 0; i < runner.Length; i++) {
-				routines.Add(StartCoroutine(runner[i].AfterAppStart()));
+			IAppRunRoutineOnStart[] runners = gameObject.GetComponentsInChildren<IAppRunRoutineOnStart>();
+			var routines = new List<Coroutine>(runners.Length);
+			for (int i = 0; i < runners.Length; i++) {
+				routines.Add(StartCoroutine(runners[i].AfterAppStart()));
 			}
 			for (int i = 0; i < routines.Count; i++) {
-				Log.Info(_appTag, "Yielding to coroutine {1} at {0}", Time.time, runner[i]);
+				Log.Info(_appTag, "Yielding to coroutine {1} at {0}", Time.time, runners[i]);
 				yield return routines[i];
 			}
 			_hasFinishedStartRoutines = true;
@@ -169,21 +169,21 @@ namespace Syritro {
 			}
 			SceneManager.activeSceneChanged -= InvalidSceneTransitionListener;
 		}
-		private void InvalidSceneTransitionListener(Scene scene1, Scene scene2) {
+		private void InvalidSceneTransitionListener(Scene oldScene, Scene newScene) {
 			// Transitions made by the App clear this flag, so only scene changes started elsewhere
 			// log a warning.
 			if (_listeningForInvalidSceneChange) {
-				Log.Warn(_appTag, "Invalid scene transition outside of App for scenes {0} and {1}", scene1.name, scene2.name);
+				Log.Warn(_appTag, "Invalid scene transition outside of App for scenes {0} and {1}", oldScene.name, newScene.name);
 			}
 		}
 
-		public Coroutine StartScene(Intent sceneName, bool addToBackStack = true, bool isAdditive = false) {
+		public Coroutine StartScene(Intent intent, bool addToBackStack = true, bool isAdditive = false) {
 			// Calls made on a non-singleton App are forwarded with all their arguments.
-			if (this != Instance) { return Instance.StartScene(sceneName, addToBackStack, isAdditive); }
+			if (this != Instance) { return Instance.StartScene(intent, addToBackStack, isAdditive); }
 
 			// A non-additive load replaces any open overlay, so its record is cleared here.
 			if (!isAdditive) { _currentOverlay = null; }
-			return StartCoroutine(StartSceneRoutine(sceneName, addToBackStack, isAdditive));
+			return StartCoroutine(StartSceneRoutine(intent, addToBackStack, isAdditive));
 		}
 
 		public Coroutine OpenOverlay(string overlayName) {
