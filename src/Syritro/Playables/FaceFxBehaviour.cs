@@ -18,7 +18,7 @@ namespace Syritro.Playables
     private double _prevTime;
     private bool _soundRunning;
     private CharacterFaceFx _character;
-    private int _subtitleInt;
+    private int _subtitleId;
     private ConversationActor _conversationActor;
 
     public ConversationActor ConversationActor {
@@ -78,8 +78,7 @@ namespace Syritro.Playables
         // only once per activation.
         if (deltaTime > 0 && localTime >= character.audio_start_time && !_soundRunning && PlaySound)
         {
-          string audioEvent = "Play_" + Line;
-          AkSoundEngine.PostEvent(audioEvent, character.gameObject);
+          AkSoundEngine.PostEvent("Play_" + Line, character.gameObject);
           _soundRunning = true;
         }
 
@@ -123,7 +122,7 @@ namespace Syritro.Playables
           ConversationActor.ShowDialogText(Line);
         } else {
           // Keeps the subtitle handle so HideSub can clear only this entry.
-          _subtitleInt = App_Base<DollyApp>.Instance.Player.SubtitleManager.SetText(dialog);
+          _subtitleId = App_Base<DollyApp>.Instance.Player.SubtitleManager.SetText(dialog);
         }
       } else {
         HideSub();
@@ -138,7 +137,7 @@ namespace Syritro.Playables
       if (ShowCharacterDialogBox) {
         ConversationActor.ShowDialogText(null);
       } else {
-        App_Base<DollyApp>.Instance.Player.SubtitleManager.ClearText(_subtitleInt);
+        App_Base<DollyApp>.Instance.Player.SubtitleManager.ClearText(_subtitleId);
       }
     }
   }

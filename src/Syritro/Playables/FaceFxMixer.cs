@@ -21,8 +21,8 @@ namespace Syritro.Playables
       int inputCount = playable.GetInputCount();
       for (int i = 0; i < inputCount; i++)
       {
-        ScriptPlayable<FaceFxBehaviour> faceFxBehav = (ScriptPlayable<FaceFxBehaviour>)playable.GetInput(i);
-        FaceFxBehaviour behaviour = faceFxBehav.GetBehaviour();
+        ScriptPlayable<FaceFxBehaviour> inputPlayable = (ScriptPlayable<FaceFxBehaviour>)playable.GetInput(i);
+        FaceFxBehaviour behaviour = inputPlayable.GetBehaviour();
 
         float inputWeight = playable.GetInputWeight(i);
 

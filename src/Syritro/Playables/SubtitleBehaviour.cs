@@ -13,7 +13,7 @@ namespace Syritro.Playables
         /// <summary>
         /// Handle returned by SetText. HideSub uses it to clear only this behaviour's line.
         /// </summary>
-        private int _subtitleInt;
+        private int _subtitleId;
 
         /// <summary>
         /// Shows "Actor: line" only when subtitles are enabled and both keys localize to non-empty
@@ -26,13 +26,13 @@ namespace Syritro.Playables
             {
                 return;
             }
-            var lineLocale = DollyApp.Instance.Localization[Line];
-            var actorLocale = DollyApp.Instance.Localization[ActorName];
+            var localizedLine = DollyApp.Instance.Localization[Line];
+            var localizedActorName = DollyApp.Instance.Localization[ActorName];
 
-            if (UserSettings.ShowSubtitles && !string.IsNullOrEmpty(lineLocale) && !string.IsNullOrEmpty(actorLocale)) 
+            if (UserSettings.ShowSubtitles && !string.IsNullOrEmpty(localizedLine) && !string.IsNullOrEmpty(localizedActorName)) 
             {
-                lineLocale = string.Format("{0}: {1}\n", actorLocale, lineLocale);
-                _subtitleInt = DollyApp.Instance.Player.SubtitleManager.SetText(lineLocale);
+                localizedLine = string.Format("{0}: {1}\n", localizedActorName, localizedLine);
+                _subtitleId = DollyApp.Instance.Player.SubtitleManager.SetText(localizedLine);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace Syritro.Playables
             {
                 return;
             }
-            DollyApp.Instance.Player.SubtitleManager.ClearText(_subtitleInt);
+            DollyApp.Instance.Player.SubtitleManager.ClearText(_subtitleId);
         }
     }
 }
