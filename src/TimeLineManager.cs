@@ -53,7 +53,7 @@ public class TimeLineManager : MonoBehaviour {
   }
 
   public void ActivateTimeLine(TimelineAsset timeLine, bool autoRestore, GameObject SingleChar, int SingleCharPostureIndex, TimeLineController.ExtendedTLBinding[] bindings, float easeInTime, float easeOutTime) {
-    var controller = ActivateTimeLineAdvanced2(timeLine, autoRestore, SingleChar, SingleCharPostureIndex, bindings, easeInTime, easeOutTime, null);
+    ActivateTimeLineAdvanced2(timeLine, autoRestore, SingleChar, SingleCharPostureIndex, bindings, easeInTime, easeOutTime, null);
   }
 
   /// <summary>

@@ -85,26 +85,26 @@ public class VKMachineController : MonoBehaviour
         _machineActive = activate;
     }
 
-    public IEnumerator SetStart(bool startStop)
+    public IEnumerator SetStart(bool start)
     {
-        Machine.SetTrigger(startStop ? "Start" : "Stop");
+        Machine.SetTrigger(start ? "Start" : "Stop");
         // On stop the default material is restored before the animation finishes; on start the eye
         // material is set only once running.
-        if(!startStop)
+        if(!start)
         {
             EyeDisplay.sharedMaterial = DefaultDisplayMaterial;
             // This writes the color of the shared material asset, so every renderer using it is
             // affected.
             EyeDisplay.sharedMaterial.color = Color.white;
         }
-        yield return new WaitUntil(() => Machine.GetCurrentAnimatorStateInfo(0).IsName(startStop ? "VK_Machine_Running" : "VK_Machine_Deactivated"));
-        if(startStop)
+        yield return new WaitUntil(() => Machine.GetCurrentAnimatorStateInfo(0).IsName(start ? "VK_Machine_Running" : "VK_Machine_Deactivated"));
+        if(start)
         {
             EyeDisplay.sharedMaterial = EyeDisplayMaterial;
             EyeDisplay.sharedMaterial.color = Color.white;
         }
-        _machineStarted = startStop;
-        if(!startStop)
+        _machineStarted = start;
+        if(!start)
         {
             // Deactivate the machine if we stop it.
             _machineActive = false;
@@ -123,11 +123,11 @@ public class VKMachineController : MonoBehaviour
         }
     }
 
-    public void StartMachine(bool startStop)
+    public void StartMachine(bool start)
     {
-        if(startStop != _machineStarted)
+        if(start != _machineStarted)
         {
-            StartCoroutine(SetStart(startStop));
+            StartCoroutine(SetStart(start));
         }
     }
 

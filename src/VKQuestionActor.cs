@@ -78,7 +78,7 @@ public class VKQuestionActor : MonoBehaviour, IActor
 		return null;
 	}
 
-	public bool OnUserKeyword(UserChoice s)
+	public bool OnUserKeyword(UserChoice userChoice)
 	{
 		return true;
 	}

@@ -101,9 +101,9 @@ public class VKResponseActor : MonoBehaviour, IActor
         return null;
     }
 
-    public bool OnUserKeyword(UserChoice s)
+    public bool OnUserKeyword(UserChoice userChoice)
     {
-        PerformLine(s.Key);
+        PerformLine(userChoice.Key);
         return true;
     }
 
