@@ -198,26 +198,26 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
         }
     }
 
-    public bool OnUserKeyword(UserChoice uc)
+    public bool OnUserKeyword(UserChoice userChoice)
     {
-        StartCoroutine(OnUserChoice(uc));
+        StartCoroutine(OnUserChoice(userChoice));
 
         return true;
     }
 
-    private IEnumerator OnUserChoice(UserChoice uc)
+    private IEnumerator OnUserChoice(UserChoice userChoice)
     {
         // Clears the visible choices at once so the same choice cannot be picked again while the
         // reaction plays.
         SetVisibleUserInputs(null, true);
 
-        if (!string.IsNullOrEmpty(uc.ReactionDialogKey))
+        if (!string.IsNullOrEmpty(userChoice.ReactionDialogKey))
         {
-            PlayDialogAnim(uc.ReactionDialogKey, null);
+            PlayDialogAnim(userChoice.ReactionDialogKey, null);
         }
 
         // The response line is performed only after the rule engine has applied the keyword.
-        yield return StartCoroutine(RuleEngine.SetUserKeywordRoutine(uc));
+        yield return StartCoroutine(RuleEngine.SetUserKeywordRoutine(userChoice));
 
         PerformLine("user_response");
     }
@@ -368,22 +368,22 @@ public class ConversationActor : MonoBehaviour, IActor, IPointerClickHandler
         }
     }
 
-    public void ShowDialogText(string s)
+    public void ShowDialogText(string dialogKey)
     {
-        ShowDialogText(null, s, false, -1);
+        ShowDialogText(null, dialogKey, false, -1);
     }
 
-    public void ShowDialogText(string actorName, string s, float ? timeout = -1)
+    public void ShowDialogText(string actorName, string dialogKey, float ? timeout = -1)
     {
-        ShowDialogText(actorName, s, false, timeout);
+        ShowDialogText(actorName, dialogKey, false, timeout);
     }
 
-    public void ShowDialogText(string actorName, string s, bool showInSubtitles = false, float? timeout = -1)
+    public void ShowDialogText(string actorName, string dialogKey, bool showInSubtitles = false, float? timeout = -1)
     {
         // A null or empty key, or a missing App, clears the text.
-        if (App.Instance && !string.IsNullOrEmpty(s))
+        if (App.Instance && !string.IsNullOrEmpty(dialogKey))
         {
-            string dialog = App.Instance.Localization[s];
+            string dialog = App.Instance.Localization[dialogKey];
 
             // A key with no localized text clears the display instead of showing an empty line.
             if (string.IsNullOrEmpty(dialog))

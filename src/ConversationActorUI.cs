@@ -93,9 +93,9 @@ public class ConversationActorUI : MonoBehaviour
         UpdateUI();
     }
 
-    public void SetActorName(string text)
+    public void SetActorName(string actorName)
     {
-        _actorName = text;
+        _actorName = actorName;
         UpdateUI();
     }
 

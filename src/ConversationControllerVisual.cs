@@ -22,8 +22,7 @@ public class ConversationControllerVisual : QuadButtonControllerVisual
 
     public void OnClick(PlayerTool.ButtonType type)
     {
-        var listener = _buttonActions[(int)type];
-        listener?.Invoke();
+        _buttonActions[(int)type]?.Invoke();
 
         // After a click the touch state is cleared, so a hover preview does not stay on screen.
         OnTouch(type, false, false);
@@ -40,8 +39,8 @@ public class ConversationControllerVisual : QuadButtonControllerVisual
     public UserChoice GetUserChoice(PlayerTool.ButtonType type)
     {
         // ButtonType value 1 maps to slot 0; value 0 is the voice button and has no choice.
-        var ind = (int) type - 1;
-        return ind < 0 || ind >= _options.Length ? null : _options[ind];
+        var slot = (int) type - 1;
+        return slot < 0 || slot >= _options.Length ? null : _options[slot];
     }
 
     /// <summary>

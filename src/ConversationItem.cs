@@ -64,7 +64,7 @@ public class ConversationItem : ConversationTarget
 
         // Callback flag mask passed to the sound engine; OnSoundEvent only acts on end-of-event.
         uint flags = 1048585u;
-        _currentSoundEvId = AkSoundEngine.PostEvent(soundEvent, this.gameObject, flags, (x, y, z) => OnSoundEvent(y, z), null);
+        _currentSoundEvId = AkSoundEngine.PostEvent(soundEvent, this.gameObject, flags, (cookie, type, info) => OnSoundEvent(type, info), null);
 
         if(_currentSoundEvId == 0)
         {
