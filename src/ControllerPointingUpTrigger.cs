@@ -52,7 +52,7 @@ public class ControllerPointingUpTrigger : MonoBehaviour
     {
         yield return StartCoroutine(App.IsReady());
 
-        _controllerPreferences = ((App)DollyApp.Instance).Preferences.GetPreference<ControllerPreferences>();
+        _controllerPreferences = DollyApp.Instance.Preferences.GetPreference<ControllerPreferences>();
         if (!OverrideAnglePreference)
         {
             TriggerAngle = _controllerPreferences.ControllerPointingUpAngle;

@@ -10,7 +10,7 @@ public class CoroutineQueue
 {
 	private MonoBehaviour _owner;
 	private Coroutine _internalCoroutine;
-	private Queue<IEnumerator> _actions = new Queue<IEnumerator>();
+	private Queue<IEnumerator> _routines = new Queue<IEnumerator>();
 
 	public CoroutineQueue(MonoBehaviour coroutineOwner)
 	{
@@ -19,7 +19,7 @@ public class CoroutineQueue
 
 	public void EnqueueRoutine(IEnumerator routine)
 	{
-		_actions.Enqueue(routine);
+		_routines.Enqueue(routine);
 
 		// Run internal coroutien if it's not already running
 		if (_internalCoroutine == null)
@@ -30,9 +30,9 @@ public class CoroutineQueue
 
 	private IEnumerator Process()
 	{
-		while (_actions.Count > 0)
+		while (_routines.Count > 0)
 		{
-			yield return _owner.StartCoroutine(_actions.Dequeue());
+			yield return _owner.StartCoroutine(_routines.Dequeue());
 		}
 
 		// Cleared so the next enqueue starts a fresh loop once the queue is empty.
