@@ -162,7 +162,6 @@ public class CustomCharacter : MonoBehaviour
 			return;
 		}
 		
-		Vector3 velocity = transform.forward;
 		_passedTime += Time.deltaTime;
 		float passedDistance = _passedTime * _movementSpeed;
 
@@ -279,7 +278,6 @@ public class CustomCharacter : MonoBehaviour
 			float stepDistance = totalDistance / (curvePos.Length - 1);
 			while (!finished)
 			{
-				Vector3 velocity = transform.forward;
 				passedTime += Time.deltaTime;
 				float passedDistance = passedTime * movementSpeed;
 
@@ -421,14 +419,13 @@ public class CustomCharacter : MonoBehaviour
 		}
 		// Bone heights are first divided by the current scale, so repeated calls do not compound;
 		// going 1.2 to 1.5 multiplies y by 1.25.
-		float inverseScale = HeightScale;
+		float currentScale = HeightScale;
 		
 		foreach( var bone in BoneList )
 		{
 			var localPos = bone.localPosition;
-			bone.localPosition = new Vector3( localPos.x, factor * localPos.y / inverseScale, localPos.z );
+			bone.localPosition = new Vector3( localPos.x, factor * localPos.y / currentScale, localPos.z );
 		}		
-		float orgRootHeight = OriginalRootPosition;
 
 
 		float footHeight = FootBones[0].position.y;

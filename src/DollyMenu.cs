@@ -206,10 +206,10 @@ public class DollyMenu : MonoBehaviour
         while (currentTime <= _backgroundLerpTime)
         {
             currentTime += Time.deltaTime;
-            float i = currentTime / _backgroundLerpTime;
+            float t = currentTime / _backgroundLerpTime;
 
-            _camParent.localScale = Vector3.Lerp(originScale, targetScale, i);
-            _backgroundAlpha = Mathf.Lerp(originAlpha, alphaTarget, i);
+            _camParent.localScale = Vector3.Lerp(originScale, targetScale, t);
+            _backgroundAlpha = Mathf.Lerp(originAlpha, alphaTarget, t);
             // Alphas below 0.01 snap to zero, so a faded background is fully transparent.
             if (_backgroundAlpha < 0.01f)
                 _backgroundAlpha = 0.0f;
