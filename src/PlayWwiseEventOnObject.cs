@@ -5,7 +5,7 @@ public class PlayWwiseEventOnObject : MonoBehaviour
     [SerializeField] private bool _stopMultiplePlayback = false;
     [SerializeField] private bool _stopOnDestory        = false;
 
-    bool sxplayed = false;
+    bool oneshotPlayed = false;
 
     /// <summary>
     /// Holds only the most recent post's ID; 0 means none.
@@ -22,10 +22,10 @@ public class PlayWwiseEventOnObject : MonoBehaviour
     /// </summary>
     public void PlayWwiseOneshot(string wwiseEvent)
     {
-        if (!sxplayed)
+        if (!oneshotPlayed)
         {
             playingId = AkSoundEngine.PostEvent(wwiseEvent, gameObject);
-            sxplayed = true;
+            oneshotPlayed = true;
 
         }
     }

@@ -7,7 +7,7 @@ public class PlayerPositionTrigger : MonoBehaviour
     [SerializeField]
     private Collider _collider;
 
-    private int HeadboxCollisionLayer;
+    private int _headboxLayerMask;
 
     public UnityEvent EnterTrigger;
     public UnityEvent ExitTrigger;
@@ -17,7 +17,7 @@ public class PlayerPositionTrigger : MonoBehaviour
     /// Shared by all triggers; the sphere query runs once per frame and each instance reads the
     /// result.
     /// </summary>
-    private static readonly Collider[] _castResult = new Collider[3];
+    private static readonly Collider[] _castResults = new Collider[3];
 
     private static int _hitCount;
     private static int _lastUpdated;
@@ -25,7 +25,7 @@ public class PlayerPositionTrigger : MonoBehaviour
     private void Awake()
     {
         // Only colliders on the HeadboxCollision layer are reported.
-        HeadboxCollisionLayer = LayerMask.GetMask("HeadboxCollision");
+        _headboxLayerMask = LayerMask.GetMask("HeadboxCollision");
     }
 
     private void Update()
@@ -36,21 +36,21 @@ public class PlayerPositionTrigger : MonoBehaviour
             // A zero-radius sphere tests whether the head point is inside a collider; only the
             // first three hits are kept.
             _hitCount = Physics.OverlapSphereNonAlloc (
-                hmdPosition, 0.0f, _castResult, HeadboxCollisionLayer, QueryTriggerInteraction.Collide);
+                hmdPosition, 0.0f, _castResults, _headboxLayerMask, QueryTriggerInteraction.Collide);
 
             _lastUpdated = Time.frameCount;
 
             // Clears stale entries past the hit count.
-            for (int i = _hitCount; i < _castResult.Length; i++)
+            for (int i = _hitCount; i < _castResults.Length; i++)
             {
-                _castResult[i] = null;
+                _castResults[i] = null;
             }
         }
 
         bool insideCollider = false;
         for (int i = 0; i < _hitCount; i++)
         {
-            if (_collider == _castResult[i])
+            if (_collider == _castResults[i])
             {
                 insideCollider = true;
                 break;

@@ -32,20 +32,20 @@ public class RainVolume : MonoBehaviour
 
             List<Vector3> verts = new List<Vector3>();
             List<int> indices = new List<int>();
-            List<Vector4> uv = new List<Vector4>();
+            List<Vector4> uvs = new List<Vector4>();
 
             // For each vertex in the source mesh, generate a rain quad with a random offset
             foreach (Vector3 vert in _filter.sharedMesh.vertices)
             {
                 // Four vertices and six indices per source vertex, e.g. 100 vertices give 400
                 // vertices and 600 indices.
-                AppendRainVert(vert, verts, indices, uv);
+                AppendRainVert(vert, verts, indices, uvs);
             }
 
             _generatedMesh.name = _filter.sharedMesh.name + "(Generated)";
             _generatedMesh.SetVertices(verts);
             _generatedMesh.SetTriangles(indices, 0);
-            _generatedMesh.SetUVs(0, uv);
+            _generatedMesh.SetUVs(0, uvs);
             // Passing true frees the CPU copy, so the mesh can no longer be read from script.
             _generatedMesh.UploadMeshData(true);
         }
@@ -63,7 +63,7 @@ public class RainVolume : MonoBehaviour
         }
     }
 
-    private void AppendRainVert(Vector3 start, List<Vector3> verts, List<int> indices, List<Vector4> uv)
+    private void AppendRainVert(Vector3 start, List<Vector3> verts, List<int> indices, List<Vector4> uvs)
     {
         // All four corners sit at the source point; the UVs tell the material how to spread them,
         // and rand varies each drop.
@@ -84,10 +84,10 @@ public class RainVolume : MonoBehaviour
         Vector4 backRightUV = new Vector4(1.0f, 0.0f, rand);
         Vector4 outUV = new Vector4(-1.0f, 0.0f, rand);
 
-        uv.Add(backRightUV);
-        uv.Add(forwardRightUV);
-        uv.Add(outUV);
-        uv.Add(backLeftUV);
+        uvs.Add(backRightUV);
+        uvs.Add(forwardRightUV);
+        uvs.Add(outUV);
+        uvs.Add(backLeftUV);
 
         // Two triangles over the last four vertices: (0,2,1) and (0,3,2).
         indices.Add(verts.Count - 4);

@@ -49,7 +49,7 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
     private bool _playerFailedToStart = false;
 
     private Coroutine _playerPositionCheckRoutine;
-    private int _headboxCollisionLayer;
+    private int _headboxLayerMask;
     private void Awake()
     {
         _videoUrlFormat = "jar:file://${Application.dataPath}!/assets/Video/";
@@ -98,7 +98,7 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
         // fade in from black
         DollyApp.Instance.Player.PlayerFader.FadeToInvisible();
 
-        _headboxCollisionLayer = LayerMask.GetMask("HeadboxCollision");
+        _headboxLayerMask = LayerMask.GetMask("HeadboxCollision");
         _playerPositionCheckRoutine = StartCoroutine(PlayerPositionCheck());
 
         SceneInitialized = true;
@@ -166,10 +166,10 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
         _video.videoURL = _videoUrlFormat + sequenceData.Video;
         _video.Init();
 
-        float timeout = 0.0f;
-        while (_video.PlayerState != GvrVideoPlayerTexture.VideoPlayerState.Ready && timeout < 3.0f)
+        float elapsed = 0.0f;
+        while (_video.PlayerState != GvrVideoPlayerTexture.VideoPlayerState.Ready && elapsed < 3.0f)
         {
-            timeout += Time.deltaTime;
+            elapsed += Time.deltaTime;
             yield return null;
         }
 
@@ -255,7 +255,7 @@ public class SpinnerSceneInitializer : MonoBehaviour, SceneInitializer
             // we check whether or not the player's head is within the headbox.
             bool inside = Physics.CheckSphere(headPos,
                 0f,
-                _headboxCollisionLayer,
+                _headboxLayerMask,
                 QueryTriggerInteraction.Collide);
 
             // Recenter requests go out only when the head crosses the headbox boundary, not every
