@@ -128,10 +128,10 @@ public class Player : MonoBehaviour
     /// Yaws the player so the head faces the target, using only the horizontal plane so head pitch
     /// has no effect.
     /// </summary>
-    public void LookAt(Transform lookAt)
+    public void LookAt(Transform target)
     {
         Transform head = Camera.main.transform;
-        Vector3 relative = lookAt.position - head.position;
+        Vector3 relative = target.position - head.position;
         Vector3 projectedForward = new Vector3(head.forward.x, 0.0f, head.forward.z);
 
         Vector3 projectedRelative = new Vector3(relative.x, 0.0f, relative.z);

@@ -152,8 +152,7 @@ public class PlayerFader : MonoBehaviour
 
             if (stateHash != FadeAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash)
             {
-                var state = FadeAnimator.GetCurrentAnimatorStateInfo(0);
-                stateHash = state.fullPathHash;
+                stateHash = FadeAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash;
             }
             else if (FadeAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f)
             {
@@ -202,8 +201,7 @@ public class PlayerFader : MonoBehaviour
 
             if (stateHash != FadeAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash)
             {
-                var state = FadeAnimator.GetCurrentAnimatorStateInfo(0);
-                stateHash = state.fullPathHash;
+                stateHash = FadeAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash;
             }
             else if (FadeAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f)
             {

@@ -85,9 +85,9 @@ public class PlayerManager : MonoBehaviour
 		
 		// Uses the first root object that carries a SceneInitializer.
 		SceneInitializer sceneInitializer = null;
-		foreach (var gameObject in newScene.GetRootGameObjects())
+		foreach (var root in newScene.GetRootGameObjects())
 		{
-			sceneInitializer = gameObject.GetComponent<SceneInitializer>();
+			sceneInitializer = root.GetComponent<SceneInitializer>();
 			if (sceneInitializer != null)
 				break;
 		}

@@ -273,14 +273,12 @@ public abstract class PlayerTool : MonoBehaviour, IAppButtonClickHandler, ITouch
 
     protected virtual DollyGvrLaserPointer CreateLaserInstance()
     {
-        DollyGvrLaserPointer laserInstance = Instantiate(App.Instance.ToolStack.DefaultLaserPointer);
-        return laserInstance;
+        return Instantiate(App.Instance.ToolStack.DefaultLaserPointer);
     }
 
     protected virtual GvrControllerVisual CreateControllerInstance()
     {
-        DefaultControllerVisual defaultController = Instantiate(App.Instance.ToolStack.DefaultToolController); 
-        return defaultController;
+        return Instantiate(App.Instance.ToolStack.DefaultToolController);
     }
 
 	/// <summary>
@@ -303,8 +301,7 @@ public abstract class PlayerTool : MonoBehaviour, IAppButtonClickHandler, ITouch
 			return false;
 		}
 
-		T tool = (T) (object) this;
-		functor(tool, eventData);
+		functor((T) (object) this, eventData);
 		return eventData.used;
 	}
 
@@ -375,8 +372,7 @@ public abstract class PlayerTool : MonoBehaviour, IAppButtonClickHandler, ITouch
 
     private void OnTouch(DollyPointerEventData eventData)
     {
-        ButtonType buttonType = GetButtonType(eventData.TouchPosition);
-        HandleTouch(buttonType, eventData);
+        HandleTouch(GetButtonType(eventData.TouchPosition), eventData);
     }
 
     protected virtual void HandleTouch(ButtonType button, DollyPointerEventData eventData)
@@ -385,8 +381,7 @@ public abstract class PlayerTool : MonoBehaviour, IAppButtonClickHandler, ITouch
 
     private void OnClick(DollyPointerEventData eventData)
     {
-        ButtonType buttonType = GetButtonType(eventData.TouchPosition);
-        HandleClick(buttonType, eventData);
+        HandleClick(GetButtonType(eventData.TouchPosition), eventData);
     }
 
     protected virtual void HandleClick(ButtonType button, DollyPointerEventData eventData)

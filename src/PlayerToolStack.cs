@@ -43,7 +43,7 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
     public void SetCurrentTool(PlayerTool playerTool)
     {
         // Add tool to stack.
-        LinkedListNode<PlayerTool> tool = new LinkedListNode<PlayerTool>(playerTool);
+        LinkedListNode<PlayerTool> toolNode = new LinkedListNode<PlayerTool>(playerTool);
         LinkedListNode<PlayerTool> firstTool = _playerTools.First;
         // Setting the current tool again keeps it as it is, enabled.
         if (firstTool != null && firstTool.Value == playerTool)
@@ -54,13 +54,13 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
         // Disable current tool and enable tool if not the menu tool.
         if (App.Instance != null && firstTool != null && firstTool.Value == App.Instance.Player.DollyMenu.MenuTool)
         {
-            _playerTools.AddAfter(_playerTools.First, tool);
+            _playerTools.AddAfter(_playerTools.First, toolNode);
         }
         else
         {
             // Enabling is queued before disabling the old tool, so the new tool's setup runs first
             // in the queue.
-            _playerTools.AddFirst(tool);
+            _playerTools.AddFirst(toolNode);
             EnableTool(playerTool);
             if (firstTool != null)
             {
@@ -80,14 +80,14 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
             return;
         }
 
-        LinkedListNode<PlayerTool> tool = _playerTools.Find(playerTool);
-        if (tool != null)
+        LinkedListNode<PlayerTool> toolNode = _playerTools.Find(playerTool);
+        if (toolNode != null)
         {
             // Only removing the head changes the active tool; a tool further down is simply
             // unlinked.
-            if (tool == _playerTools.First)
+            if (toolNode == _playerTools.First)
             {
-                _playerTools.Remove(tool);
+                _playerTools.Remove(toolNode);
                 DisableTool(playerTool);
                 if (_playerTools.First != null)
                 {
@@ -97,7 +97,7 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
             }
             else
             {
-                _playerTools.Remove(tool);
+                _playerTools.Remove(toolNode);
             }
 
             // Send Event.
@@ -115,11 +115,11 @@ public class PlayerToolStack : MonoBehaviour, IAppRunRoutineOnStart
         {
             // Treats the last node as the default tool. The node is taken before Clear and added
             // back, so it must not be part of another list.
-            LinkedListNode<PlayerTool> menuTool = _playerTools.Last;
+            LinkedListNode<PlayerTool> defaultTool = _playerTools.Last;
             DisableTool(_playerTools.First.Value);
 
             _playerTools.Clear();
-            _playerTools.AddFirst(menuTool);
+            _playerTools.AddFirst(defaultTool);
             EnableTool(_playerTools.First.Value);
         }
     }
