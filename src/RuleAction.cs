@@ -30,7 +30,7 @@ public class RuleAction<TUserChoie> : RuleAction where TUserChoie : UserChoice
 
     public bool SetIntentContext = true;
 
-    [NonSerialized] private int _nextDialogKey;
+    [NonSerialized] private int _nextDialogKeyIndex;
 
     [JsonConverter(typeof(ExecuteCommandJsonConverter))]
     public ExecuteCommand ExecuteBefore;
@@ -48,12 +48,12 @@ public class RuleAction<TUserChoie> : RuleAction where TUserChoie : UserChoice
             return null;
         }
 
-        if (_nextDialogKey >= DialogKey.Length)
+        if (_nextDialogKeyIndex >= DialogKey.Length)
         {
             // Clamped to the last index so that once the keys run out, the last line repeats.
-            _nextDialogKey = DialogKey.Length - 1;
+            _nextDialogKeyIndex = DialogKey.Length - 1;
         }
 
-        return DialogKey.Length > _nextDialogKey ? DialogKey[_nextDialogKey++] : null;
+        return DialogKey.Length > _nextDialogKeyIndex ? DialogKey[_nextDialogKeyIndex++] : null;
     }
 }

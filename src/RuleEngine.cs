@@ -61,7 +61,7 @@ public class RuleEngine : MonoBehaviour {
     private readonly Dictionary<string,BaseDataBinder> _dataBinders = new Dictionary<string, BaseDataBinder>();
     
     //Big Array of float's. 
-    private readonly float[] _flatDataList = new float[4096];
+    private readonly float[] _flatDataList = new float[ConversationStringMapper<ChatVariableId>.MaxId];
 
     private readonly List<UserChoice> _emptyUserChoices = new List<UserChoice>(0);
     
@@ -106,9 +106,7 @@ public class RuleEngine : MonoBehaviour {
                 continue;
             }
             try {
-                var jsonString = ruleText.text;
-                var other = JsonConvert.DeserializeObject<ParsedRulesList>(jsonString);
-                Rules.Combine(other);
+                Rules.Combine(JsonConvert.DeserializeObject<ParsedRulesList>(ruleText.text));
             } catch (JsonReaderException e) {
                 Debug.LogException(e, ruleText);
             }
@@ -133,8 +131,8 @@ public class RuleEngine : MonoBehaviour {
                 foreach (var choice in action.UserChoice) {
                     // Example: rule "greet", action 0, choice "Yes" gives the key
                     // "user_choice_greet_0_yes".
-                    var s = $"user_choice_{rule.Id}_{i}_{choice.Key}".ToLower();
-                    _userChoiceById.Add(s, choice);
+                    var choiceKey = $"user_choice_{rule.Id}_{i}_{choice.Key}".ToLower();
+                    _userChoiceById.Add(choiceKey, choice);
                     
                     choice.ParsedShowCondition = ParseAll(choice.ShowConditions);
                 }
@@ -209,16 +207,14 @@ public class RuleEngine : MonoBehaviour {
             actorData.PruneValues(Time.realtimeSinceStartup);
             _globalData.Concept.Set(concept, 1);
 
-            foreach (var binderKeyPairs in _dataBinders) {
-                var binder = binderKeyPairs.Value;
-                binder.PruneValues(Time.realtimeSinceStartup);
+            foreach (var binderPair in _dataBinders) {
+                binderPair.Value.PruneValues(Time.realtimeSinceStartup);
             }
 
             // Actor-specific values are written into the shared array only for the duration of
             // rule evaluation.
             foreach (var dataPoint in actorData.GetData()) {
-                var index = dataPoint.Key;
-                _flatDataList[index.Value] = dataPoint.Value;
+                _flatDataList[dataPoint.Key.Value] = dataPoint.Value;
             }
 
             var validRules = GetValidRules(_flatDataList);
@@ -227,8 +223,7 @@ public class RuleEngine : MonoBehaviour {
             // actor or concept starts without them.
             _globalData.Concept.Clear();
             foreach (var dataPoint in actorData.GetData()) {
-                var index = dataPoint.Key;
-                _flatDataList[index.Value] = 0;
+                _flatDataList[dataPoint.Key.Value] = 0;
             }
 
             if (validRules != null && validRules.Count >= 1) {
@@ -241,7 +236,7 @@ public class RuleEngine : MonoBehaviour {
                     var dialogKey = action.GetNextDialogKey();
                     // "no_dialog" completes the line at once, running the after-steps without
                     // audio. An empty key plays nothing and never completes.
-                    if (dialogKey == "no_dialog") {
+                    if (dialogKey == RuleAction.NoDialogKey) {
                         OnActorLineComplete(actor, rule, action, true);
                     } else if (string.IsNullOrEmpty(dialogKey)) {
                         Log.Warn(Tag.Conversation, "Rule {0} has no DialogKey", rule.Id);
@@ -312,15 +307,15 @@ public class RuleEngine : MonoBehaviour {
     /// </summary>
     private void OnActorLineComplete(IActor actor, ParsedRule rule, ParsedAction action, bool success) {
         if (success) {
-            var uiInput = new List<UserChoice>();
-            foreach (var item in action.UserChoice) {
-                if (item.ParsedShowCondition.Length < 1 ||
-                    EvalRule(item.ParsedShowCondition, _flatDataList)) {
-                    uiInput.Add(item);
+            var visibleChoices = new List<UserChoice>();
+            foreach (var choice in action.UserChoice) {
+                if (choice.ParsedShowCondition.Length < 1 ||
+                    EvalRule(choice.ParsedShowCondition, _flatDataList)) {
+                    visibleChoices.Add(choice);
                 }
             }
 
-            actor.SetVisibleUserInputs(uiInput, action.ClearPreviousUserChoices);
+            actor.SetVisibleUserInputs(visibleChoices, action.ClearPreviousUserChoices);
 
             var lineComplete = VariableStringMapper[$"line_complete_{rule.Id}"];
             _globalData.AddValue(lineComplete, 1);
@@ -389,23 +384,23 @@ public class RuleEngine : MonoBehaviour {
 
     [ContextMenu("Log Info")]
     public void LogValidRules() {
-        var sb = "rules : ";
+        var message = "rules : ";
         var validRules = GetValidRules(_flatDataList);
 
         if (validRules != null) {
             foreach (var rule in validRules) {
-                sb += $"{rule.Id} " + JSONSerializer.Serialize(typeof(string[]), rule.Conditions);
+                message += $"{rule.Id} " + JSONSerializer.Serialize(typeof(string[]), rule.Conditions);
             }
         }
 
         for (var index = 0; index < _flatDataList.Length; index++) {
             var v = _flatDataList[index];
             if (v > float.Epsilon || v < -float.Epsilon) {
-                sb += $"\n{VariableStringMapper.GetString(index)} : {v}";
+                message += $"\n{VariableStringMapper.GetString(index)} : {v}";
             }
         }
 
-        Debug.Log(sb);
+        Debug.Log(message);
     }
 
     /// <summary>
@@ -468,8 +463,7 @@ public class RuleEngine : MonoBehaviour {
 
         var parsedConditions = new ParsedCondition[conditions.Length];
         for (var i = 0; i < conditions.Length; i++) {
-            ref var result = ref parsedConditions[i];
-            result = ParseConditionRange(conditions[i]);
+            parsedConditions[i] = ParseConditionRange(conditions[i]);
         }
         
         return parsedConditions;

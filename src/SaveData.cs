@@ -10,7 +10,7 @@ using UnityEngine;
 public class SaveData : MonoBehaviour
 {
 	private const string TrackedKeys = "DollySaveData_TrackedKeys";
-	private const string Prefix = "DollySaveData_{0}_{1}";
+	private const string KeyFormat = "DollySaveData_{0}_{1}";
 	private HashSet<string> _trackedKeys;
 	private readonly Dictionary<string, float> _cache = new Dictionary<string, float>();
 
@@ -168,7 +168,7 @@ public class SaveData : MonoBehaviour
 	/// </summary>
 	private string MakeFullKey(string shortKey)
 	{
-		return string.Format(Prefix, "float", shortKey).ToLowerInvariant();
+		return string.Format(KeyFormat, "float", shortKey).ToLowerInvariant();
 	}
 
 	private float GetValue(string key)
