@@ -91,9 +91,7 @@ public class RotatableObject : MonoBehaviour, ISwipeHandler
 			currentTime += Time.deltaTime;
 			float percent = Mathf.Clamp01(currentTime / _rotateTime);
 			float t = _animationCurve.Evaluate(percent);
-			var slerp = Quaternion.Slerp(startRotation, targetRotation, t);
-
-			_transform.rotation = slerp;
+			_transform.rotation = Quaternion.Slerp(startRotation, targetRotation, t);
 
 			yield return null;
 		}

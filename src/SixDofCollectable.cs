@@ -25,16 +25,16 @@ public class SixDofCollectable : MonoBehaviour
 			yield return App.IsReady();
 		}
 
-		SaveData sd = App_Base<DollyApp>.Instance.SaveData;
+		SaveData saveData = App_Base<DollyApp>.Instance.SaveData;
 
-		_key.Set(sd, true);
-		string displayString = string.Format("{0}/{1}", _list.GetCollectedCount(sd), _list.Count);
+		_key.Set(saveData, true);
+		string displayString = string.Format("{0}/{1}", _list.GetCollectedCount(saveData), _list.Count);
 		App_Base<DollyApp>.Instance.Player.SubtitleManager.SetText(displayString, 6f);
 
 		// Counts again after this key is set, so the last collected item sets the trophy flag.
-		if (_list.GetCollectedCount(sd) == _list.Count)
+		if (_list.GetCollectedCount(saveData) == _list.Count)
 		{
-			sd.SetBool(_easterObjectkey, true, true);
+			saveData.SetBool(_easterObjectkey, true, true);
 		}
 	}
 }

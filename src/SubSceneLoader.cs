@@ -49,7 +49,7 @@ public class SubSceneLoader : MonoBehaviour, SceneInitializer
 			// Already loaded scenes are skipped; each load finishes before the next starts.
 			if(!scene.isLoaded)
 			{
-				yield return ((App)App_Base<DollyApp>.Instance).StartScene((Intent)sceneName, false, true);
+				yield return App_Base<DollyApp>.Instance.StartScene((Intent)sceneName, false, true);
 			}
 		}
 
