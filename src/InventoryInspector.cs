@@ -11,17 +11,17 @@ public class InventoryInspector : MonoBehaviour {
     private IEnumerator Start() {
         yield return App.IsReady();
 
-        App_Base<DollyApp>.Instance.ToolStack.InventoryTool.InventoryClicked += OnMiddleClickedEvent;
+        App_Base<DollyApp>.Instance.ToolStack.InventoryTool.InventoryClicked += OnInventoryClicked;
     }
 
     private void OnDestroy() {
         // The app may already be destroyed on shutdown, so unsubscribing is guarded.
         if (App_Base<DollyApp>.Instance != null) {
-            App_Base<DollyApp>.Instance.ToolStack.InventoryTool.InventoryClicked -= OnMiddleClickedEvent;
+            App_Base<DollyApp>.Instance.ToolStack.InventoryTool.InventoryClicked -= OnInventoryClicked;
         }
     }
 
-    private void OnMiddleClickedEvent(InventoryObject inventoryObject) {
+    private void OnInventoryClicked(InventoryObject inventoryObject) {
         // No line plays for objects without a concept, and none starts while the actor is already
         // speaking.
         if (_holly && !string.IsNullOrEmpty(inventoryObject.HollyDialogConcept)) {

@@ -53,12 +53,12 @@ public class InventoryObject : MonoBehaviour {
     /// of the controller along its forward axis.
     /// </summary>
     private void OnPostControllerInputUpdated() {
-        Vector3 poseOffset = App_Base<DollyApp>.Instance.Player.GvrController.transform.position + (App_Base<DollyApp>.Instance.Player.GvrController.transform.forward * ControllerOffset);
+        Vector3 holdPoint = App_Base<DollyApp>.Instance.Player.GvrController.transform.position + (App_Base<DollyApp>.Instance.Player.GvrController.transform.forward * ControllerOffset);
         Quaternion rotation = Quaternion.LookRotation(App_Base<DollyApp>.Instance.Player.GvrController.transform.forward, App_Base<DollyApp>.Instance.Player.GvrController.transform.up);
         _transform.rotation = rotation * _rotationOffset;
         // The stored offset is rotated with the object and subtracted so OffsetTransform, not the
         // pivot, sits at the hold point.
-        _transform.position = poseOffset + (_transform.rotation * _positionOffset * -1f);
+        _transform.position = holdPoint + (_transform.rotation * _positionOffset * -1f);
     }
 
     public void OnEnablePage() { }

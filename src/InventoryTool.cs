@@ -70,8 +70,8 @@ public class InventoryTool : PaginationTool, IEventOverrideHandler<IPointerClick
         
         var inventoryObjects = App_Base<DollyApp>.Instance.Player.Inventory.InventoryObjects;
         foreach (var inventoryObject in inventoryObjects) {
-            bool saveData = App_Base<DollyApp>.Instance.SaveData.GetBool(inventoryObject.Key);
-            if (saveData) {
+            bool collected = App_Base<DollyApp>.Instance.SaveData.GetBool(inventoryObject.Key);
+            if (collected) {
                 Paginator.AddPage(inventoryObject.gameObject);
             }
         }
