@@ -47,12 +47,10 @@ public class LookAtNode : MonoBehaviour {
         // Keeping the old y blocks pitch; keeping old x and z blocks yaw. The mixed vector is not
         // renormalized.
         if (!RotateAlongY) {
-            Vector3 original = transform.forward;
-            forward.y = original.y;
+            forward.y = transform.forward.y;
         }
         if (!RotateAlongX) {
-            Vector3 original = transform.forward;
-            forward.x = original.x;
+            forward.x = transform.forward.x;
             forward.z = transform.forward.z;
         }
         transform.forward = forward;

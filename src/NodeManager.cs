@@ -152,22 +152,22 @@ public class NodeManager : MonoBehaviour
     /// Enables or disables every non-null neighbour of the named node; the parent node itself is
     /// left unchanged.
     /// </summary>
-    public void ToggleAllNeighbouringNodes( string parentNode, bool setValue )
+    public void ToggleAllNeighbouringNodes( string parentNodeName, bool enable )
     {
-        _nodes.TryGetValue( parentNode, out TeleportNode node );
+        _nodes.TryGetValue( parentNodeName, out TeleportNode node );
         
         if(!node)
             return;
 
-        foreach ( TeleportNode nNode in node.NeighboringNodes )
+        foreach ( TeleportNode neighbour in node.NeighboringNodes )
         {
-            if(nNode == null)
+            if(neighbour == null)
                 continue;
             
-            if(setValue)
-                EnableNode( nNode.name );
+            if(enable)
+                EnableNode( neighbour.name );
             else
-                DisableNode( nNode.name );
+                DisableNode( neighbour.name );
         }
     }
 
@@ -262,27 +262,27 @@ public class NodeManager : MonoBehaviour
         }
     }
 
-    public void AddToggleInteractionTag( InteractionTag toggleInteractionTagData, string nodeName )
+    public void AddToggleInteractionTag( InteractionTag interactionTag, string nodeName )
     {
-        if( toggleInteractionTagData == null )
+        if( interactionTag == null )
             return;
         
         TeleportNodeEvents nodeEvent = _nodeEvents[nodeName];
         if (nodeEvent)
         {
-            nodeEvent.AddTagToToggles(toggleInteractionTagData);
+            nodeEvent.AddTagToToggles(interactionTag);
         }
     }
 
-    public void RemoveToggleInteractionTag( InteractionTag toggleInteractionTagData, string nodeName )
+    public void RemoveToggleInteractionTag( InteractionTag interactionTag, string nodeName )
     {
-        if( toggleInteractionTagData == null )
+        if( interactionTag == null )
             return;
         
         TeleportNodeEvents nodeEvent = _nodeEvents[nodeName];
         if ( nodeEvent )
         {
-            nodeEvent.RemoveTagFromToggles( toggleInteractionTagData );
+            nodeEvent.RemoveTagFromToggles( interactionTag );
         }
     }
 
@@ -427,10 +427,10 @@ public class NodeManager : MonoBehaviour
         {
             CurrentNode.OnTeleportFrom();
 
-            TeleportNodeEvents data;
-            if ( _nodeEvents.TryGetValue( CurrentNode.name, out data ) )
+            TeleportNodeEvents fromNodeEvents;
+            if ( _nodeEvents.TryGetValue( CurrentNode.name, out fromNodeEvents ) )
             {
-                data.OnTeleportFrom();
+                fromNodeEvents.OnTeleportFrom();
             }
         }
 
@@ -438,10 +438,10 @@ public class NodeManager : MonoBehaviour
         CurrentNode = node;
         CurrentNode.OnTeleportTo();
         
-        TeleportNodeEvents eventData;
-        if ( _nodeEvents.TryGetValue( CurrentNode.name, out eventData ) )
+        TeleportNodeEvents toNodeEvents;
+        if ( _nodeEvents.TryGetValue( CurrentNode.name, out toNodeEvents ) )
         {
-            eventData.OnTeleportTo();
+            toNodeEvents.OnTeleportTo();
         }
     }
 
@@ -451,34 +451,34 @@ public class NodeManager : MonoBehaviour
     /// </summary>
     public void AddNodeListener( NodeListener listener )
     {
-        foreach ( string nodeString in listener.Nodes )
+        foreach ( string nodeName in listener.Nodes )
         {
-            TeleportNodeEvents data;
-            if ( !_nodeEvents.TryGetValue( nodeString, out data ) )
+            TeleportNodeEvents nodeEvents;
+            if ( !_nodeEvents.TryGetValue( nodeName, out nodeEvents ) )
             {
-                data = TeleportNodeEvents.CreateInstance<TeleportNodeEvents>();
-                _nodeEvents.Add( nodeString, data );
+                nodeEvents = TeleportNodeEvents.CreateInstance<TeleportNodeEvents>();
+                _nodeEvents.Add( nodeName, nodeEvents );
             }
 
-            data.PreTeleportTo.AddListener( listener.OnPreTeleportTo.Invoke );
-            data.TeleportTo.AddListener( listener.OnTeleportTo.Invoke );
-            data.TeleportFrom.AddListener( listener.OnTeleportFrom.Invoke );
+            nodeEvents.PreTeleportTo.AddListener( listener.OnPreTeleportTo.Invoke );
+            nodeEvents.TeleportTo.AddListener( listener.OnTeleportTo.Invoke );
+            nodeEvents.TeleportFrom.AddListener( listener.OnTeleportFrom.Invoke );
         }
     }
 
     public void RemoveNodeListener( NodeListener listener )
     {
-        foreach ( string nodeString in listener.Nodes )
+        foreach ( string nodeName in listener.Nodes )
         {
-            TeleportNodeEvents data;
-            if ( !_nodeEvents.TryGetValue( nodeString, out data ) )
+            TeleportNodeEvents nodeEvents;
+            if ( !_nodeEvents.TryGetValue( nodeName, out nodeEvents ) )
                 continue;
 
             // Each handler is added and removed as a method group bound to the listener's
             // UnityEvent Invoke, so removal finds the handlers AddNodeListener attached.
-            data.PreTeleportTo.RemoveListener( listener.OnPreTeleportTo.Invoke );
-            data.TeleportTo.RemoveListener( listener.OnTeleportTo.Invoke );
-            data.TeleportFrom.RemoveListener( listener.OnTeleportFrom.Invoke );
+            nodeEvents.PreTeleportTo.RemoveListener( listener.OnPreTeleportTo.Invoke );
+            nodeEvents.TeleportTo.RemoveListener( listener.OnTeleportTo.Invoke );
+            nodeEvents.TeleportFrom.RemoveListener( listener.OnTeleportFrom.Invoke );
         }
     }
 }

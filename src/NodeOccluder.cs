@@ -28,16 +28,16 @@ public class NodeOccluder : MonoBehaviour
         if (_nodeManager && _nodeManager.gameObject.scene != gameObject.scene)
             _nodeManager = null;
 
-        _renderers.RemoveAll( i => i == null );
+        _renderers.RemoveAll( r => r == null );
 
         // Drops renderers marked DontSave on themselves or any ancestor, since such objects are
         // not saved with the scene.
-        _renderers.RemoveAll( i =>
+        _renderers.RemoveAll( r =>
         {
-            if ( ( i.hideFlags & HideFlags.DontSave ) != 0 )
+            if ( ( r.hideFlags & HideFlags.DontSave ) != 0 )
                 return true;
 
-            Transform t = i.transform.parent;
+            Transform t = r.transform.parent;
             while ( t != null )
             {
                 if ( ( t.hideFlags & HideFlags.DontSave ) != 0 )
@@ -132,11 +132,11 @@ public class NodeOccluder : MonoBehaviour
         {
             if ( _visibleNodes.Contains( node.name ) )
             {
-                foreach ( var p in _renderers )
+                foreach ( var r in _renderers )
                 {
                     Color prev = Gizmos.color;
                     Gizmos.color = new Color( 1f, 0.5f, 0 );
-                    Gizmos.DrawLine( p.transform.position, node.transform.position );
+                    Gizmos.DrawLine( r.transform.position, node.transform.position );
                     Gizmos.color = prev;
                 }
             }
