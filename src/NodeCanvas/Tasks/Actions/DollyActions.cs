@@ -21,7 +21,7 @@ namespace NodeCanvas.Tasks.Actions
 		/// </summary>
 		protected override void OnExecute()
 		{
-			var teleport = App.Instance.NodeManager.Teleport(agent, null, OnTeleportComplete, TransformOverride);
+			App.Instance.NodeManager.Teleport(agent, null, OnTeleportComplete, TransformOverride);
 		}
 
 		private void OnTeleportComplete()

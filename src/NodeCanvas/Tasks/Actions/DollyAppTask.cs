@@ -127,19 +127,19 @@ namespace NodeCanvas.Tasks.Actions
                 args[i] = parameters[i].value;
             }
 
-            object obj = Syritro.App.Instance;
+            object target = Syritro.App.Instance;
             // GetField finds only public fields, matched by exact name.
-            foreach (var s in field)
-                obj = obj.GetType().GetField(s).GetValue(obj);
+            foreach (var fieldName in field)
+                target = target.GetType().GetField(fieldName).GetValue(target);
 
             if (targetMethod.ReturnType == typeof(IEnumerator) )
             {
                 // The coroutine is wrapped so that OnStop can halt it between steps.
-                StartCoroutine(InternalCoroutine((IEnumerator)targetMethod.Invoke(obj, args)));
+                StartCoroutine(InternalCoroutine((IEnumerator)targetMethod.Invoke(target, args)));
             }
             else
             {
-                var result = targetMethod.Invoke(obj, args);
+                var result = targetMethod.Invoke(target, args);
                 if (returnValue != null) returnValue.value = result;
                 EndAction();
             }

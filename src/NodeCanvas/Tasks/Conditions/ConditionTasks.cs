@@ -196,8 +196,7 @@ namespace NodeCanvas.Tasks.Conditions
 		
 		protected override bool OnCheck()
 		{
-			var app = App.Instance;
-			return app.SaveData.GetBool( _key );
+			return App.Instance.SaveData.GetBool( _key );
 		}
 	}
 
