@@ -31,9 +31,9 @@ public class HighlightEffect : MonoBehaviour, IPointerEnterHandler, IPointerExit
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        Material temp = _renderer.material;
+        Material hoverCopy = _renderer.material;
         _renderer.sharedMaterial = _originalMaterial;
         // That copy is destroyed here so each hover leaves no extra material behind.
-        Destroy(temp);
+        Destroy(hoverCopy);
     }
 }

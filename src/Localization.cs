@@ -83,8 +83,8 @@ public class Localization : MonoBehaviour, IAppRunRoutineOnStart {
     /// Column 0 holds the key; the column named after the system language holds the text, falling
     /// back to English if absent. Later duplicate keys overwrite earlier ones.
     /// </summary>
-    private void LoadLanguage(string language, string s) {
-        using (var csvReader = new CsvHelper.CsvReader(new System.IO.StringReader(s))) {
+    private void LoadLanguage(string language, string csvText) {
+        using (var csvReader = new CsvHelper.CsvReader(new System.IO.StringReader(csvText))) {
             csvReader.ReadHeader();
 
             if (!csvReader.FieldHeaders.Contains(language)) {

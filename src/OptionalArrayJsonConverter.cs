@@ -24,9 +24,9 @@ public class OptionalArrayJsonConverter<T> : JsonConverter {
 
         // A non-array token is wrapped, so "a" and ["a"] both deserialize to { "a" }.
         JArray result = new JArray();
-        var nt = serializer.Deserialize<JToken>(reader);
-        if (nt != null) {
-            result.Add(nt);
+        var token = serializer.Deserialize<JToken>(reader);
+        if (token != null) {
+            result.Add(token);
         }
         return result.ToObject(objectType, serializer);
     }
