@@ -36,9 +36,9 @@ public class AnimationProfileTest : MonoBehaviour
         // Old instances are destroyed before respawning so each profile is measured on its own.
         if (_instances.Count > 0)
         {
-            foreach (var v in _instances)
+            foreach (var instance in _instances)
             {
-                Destroy(v);
+                Destroy(instance);
             }
             _instances.Clear();
         }
@@ -48,10 +48,10 @@ public class AnimationProfileTest : MonoBehaviour
         for (int i = 0; i < (!_fillScene ? 1 : (_Unique ? FullPrefabs.Length : _numInst)); i++)
         {
             // The enum value indexes Prefabs, so Prefabs needs one entry per profile before Count.
-            GameObject g = !_Unique ? Prefabs[(int)_currentType] : FullPrefabs[i];
+            GameObject prefab = !_Unique ? Prefabs[(int)_currentType] : FullPrefabs[i];
             // When filling, instances are offset along x from the prefab position by 1.5 - i *
             // 0.8, e.g. 1.5, 0.7, -0.1, -0.9, -1.7 for five.
-            _instances.Add(Instantiate(g, new Vector3(g.transform.position.x + (!_fillScene ? 0 : (1.5f - i * dist)), g.transform.position.y, g.transform.position.z), Quaternion.identity));
+            _instances.Add(Instantiate(prefab, new Vector3(prefab.transform.position.x + (!_fillScene ? 0 : (1.5f - i * dist)), prefab.transform.position.y, prefab.transform.position.z), Quaternion.identity));
         }
 
         // Every spawned prefab must carry a SayRandomStuff component, or GetComponent returns null

@@ -128,13 +128,13 @@ public class BaseDataBinder : IChatDataBinder
     /// Walks the list to the first node with a later expiry. Equal times go after existing ones, so
     /// the list stays in ascending order.
     /// </summary>
-    private void AddTimeout(ChatVariableId id, float f)
+    private void AddTimeout(ChatVariableId id, float timeout)
     {
         var node = _dataTimeouts.First;
         while (node != null)
         {
             // find the node which the new value will go _before_
-            if (node.Value.Value > f)
+            if (node.Value.Value > timeout)
             {
                 break;
             }
@@ -144,11 +144,11 @@ public class BaseDataBinder : IChatDataBinder
         if (node == null)
         {
             // No later node exists, so the new entry belongs at the end.
-            _dataTimeouts.AddLast(new KeyValuePair<ChatVariableId, float>(id, f));
+            _dataTimeouts.AddLast(new KeyValuePair<ChatVariableId, float>(id, timeout));
         }
         else
         {
-            _dataTimeouts.AddBefore(node, new KeyValuePair<ChatVariableId, float>(id, f));
+            _dataTimeouts.AddBefore(node, new KeyValuePair<ChatVariableId, float>(id, timeout));
         }
     }
 

@@ -44,9 +44,9 @@ public abstract class BaseReticleUpdater : MonoBehaviour
         }
     }
 
-    protected virtual void FillReticle(float f)
+    protected virtual void FillReticle(float amount)
     {
-        DollyApp.Instance.Player.GvrController.FillReticle(f);
+        DollyApp.Instance.Player.GvrController.FillReticle(amount);
     }
 
     protected virtual void EndFillReticle()

@@ -248,12 +248,10 @@ public class BezierSpline : MonoBehaviour
 			i *= 3;
 		}
 
-		Vector3 curveResult = transform.TransformPoint (Bezier.GetPoint( points[i],
-				                                                         points[i + 1],
-				                                                         points[i + 2],
-				                                                         points[i + 3], t ) );
-		
-		return curveResult; 
+		return transform.TransformPoint (Bezier.GetPoint( points[i],
+				                                          points[i + 1],
+				                                          points[i + 2],
+				                                          points[i + 3], t ) );
 	}
 
 	private void GetRelProgress( float progress, out int index, out float relProg )
@@ -277,8 +275,8 @@ public class BezierSpline : MonoBehaviour
 
 	private void SampleLoResCurve()
 	{
-		List<Vector3> p = new List<Vector3>();
-		List<Vector3> d = new List<Vector3>();
+		List<Vector3> positions = new List<Vector3>();
+		List<Vector3> directions = new List<Vector3>();
 
 		float rate = 0.8f; 
 		float prog = 0f;
@@ -292,19 +290,18 @@ public class BezierSpline : MonoBehaviour
 
 		while ( prog <= 1f )
 		{
-			p.Add( GetPoint( prog ) );
+			positions.Add( GetPoint( prog ) );
 
 			Vector3 vel = GetVelocity( prog );
-			d.Add( vel.normalized );
+			directions.Add( vel.normalized );
 
-			float speed = rate;
 			// Dividing by speed spaces samples about 0.8 world units apart along the curve.
-			float jump = speed / vel.magnitude;
+			float jump = rate / vel.magnitude;
 			prog += jump / splineCount;
 		}
 
-		_loResPos = p.ToArray();
-		_loResDir = d.ToArray();
+		_loResPos = positions.ToArray();
+		_loResDir = directions.ToArray();
 	}
 
 	public bool GetLoResCurveSample( ref Vector3[] pos, ref Vector3[] dir )
