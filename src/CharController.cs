@@ -835,10 +835,10 @@ public class CharController : ConversationTarget
 
     public Vector3 GetAvarageEyePosition()
     {
-        Vector3 l = Vector3.zero;
-        Vector3 r = Vector3.zero;
-        GetEyePosition(out l,out r);
-        return (l+r)*0.5f;
+        Vector3 left = Vector3.zero;
+        Vector3 right = Vector3.zero;
+        GetEyePosition(out left,out right);
+        return (left+right)*0.5f;
     }
 
     public void GetEyePosition(out Vector3 left , out Vector3 right)
@@ -880,18 +880,18 @@ public class CharController : ConversationTarget
         {
             // Store initial head pose
 
-            Vector3 bDir = RootBone.forward;
+            Vector3 rootForward = RootBone.forward;
             // The initial gaze point is 2 units ahead of the head along the horizontal root
             // forward, so the first look starts level.
-            bDir.y = 0;
-            bDir.Normalize();
+            rootForward.y = 0;
+            rootForward.Normalize();
 
-            _lookIkData.Init(HeadBone.position + bDir * 2f);
+            _lookIkData.Init(HeadBone.position + rootForward * 2f);
 
             _origHeadParentPose = HeadParentBone.localRotation;
             _origHeadAbsPose = HeadBone.localRotation;
             // The rest head rotation relative to its parent is the base for the head angle limits
-            // in UpdaLookIk.
+            // in UpdateLookIk.
             _origHeadPose = Quaternion.Inverse(HeadParentBone.localRotation) * HeadBone.localRotation;
             _origEyeAbsPose = Quaternion.Inverse(transform.rotation)* _eyeBones[0].rotation;
         }
@@ -1563,14 +1563,14 @@ public class CharController : ConversationTarget
                 return false;
             }
 
-            bool result = false;
+            bool anyVisible = false;
 
             foreach (Renderer r in _renderers)
             {
-                result |= r.isVisible;
+                anyVisible |= r.isVisible;
             }
 
-            return !result;
+            return !anyVisible;
 
         }
     }
@@ -1856,15 +1856,15 @@ public class CharController : ConversationTarget
 
     Vector3 EnsureLookAtDist(Vector3 lookAtDest)
     {
-        Vector3 headPos = GetAvarageEyePosition();
+        Vector3 eyePos = GetAvarageEyePosition();
         Vector3 dest = lookAtDest;
-        Vector3 dir = dest - headPos;
+        Vector3 dir = dest - eyePos;
 
         // Targets closer than 0.4 to the eyes are pushed out to 0.4 along the same direction. This
         // keeps the look direction from degenerating near zero length.
         if (dir.magnitude < 0.4f)
         {
-            dest = headPos + dir.normalized * 0.4f;
+            dest = eyePos + dir.normalized * 0.4f;
         }
 
         return dest;
@@ -1877,9 +1877,9 @@ public class CharController : ConversationTarget
             return;
         }
 
-        Vector3 rot = HeadBone.forward;
-        rot.y = 0;
-        rot.Normalize();
+        Vector3 headForward = HeadBone.forward;
+        headForward.y = 0;
+        headForward.Normalize();
 
         bool wasActive = _lookIkData.Active;
         bool active = true;
@@ -1945,11 +1945,11 @@ public class CharController : ConversationTarget
             else
             {
                 //grab final look direction 
-                Vector3 lookDir = transform.position;
+                Vector3 lookOrigin = transform.position;
 
                 if (EyeBones.Length>0 && EyeBones[0]!=null && EyeBones[1]!=null)
                 {
-                    lookDir = HeadBone.InverseTransformPoint(GetAvarageEyePosition());
+                    lookOrigin = HeadBone.InverseTransformPoint(GetAvarageEyePosition());
 
                     if(!IsMoving)
                     {
@@ -1961,14 +1961,14 @@ public class CharController : ConversationTarget
                         Vector3 offset = _directionVectors[(int)_currentLookDirection] + Vector3.forward * (_lookIKBodyPart.HasFlag(LookIKPart.Head) ? 0 : 3);
                         // The target is placed 20 units out along the offset. Standing still, it
                         // is relative to the head bone.
-                        endpos = HeadBone.TransformPoint(lookDir + offset.normalized * 20f);
+                        endpos = HeadBone.TransformPoint(lookOrigin + offset.normalized * 20f);
 
                     }else
                     {
                         Vector3 offset = _directionVectors[(int)_currentLookDirection] + Vector3.forward * (_lookIKBodyPart.HasFlag(LookIKPart.Head) ? 0 : 4);
                         // While moving, the target is relative to the root transform with a larger
                         // forward bias, so the gaze does not follow head bob.
-                        endpos = transform.TransformPoint(lookDir + offset.normalized * 20f);
+                        endpos = transform.TransformPoint(lookOrigin + offset.normalized * 20f);
 
                     }
                     
@@ -1984,7 +1984,7 @@ public class CharController : ConversationTarget
         Vector3 lookatDelta = endpos - HeadBone.position;
         lookatDelta.y = 0f;
         lookatDelta.Normalize();
-        float inViewCheck = Vector3.Dot(lookatDelta, rot);
+        float inViewCheck = Vector3.Dot(lookatDelta, headForward);
 
         // Hysteresis on the view test. The target enters view above 0.230 (about 76.7° off the
         // head forward) and leaves below 0.192 (about 78.9°). The gap stops look IK from
@@ -2090,18 +2090,18 @@ public class CharController : ConversationTarget
         // The look definition is re-chosen only when the target changed. Camera, Speaker and
         // Listener use LookAtDirect and every other direction uses LookAtIdle. An override set
         // through SetLookAtDef always wins.
-        CharacterLookAtDef dest = _currentLookAtDef;
+        CharacterLookAtDef lookAtDef = _currentLookAtDef;
         if (_targetDirty)
         {
-            dest = Array.IndexOf(_directLookDirections, _currentLookDirection) == -1 ? LookAtIdle : LookAtDirect;
+            lookAtDef = Array.IndexOf(_directLookDirections, _currentLookDirection) == -1 ? LookAtIdle : LookAtDirect;
         }
 
         if(_LookAtDefOverride)
         {
-            dest = _LookAtDefOverride;
+            lookAtDef = _LookAtDefOverride;
         }
 
-        if (dest!=_currentLookAtDef)
+        if (lookAtDef!=_currentLookAtDef)
         {
             // Switching curves mid-motion stores the old curve length and value, so that
             // ProcessDir can blend from them over about 0.25 s instead of jumping.
@@ -2110,7 +2110,7 @@ public class CharController : ConversationTarget
                 _lookIkData.Head.StoreCurve();
                 _lookIkData.Eye.StoreCurve();
             }
-            _currentLookAtDef = dest;
+            _currentLookAtDef = lookAtDef;
         }
 
 
@@ -2179,10 +2179,10 @@ public class CharController : ConversationTarget
         {
             // Turns toward the path direction at a rate of 5 per second. The signed turn, in
             // radians, drives the Turn parameter.
-            Quaternion mov = Quaternion.Lerp(transform.localRotation, _movementRotation, Time.deltaTime * 5);
+            Quaternion newRotation = Quaternion.Lerp(transform.localRotation, _movementRotation, Time.deltaTime * 5);
             Vector3 localFwd = transform.InverseTransformDirection(_movementRotation * Vector3.forward);
             _turnAmount = Mathf.Atan2(localFwd.x, localFwd.z);
-            transform.localRotation = mov;
+            transform.localRotation = newRotation;
         }
 
         if (_hasMovementSupport)
@@ -2334,7 +2334,7 @@ public class CharController : ConversationTarget
       
     }
 
-    void UpdaLookIk(float deltaTime)
+    void UpdateLookIk(float deltaTime)
     {
         Vector3 pos = GetAvarageEyePosition();
         _lookIkData.Head.CurrentSourcePos = pos;
@@ -2372,54 +2372,54 @@ public class CharController : ConversationTarget
             return;
         }
 
-        Transform spine3 = _animator.GetBoneTransform(HumanBodyBones.Neck);
+        Transform neck = _animator.GetBoneTransform(HumanBodyBones.Neck);
         // Rotations are expressed relative to the character's rest head orientation, so the angle
         // limits below apply around the rest pose rather than in world space.
         Quaternion sightRotation = transform.rotation * _origHeadAbsPose;
         Quaternion totalRotation = Quaternion.Inverse(sightRotation);
-        Quaternion desirdRot = totalRotation * Quaternion.LookRotation(dir * 2f, Vector3.up);
+        Quaternion desiredRot = totalRotation * Quaternion.LookRotation(dir * 2f, Vector3.up);
 
         // headbone rotation in local space.
         Quaternion currentRotation = totalRotation * HeadBone.rotation;
      
 
         // convert desired rotation to parent local space
-        Quaternion dstRotVal = Quaternion.Inverse(_origHeadParentPose) * desirdRot;
+        Quaternion dstRotVal = Quaternion.Inverse(_origHeadParentPose) * desiredRot;
        
 
-        Vector3 eads = dstRotVal.eulerAngles;
-        Vector3 tads = _origHeadPose.eulerAngles;
+        Vector3 headAngles = dstRotVal.eulerAngles;
+        Vector3 restAngles = _origHeadPose.eulerAngles;
 
         // Head limits are offsets from the rest head pose in parent space: pitch -40..15, yaw
         // -50..50, roll -20..20 degrees.
-        eads.x = ClampAngle(eads.x, tads.x + _headConstraintsMin.x, tads.x + _headConstraintsMax.x);
-        eads.y = ClampAngle(eads.y, tads.y + _headConstraintsMin.y, tads.y + _headConstraintsMax.y);
-        eads.z = ClampAngle(eads.z, tads.z + _headConstraintsMin.z, tads.z + _headConstraintsMax.z);
+        headAngles.x = ClampAngle(headAngles.x, restAngles.x + _headConstraintsMin.x, restAngles.x + _headConstraintsMax.x);
+        headAngles.y = ClampAngle(headAngles.y, restAngles.y + _headConstraintsMin.y, restAngles.y + _headConstraintsMax.y);
+        headAngles.z = ClampAngle(headAngles.z, restAngles.z + _headConstraintsMin.z, restAngles.z + _headConstraintsMax.z);
 
         // Back to relative headrotation 
-        Quaternion restRelative = _origHeadParentPose * Quaternion.Euler(eads);
+        Quaternion restRelative = _origHeadParentPose * Quaternion.Euler(headAngles);
 
         // Fidelity 0 keeps the animated head rotation combined with the clamped offset. Fidelity 1
         // uses the rest pose plus offset, ignoring the animation.
-        Quaternion ori2 = Quaternion.Lerp(sightRotation * currentRotation * restRelative,transform.rotation * _origHeadAbsPose  * restRelative, _currentFidelity);
+        Quaternion headRotation = Quaternion.Lerp(sightRotation * currentRotation * restRelative,transform.rotation * _origHeadAbsPose  * restRelative, _currentFidelity);
       
         // Convert back to neck local
-        Quaternion clampedHeadRot = Quaternion.Inverse(spine3.rotation) * ori2;
+        Quaternion clampedHeadRot = Quaternion.Inverse(neck.rotation) * headRotation;
 
-        _animator.SetBoneLocalRotation(HumanBodyBones.Head, Quaternion.Inverse(spine3.rotation) * ori2);
+        _animator.SetBoneLocalRotation(HumanBodyBones.Head, Quaternion.Inverse(neck.rotation) * headRotation);
 
-        Transform neck = _animator.GetBoneTransform(HumanBodyBones.Head);
+        Transform head = _animator.GetBoneTransform(HumanBodyBones.Head);
        
         // calculate middle between eyes.
-        Vector3 left   = clampedHeadRot * (_animator.GetBoneTransform(HumanBodyBones.LeftEye).localPosition - neck.localPosition);
-        left = transform.rotation* left + neck.position;
-        Vector3 right = clampedHeadRot * (_animator.GetBoneTransform(HumanBodyBones.RightEye).localPosition - neck.localPosition);
-        right = transform.rotation * right + neck.position;
+        Vector3 left   = clampedHeadRot * (_animator.GetBoneTransform(HumanBodyBones.LeftEye).localPosition - head.localPosition);
+        left = transform.rotation* left + head.position;
+        Vector3 right = clampedHeadRot * (_animator.GetBoneTransform(HumanBodyBones.RightEye).localPosition - head.localPosition);
+        right = transform.rotation * right + head.position;
 
         _lookIkData.Eye.CurrentSourcePos = (left + right) / 2f;
 
 
-        UnityEngine.Vector3 edir = _lookIkData.Eye.ProcessDir(deltaTime);
+        UnityEngine.Vector3 eyeDir = _lookIkData.Eye.ProcessDir(deltaTime);
      
         foreach (HumanBodyBones eyeBone in _eyes)
         {
@@ -2427,28 +2427,28 @@ public class CharController : ConversationTarget
 
             // per eye weighting make the movement of the eye fit the head rotation.
 
-            float headFactor = Vector3.Dot(eye.forward, neck.forward);
+            float headFactor = Vector3.Dot(eye.forward, head.forward);
 
-            Quaternion desirdEyeRot = Quaternion.LookRotation(edir * 2f* headFactor, eye.up);
+            Quaternion desiredEyeRot = Quaternion.LookRotation(eyeDir * 2f* headFactor, eye.up);
             Vector3 eyeRotateDeg;
-            Quaternion eyeRotate = Quaternion.Inverse(ori2) * desirdEyeRot;
+            Quaternion eyeRotate = Quaternion.Inverse(headRotation) * desiredEyeRot;
             eyeRotateDeg = eyeRotate.eulerAngles;
 
-            Vector3 currentEyrAngles = eye.localEulerAngles;
+            Vector3 currentEyeAngles = eye.localEulerAngles;
 
             if(eyeBone == HumanBodyBones.LeftEye)
             {
                 // Each eye may turn only within fixed degrees around its current local angles. The
                 // left eye's pitch range is -35..-2 and the right eye's is 2..35; yaw is ±30 for
                 // both.
-                eyeRotateDeg.x = ClampAngle(eyeRotateDeg.x, -35f + currentEyrAngles.x, -2f + currentEyrAngles.x);
-                eyeRotateDeg.y = ClampAngle(eyeRotateDeg.y, -30f + currentEyrAngles.y, 30f + currentEyrAngles.y);
+                eyeRotateDeg.x = ClampAngle(eyeRotateDeg.x, -35f + currentEyeAngles.x, -2f + currentEyeAngles.x);
+                eyeRotateDeg.y = ClampAngle(eyeRotateDeg.y, -30f + currentEyeAngles.y, 30f + currentEyeAngles.y);
           
 
             }else
             {
-                eyeRotateDeg.x = ClampAngle(eyeRotateDeg.x,2f + currentEyrAngles.x, 35f + currentEyrAngles.x);
-                eyeRotateDeg.y = ClampAngle(eyeRotateDeg.y, currentEyrAngles.y - 30f, currentEyrAngles.y + 30f);
+                eyeRotateDeg.x = ClampAngle(eyeRotateDeg.x,2f + currentEyeAngles.x, 35f + currentEyeAngles.x);
+                eyeRotateDeg.y = ClampAngle(eyeRotateDeg.y, currentEyeAngles.y - 30f, currentEyeAngles.y + 30f);
             }
          
             _animator.SetBoneLocalRotation(eyeBone, Quaternion.Euler(eyeRotateDeg));
@@ -2503,7 +2503,7 @@ public class CharController : ConversationTarget
 
             
 
-            UpdaLookIk(Time.deltaTime);
+            UpdateLookIk(Time.deltaTime);
         }
     }
 
