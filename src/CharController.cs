@@ -603,16 +603,16 @@ public class CharController : ConversationTarget
     /// </summary>
     public void PrepareTimeLine()
     {
-        int c = _animator.layerCount;
-        _preTimeLineStates = new AnimatorStateInfo[c];
-        for (int i = 0; i < c; i++)
+        int layerCount = _animator.layerCount;
+        _preTimeLineStates = new AnimatorStateInfo[layerCount];
+        for (int i = 0; i < layerCount; i++)
         {
             _preTimeLineStates[i] = _animator.GetCurrentAnimatorStateInfo(i);
         }
 
-        int d = _animator.parameters.Length;
-        _preTimeLineParams = new AnimParamStore[d];
-        for (int i = 0; i < d; i++)
+        int parameterCount = _animator.parameters.Length;
+        _preTimeLineParams = new AnimParamStore[parameterCount];
+        for (int i = 0; i < parameterCount; i++)
         {
             AnimatorControllerParameter p = _animator.parameters[i];
             AnimParamStore store = new AnimParamStore();
@@ -759,10 +759,10 @@ public class CharController : ConversationTarget
                 _hasMovementSupport &= found;
             }
 
-            List<string> supportedParameterNames = new List<string>();
+            List<string> parameterNames = new List<string>();
             for (int i = 0; i < parameters.Length; i++)
             {
-                supportedParameterNames.Add(parameters[i].name);
+                parameterNames.Add(parameters[i].name);
             }
 
             // Emotions are enabled only if every Emotion_<name> float exists. Slot 0 (None) stays
@@ -775,11 +775,11 @@ public class CharController : ConversationTarget
 
                 if (emotion != ConversationEmotion.None)
                 {
-                    string parameterName = string.Format("Emotion_{0}", (ConversationEmotion)i);
+                    string parameterName = string.Format("Emotion_{0}", emotion);
                     _emotionNames[i] = parameterName;
 
                    
-                    _hasEmotions &= supportedParameterNames.Contains(parameterName);
+                    _hasEmotions &= parameterNames.Contains(parameterName);
                 }
                
             }
@@ -791,19 +791,19 @@ public class CharController : ConversationTarget
             int postureMax = GetLastAvailablePostureIndex();
             for (int j = 0; j <= postureMax; j++)
             {
-                CharacterBehaviorParam.Posture bp = new CharacterBehaviorParam.Posture();
-                bp.PostureIndex = j;
-                bp.Probability = 1f;
-                _validPostures.Add(bp);
+                CharacterBehaviorParam.Posture posture = new CharacterBehaviorParam.Posture();
+                posture.PostureIndex = j;
+                posture.Probability = 1f;
+                _validPostures.Add(posture);
 
                 int gestureMax = GetLastAvailableIdleGestureIndex(j);
                 for (int i = 0; i <= gestureMax; i++)
                 {
-                    CharacterBehaviorParam.GesturePosture gp = new CharacterBehaviorParam.GesturePosture();
-                    gp.PostureIndex = j;
-                    gp.GestureIndex = i;
-                    gp.Probability = 1f;
-                    _validGestures.Add(gp);
+                    CharacterBehaviorParam.GesturePosture gesture = new CharacterBehaviorParam.GesturePosture();
+                    gesture.PostureIndex = j;
+                    gesture.GestureIndex = i;
+                    gesture.Probability = 1f;
+                    _validGestures.Add(gesture);
                 }
             }
 
@@ -1217,19 +1217,19 @@ public class CharController : ConversationTarget
     {
         _isTalkingCounter--;
         _emotionAmount = 1.0f;
-        string animName = GetCurrentPostureState();
+        string postureState = GetCurrentPostureState();
 
         // Full-body line animations are keyed by the Default_ name that
         // PerformPlayConversationLine builds.
         if(_faceFx.IsFBCAnimation("Default_"+LineID))
         {
-            _animator.CrossFade(animName, 0.1f, 0);
+            _animator.CrossFade(postureState, 0.1f, 0);
             StartCoroutine(FadeEmotion(1f));
         }else
         {
             if (_animator.HasState(0, Animator.StringToHash(LineID)))
             {
-                _animator.CrossFade(animName, 0.2f, 0);
+                _animator.CrossFade(postureState, 0.2f, 0);
             }
         }
         
@@ -1265,8 +1265,7 @@ public class CharController : ConversationTarget
     {
 
         string prefix = IsSeated ? "Seated" : "Stand";
-        string stateName = string.Format("{0}_{1:00}", prefix, postureIndex);
-        return stateName;
+        return string.Format("{0}_{1:00}", prefix, postureIndex);
     }
 
     public string GetCurrentPostureState()
@@ -1315,11 +1314,11 @@ public class CharController : ConversationTarget
         if (index != -1)
         {
             float blend = _animator.GetLayerWeight(index);
-            bool direction = (dest > blend);
+            bool increasing = (dest > blend);
 
             while (Mathf.Abs(blend - dest) > 0.001f)
             {
-                blend += direction ? Time.deltaTime * 4f : -Time.deltaTime * 4f;
+                blend += increasing ? Time.deltaTime * 4f : -Time.deltaTime * 4f;
                 blend = Mathf.Clamp01(blend);
                 _animator.SetLayerWeight(index, blend);
                 yield return null;
@@ -1681,19 +1680,19 @@ public class CharController : ConversationTarget
     {
         if (_attachments)
         {
-            Transform attc = _attachments.GetAttachment(objectIndex);
-            if (attc)
+            Transform attachment = _attachments.GetAttachment(objectIndex);
+            if (attachment)
             {
-                attc.parent = !RightHand ? PropBoneLeft.transform : PropBoneRight.transform;
-                attc.localPosition = Vector3.zero;
-                attc.localRotation = Quaternion.identity;
+                attachment.parent = !RightHand ? PropBoneLeft.transform : PropBoneRight.transform;
+                attachment.localPosition = Vector3.zero;
+                attachment.localRotation = Quaternion.identity;
                 if (RightHand)
                 {
-                    _handInstanceRight = attc.gameObject;
+                    _handInstanceRight = attachment.gameObject;
                 }
                 else
                 {
-                    _handInstanceLeft = attc.gameObject;
+                    _handInstanceLeft = attachment.gameObject;
                 }
 
             }
@@ -1735,14 +1734,14 @@ public class CharController : ConversationTarget
             return;
         }
 
-        GameObject spawninst = Instantiate(prefab,RightHand?PropBoneRight.transform: PropBoneLeft.transform);
+        GameObject instance = Instantiate(prefab,RightHand?PropBoneRight.transform: PropBoneLeft.transform);
 
         if(RightHand)
         {
-            _handInstanceRight = spawninst;
+            _handInstanceRight = instance;
         }else
         {
-            _handInstanceLeft = spawninst;
+            _handInstanceLeft = instance;
         }
 
 
@@ -2582,13 +2581,13 @@ public class CharController : ConversationTarget
         {
             CharacterBehaviorParam.StateSetting set = BehaviorParams.StateSettings[(int)state];
 
-            CharacterBehaviorParam.Posture[] vp = IsSeated ? set.SeatedPostures : set.StandingPostures;
+            CharacterBehaviorParam.Posture[] statePostures = IsSeated ? set.SeatedPostures : set.StandingPostures;
 
-            foreach(CharacterBehaviorParam.Posture p in vp)
+            foreach(CharacterBehaviorParam.Posture p in statePostures)
             {
-                foreach(CharacterBehaviorParam.Posture avp in _validPostures)
+                foreach(CharacterBehaviorParam.Posture validPosture in _validPostures)
                 {
-                    if(p.PostureIndex == avp.PostureIndex)
+                    if(p.PostureIndex == validPosture.PostureIndex)
                     {
                         result.Add(p);
                     }
@@ -2608,8 +2607,8 @@ public class CharController : ConversationTarget
     public void EnsureValidPostureInt(int stateIndex)
     {
         var state = (CharacterBehaviour.BehaviorState)stateIndex;
-        List<CharacterBehaviorParam.Posture> ownedPosts = GetValidPostures(state);
-        if (ownedPosts.FindIndex((x) => { return x.PostureIndex == _postureIndex; }) == -1)
+        List<CharacterBehaviorParam.Posture> allowedPostures = GetValidPostures(state);
+        if (allowedPostures.FindIndex((x) => { return x.PostureIndex == _postureIndex; }) == -1)
         {
             // Invalid posture set new one
             SetRandomValidPosture(state);
@@ -2619,8 +2618,8 @@ public class CharController : ConversationTarget
     public void EnsureValidPosture(CharacterBehaviour.BehaviorState state)
     {
        
-        List<CharacterBehaviorParam.Posture> ownedPosts = GetValidPostures(state);
-        if(ownedPosts.FindIndex((x) => { return x.PostureIndex == _postureIndex; })==-1)
+        List<CharacterBehaviorParam.Posture> allowedPostures = GetValidPostures(state);
+        if(allowedPostures.FindIndex((x) => { return x.PostureIndex == _postureIndex; })==-1)
         {
             // Invalid posture set new one
             SetRandomValidPosture(state);
@@ -2665,20 +2664,20 @@ public class CharController : ConversationTarget
     {
         bool result = true;
 
-        List<CharacterBehaviorParam.Posture> ownedPosts = GetValidPostures(state);
+        List<CharacterBehaviorParam.Posture> allowedPostures = GetValidPostures(state);
 
-        if (ownedPosts.Count > 0)
+        if (allowedPostures.Count > 0)
         {
-            float[] probabilities = new float[ownedPosts.Count];
+            float[] probabilities = new float[allowedPostures.Count];
       
-            for (int i = 0; i < ownedPosts.Count; i++)
+            for (int i = 0; i < allowedPostures.Count; i++)
             {
-                probabilities[i] = ownedPosts[i].Probability;
+                probabilities[i] = allowedPostures[i].Probability;
             }
 
             int posIndex = GetRandomIndex(probabilities);
 
-            SetPostureIndex(ownedPosts[posIndex].PostureIndex);
+            SetPostureIndex(allowedPostures[posIndex].PostureIndex);
         }
         else
         {
@@ -2722,7 +2721,7 @@ public class CharController : ConversationTarget
             totalWeight += w.Probability;
         }
 
-        int gesturd = 0;
+        int lookIndex = 0;
         // Range over floats includes totalWeight, so the <= test always hits a slot when weights
         // are positive. Example: weights [1,1,1] with val 1.5 picks index 1.
         float val = UnityEngine.Random.Range(0f, totalWeight);
@@ -2735,14 +2734,14 @@ public class CharController : ConversationTarget
 
             if (val <= passed)
             {
-                gesturd = i;
+                lookIndex = i;
                 break;
             }
         }
 
         // With an empty list the index stays 0 and reaches lookdirs.Count, so the look direction
         // becomes None.
-        SetLookDirection(gesturd >= (lookdirs.Count) ? LookDirection.None : lookdirs[gesturd].Direction);
+        SetLookDirection(lookIndex >= (lookdirs.Count) ? LookDirection.None : lookdirs[lookIndex].Direction);
 
     }
 
@@ -2774,15 +2773,15 @@ public class CharController : ConversationTarget
 
             CharacterBehaviorParam.StateSetting set = BehaviorParams.StateSettings[(int)state];
 
-            int[] postureGestures = set.HeadGestures;
+            int[] headGestures = set.HeadGestures;
 
-            for (int i = 0; i < postureGestures.Length; i++)
+            for (int i = 0; i < headGestures.Length; i++)
             {
-                if (validGestures.Contains(postureGestures[i]))
+                if (validGestures.Contains(headGestures[i]))
                 {
-                    if (_lastHeadGestureIndex == -1 || _lastHeadGestureIndex != postureGestures[i])
+                    if (_lastHeadGestureIndex == -1 || _lastHeadGestureIndex != headGestures[i])
                     {
-                        idleGestures.Add(postureGestures[i]);
+                        idleGestures.Add(headGestures[i]);
                     }
                 }
             }
@@ -2885,7 +2884,7 @@ public class CharController : ConversationTarget
     public int GetLastAvailableHeadGestureIndex()
     {
         bool exists = true;
-        int c = 0;
+        int index = 0;
         if (_headGestureLayer == -1)
         {
             return -1;
@@ -2893,15 +2892,15 @@ public class CharController : ConversationTarget
 
         while (exists)
         {
-            int state = Animator.StringToHash(string.Format("Head_Gesture_{0:00}", c));
-            exists &= _animator.HasState(_headGestureLayer, state);
+            int stateHash = Animator.StringToHash(string.Format("Head_Gesture_{0:00}", index));
+            exists &= _animator.HasState(_headGestureLayer, stateHash);
             if (exists)
             {
-                c++;
+                index++;
             }
 
         }
-        return c - 1;
+        return index - 1;
     }
 
     /// <summary>
@@ -2915,18 +2914,18 @@ public class CharController : ConversationTarget
         string prefix = string.Format("{0}_{1:00}_IdleGesture", IsSeated ? "Seated" : "Stand",postureIndex);
 
         bool exists = true;
-        int c = 0;
+        int index = 0;
         while (exists)
         {
-            int state = Animator.StringToHash(string.Format("{0}_{1:00}", prefix, c));
-            exists &= _animator.HasState(0, state);
+            int stateHash = Animator.StringToHash(string.Format("{0}_{1:00}", prefix, index));
+            exists &= _animator.HasState(0, stateHash);
             if (exists)
             {
-                c++;
+                index++;
             }
 
         }
-        return c - 1;
+        return index - 1;
     }
 
     public int GetLastAvailableIdleGestureIndex()
@@ -2942,17 +2941,17 @@ public class CharController : ConversationTarget
     {
         bool exists = true;
         string prefix = IsSeated ? "Seated" : "Stand";
-        int c = 0;
+        int index = 0;
         while (exists)
         {
-            exists &= _animator.HasState(0, Animator.StringToHash(string.Format("{0}_{1:00}", prefix, c)));
+            exists &= _animator.HasState(0, Animator.StringToHash(string.Format("{0}_{1:00}", prefix, index)));
             if (exists)
             {
-                c++;
+                index++;
             }
 
         }
-        return c - 1;
+        return index - 1;
     }
 
     /// <summary>
