@@ -12,7 +12,7 @@ public class EsperAudioScrubber : MonoBehaviour
     /// <summary>
     /// This scrubber's own playing IDs, one per sound source.
     /// </summary>
-    uint[] eventID;
+    uint[] playingIDs;
     public string[] wwiseEvent;
 
     bool[] playingFoward;
@@ -29,7 +29,7 @@ public class EsperAudioScrubber : MonoBehaviour
     {
         // wwiseEvent and SoundSources are indexed together, so wwiseEvent needs at least as many
         // entries as there are sources.
-        eventID = new uint[wwiseEvent.Length];
+        playingIDs = new uint[wwiseEvent.Length];
         playingFoward = new bool[wwiseEvent.Length];
         for (int i = 0; i < playingFoward.Length; i++)
         {
@@ -60,12 +60,12 @@ public class EsperAudioScrubber : MonoBehaviour
             for (int i = 0; i < SoundSources.Length; i++)
             {
 
-                AKRESULT soundsourceevents = AkSoundEngine.GetSourcePlayPosition(eventID[i], out playbackPos);
+                AKRESULT positionResult = AkSoundEngine.GetSourcePlayPosition(playingIDs[i], out playbackPos);
                 // A failed position query means the slot has no live playing ID, so the event is
                 // posted fresh with position tracking enabled; otherwise it is resumed.
-                if (soundsourceevents == AKRESULT.AK_Fail)
+                if (positionResult == AKRESULT.AK_Fail)
                 {
-                    eventID[i] = AkSoundEngine.PostEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, (uint)AkCallbackType.AK_EnableGetSourcePlayPosition);
+                    playingIDs[i] = AkSoundEngine.PostEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, (uint)AkCallbackType.AK_EnableGetSourcePlayPosition);
                 }
                 else
                     AkSoundEngine.PostEvent("resume_" + wwiseEvent[i], SoundSources[i].gameObject);
@@ -79,7 +79,7 @@ public class EsperAudioScrubber : MonoBehaviour
         if (SoundSources != null)
         {
             // Only the first source's position is read here.
-            AkSoundEngine.GetSourcePlayPosition(eventID[0], out playbackPos);
+            AkSoundEngine.GetSourcePlayPosition(playingIDs[0], out playbackPos);
             for (int i = 0; i < SoundSources.Length; i++)
             {
                 AkSoundEngine.PostEvent("pause_" + wwiseEvent[i], SoundSources[i].gameObject);
@@ -87,7 +87,7 @@ public class EsperAudioScrubber : MonoBehaviour
         }
     }
 
-    public void PlaybackChanged(float unknown, float playbackdir)
+    public void PlaybackChanged(float lastSpeed, float playbackdir)
     {
         if (SoundSources != null)
         {
@@ -97,14 +97,14 @@ public class EsperAudioScrubber : MonoBehaviour
 
             for (int i = 0; i < SoundSources.Length; i++)
             {
-                AkSoundEngine.GetSourcePlayPosition(eventID[i], out playbackPos);
+                AkSoundEngine.GetSourcePlayPosition(playingIDs[i], out playbackPos);
                 // A seek happens only when the direction flips; a direction of 0 changes nothing
                 // beyond the UI sound and the RTPC.
                 if (playbackdir > 0)
                 {
                     if (!playingFoward[i])
                     {
-                        AkSoundEngine.SeekOnEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, ScrubPlayback(playbackPos), false, eventID[i]);
+                        AkSoundEngine.SeekOnEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, ScrubPlayback(playbackPos), false, playingIDs[i]);
                         playingFoward[i] = true;
                     }
                 }
@@ -112,7 +112,7 @@ public class EsperAudioScrubber : MonoBehaviour
                 {
                     if (playingFoward[i])
                     {
-                        AkSoundEngine.SeekOnEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, ScrubPlayback(playbackPos), false, eventID[i]);
+                        AkSoundEngine.SeekOnEvent("play_" + wwiseEvent[i], SoundSources[i].gameObject, ScrubPlayback(playbackPos), false, playingIDs[i]);
                         playingFoward[i] = false;
                     }
                 }
@@ -126,13 +126,11 @@ public class EsperAudioScrubber : MonoBehaviour
     /// </summary>
     float ScrubPlayback(int Pos)
     {
-        var newPos = (float)((float)maxTimeInMS - (float)Pos) / (float)maxTimeInMS;
-        return newPos;
+        return ((float)maxTimeInMS - (float)Pos) / (float)maxTimeInMS;
     }
 
     float PlaybackPercentage(int Pos)
     {
-        var newPos = (float)Pos / (float)maxTimeInMS;
-        return newPos;
+        return (float)Pos / (float)maxTimeInMS;
     }
 }

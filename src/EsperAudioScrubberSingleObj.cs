@@ -9,7 +9,7 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
     /// <summary>
     /// This scrubber's own playing ID.
     /// </summary>
-    uint eventID;
+    uint playingID;
     public string wwiseEvent;
     public GameObject ObjectToPostTo;
 
@@ -20,12 +20,12 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
 
     public void StartPlayback()
     {
-        AKRESULT soundsourceevents = AkSoundEngine.GetSourcePlayPosition(eventID, out playbackPos);
+        AKRESULT positionResult = AkSoundEngine.GetSourcePlayPosition(playingID, out playbackPos);
         // AK_Fail means there is no live playing ID yet, so the event is posted with position
         // tracking enabled; otherwise it is resumed.
-        if (soundsourceevents == AKRESULT.AK_Fail)
+        if (positionResult == AKRESULT.AK_Fail)
         {
-            eventID = AkSoundEngine.PostEvent("play_" + wwiseEvent, ObjectToPostTo, (uint)AkCallbackType.AK_EnableGetSourcePlayPosition);
+            playingID = AkSoundEngine.PostEvent("play_" + wwiseEvent, ObjectToPostTo, (uint)AkCallbackType.AK_EnableGetSourcePlayPosition);
         }
         else
             AkSoundEngine.PostEvent("resume_" + wwiseEvent, ObjectToPostTo);
@@ -37,17 +37,17 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
         AkSoundEngine.PostEvent("pause_" + wwiseEvent, ObjectToPostTo);
     }
 
-    public void PlaybackChangedSingleObj(float unknown, float playbackdir)
+    public void PlaybackChangedSingleObj(float lastSpeed, float playbackdir)
     {
         AkSoundEngine.PostEvent("play_sx_ui_esper_playback", gameObject);
         AkSoundEngine.SetRTPCValue("Esper_Seq_Playback", playbackdir);
-        AkSoundEngine.GetSourcePlayPosition(eventID, out playbackPos);
+        AkSoundEngine.GetSourcePlayPosition(playingID, out playbackPos);
         // Seeks only when the direction flips.
         if (playbackdir > 0)
         {
             if (!playingFoward)
             {
-                AkSoundEngine.SeekOnEvent("play_" + wwiseEvent, ObjectToPostTo, ScrubPlayback(playbackPos), false, eventID);
+                AkSoundEngine.SeekOnEvent("play_" + wwiseEvent, ObjectToPostTo, ScrubPlayback(playbackPos), false, playingID);
                 playingFoward = true;
             }
         }
@@ -55,7 +55,7 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
         {
             if (playingFoward)
             {
-                AkSoundEngine.SeekOnEvent("play_" + wwiseEvent, ObjectToPostTo, ScrubPlayback(playbackPos), false, eventID);
+                AkSoundEngine.SeekOnEvent("play_" + wwiseEvent, ObjectToPostTo, ScrubPlayback(playbackPos), false, playingID);
                 playingFoward = false;
             }
         }
@@ -68,7 +68,6 @@ public class EsperAudioScrubberSingleObj : MonoBehaviour
     /// </summary>
     float ScrubPlayback(int Pos)
     {
-        var newPos = (float)((float)maxTimeInMS - (float)Pos) / (float)maxTimeInMS;
-        return newPos;
+        return ((float)maxTimeInMS - (float)Pos) / (float)maxTimeInMS;
     }
 }

@@ -12,7 +12,7 @@ using Syritro;
 public class EsperBuildCollection : EsperBuildContainer
 {
     public EsperBuild[] EsperBuilds;
-    private int _currentEsperContiner;
+    private int _currentBuildIndex;
 
     private EsperBuild _instance;
     private float _startTime;
@@ -60,14 +60,14 @@ public class EsperBuildCollection : EsperBuildContainer
 
             // An index outside the array is caught and logged, and the previous instance stays
             // hidden.
-            _instance = _instantiatedBuilds[_currentEsperContiner];
+            _instance = _instantiatedBuilds[_currentBuildIndex];
             
             _instance.gameObject.SetActive(true);
 
             // The segment start is the total length of all earlier builds. With lengths 4 and 6,
             // build 1 starts at 4.
             _startTime = 0;
-            for (int i = 0; i < _currentEsperContiner; i++)
+            for (int i = 0; i < _currentBuildIndex; i++)
             {
                 _startTime += EsperBuilds[i].PlayLength;
             }
@@ -95,7 +95,7 @@ public class EsperBuildCollection : EsperBuildContainer
     {
         // A time at or past the total goes to the last segment, where EsperBuild.UpdateTime clamps
         // it to that build's end.
-        int currentEsper = EsperBuilds.Length - 1;
+        int buildIndex = EsperBuilds.Length - 1;
         float totalTime = 0;
         for (int i = 0; i < EsperBuilds.Length; i++)
         {
@@ -104,14 +104,14 @@ public class EsperBuildCollection : EsperBuildContainer
 
             if (time < totalTime)
             {
-                currentEsper = i;
+                buildIndex = i;
                 break;
             }
         }
 
-        if (currentEsper != _currentEsperContiner)
+        if (buildIndex != _currentBuildIndex)
         {
-            _currentEsperContiner = currentEsper;
+            _currentBuildIndex = buildIndex;
             UpdateCurrentEsper();
         }
 

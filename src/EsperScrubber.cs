@@ -140,8 +140,7 @@ public abstract class EsperScrubber : SelectionTool
 	private void UpdateScrub()
 	{
 		// For example, a speed of -0.5 over a 0.02 s frame moves the time back by 0.01 s.
-		float speedChange = (ScrubSpeed * Time.deltaTime);
-		_animController.AnimationTime += speedChange;
+		_animController.AnimationTime += ScrubSpeed * Time.deltaTime;
 		_animController.TimeScale = ScrubSpeed;
 		TimeInTimeline = _animController.AnimationTime;
 

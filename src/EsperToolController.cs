@@ -105,8 +105,7 @@ public class EsperToolController : QuadButtonControllerVisual
 			{
 				// Places the meter maxMeterDistance ahead along local z, plus the offset; for
 				// example, 2.5 plus an offset z of 0.1 gives 2.6.
-				Vector3 newPosition = new Vector3(_positionOffset.x, _positionOffset.y, maxMeterDistance + _positionOffset.z);
-				_meterTransform.localPosition = newPosition;
+				_meterTransform.localPosition = new Vector3(_positionOffset.x, _positionOffset.y, maxMeterDistance + _positionOffset.z);
 
 				if(!_orientWithController)
 				{
