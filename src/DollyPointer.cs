@@ -78,9 +78,9 @@ public class GlobalEventHandler : MonoBehaviour, IPointerDownHandler, IPointerUp
     private readonly List<DollyPointerEventHandler> _touchDragHandlers = new List<DollyPointerEventHandler>();
     private readonly List<DollyPointerEventHandler> _swipeHandlers = new List<DollyPointerEventHandler>();
 
-    private readonly List<DollyGazeEventHandler> _gazeEnterHandler = new List<DollyGazeEventHandler>();
-    private readonly List<DollyGazeEventHandler> _gazeExitHandler = new List<DollyGazeEventHandler>();
-    private readonly List<DollyGazeEventHandler> _gazingHandler = new List<DollyGazeEventHandler>();
+    private readonly List<DollyGazeEventHandler> _gazeEnterHandlers = new List<DollyGazeEventHandler>();
+    private readonly List<DollyGazeEventHandler> _gazeExitHandlers = new List<DollyGazeEventHandler>();
+    private readonly List<DollyGazeEventHandler> _gazingHandlers = new List<DollyGazeEventHandler>();
 
     /// <summary>
     /// Runs before any other subscriber can be added through the events, so each default handler
@@ -548,50 +548,50 @@ public class GlobalEventHandler : MonoBehaviour, IPointerDownHandler, IPointerUp
     {
         add
         {
-            _gazeEnterHandler.Insert(0, value);
+            _gazeEnterHandlers.Insert(0, value);
         }
         remove
         {
-            _gazeEnterHandler.Remove(value);
+            _gazeEnterHandlers.Remove(value);
         }
     }
     public void OnGazeEnter(DollyGazeEventData eventData)
     {
-        InvokeHandler(_gazeEnterHandler, eventData);
+        InvokeHandler(_gazeEnterHandlers, eventData);
     }
 
     public event DollyGazeEventHandler GazeExit
     {
         add
         {
-            _gazeExitHandler.Insert(0, value);
+            _gazeExitHandlers.Insert(0, value);
         }
         remove
         {
-            _gazeExitHandler.Remove(value);
+            _gazeExitHandlers.Remove(value);
         }
     }
 
     public void OnGazeExit(DollyGazeEventData eventData)
     {
-        InvokeHandler(_gazeExitHandler, eventData);
+        InvokeHandler(_gazeExitHandlers, eventData);
     }
 
     public event DollyGazeEventHandler Gazing
     {
         add
         {
-            _gazingHandler.Insert(0, value);
+            _gazingHandlers.Insert(0, value);
         }
         remove
         {
-            _gazingHandler.Remove(value);
+            _gazingHandlers.Remove(value);
         }
     }
 
     public void OnGazing(DollyGazeEventData eventData)
     {
-        InvokeHandler(_gazingHandler, eventData);
+        InvokeHandler(_gazingHandlers, eventData);
     }
 }
 

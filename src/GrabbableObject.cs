@@ -50,8 +50,7 @@ public class GrabbableObject : MonoBehaviour, IPointerClickHandler
         // parent to reattach to.
         if(_transform.parent == null)
         {
-            GameObject temp = new GameObject("GrabbableObjectParent");
-            _originalParent = temp.transform;
+            _originalParent = new GameObject("GrabbableObjectParent").transform;
         }
         else
         {

@@ -53,7 +53,7 @@ public class GunTool : PlayerTool, IEventOverrideHandler<IPointerDownHandler>,
     private IEnumerator Start() {
         yield return StartCoroutine(App.IsReady());
 
-        _controllerPreferences = ((App)App_Base<DollyApp>.Instance).Preferences.GetPreference<ControllerPreferences>();
+        _controllerPreferences = App_Base<DollyApp>.Instance.Preferences.GetPreference<ControllerPreferences>();
         // The WaitForSeconds objects are built once and reused by every coroutine run to avoid
         // per-shot allocation.
         _cooldownWaitInstruction = new WaitForSeconds(_controllerPreferences.GunCooldown);
