@@ -41,8 +41,7 @@ public class ExecuteCommandJsonConverter : JsonConverter {
         if ( reader.TokenType != JsonToken.Null ) {
             var arr = JArray.Load(reader);
             foreach (var token in arr) {
-                var to = token.ToObject<string>();
-                var cmd = ParseSingle(to);
+                var cmd = ParseSingle(token.ToObject<string>());
                 if ( retCommand == null ) {
                     retCommand = cmd;
                 } else {
@@ -60,8 +59,8 @@ public class ExecuteCommandJsonConverter : JsonConverter {
     /// same name and parameter count whose arguments all parse is chosen. If none fits, a
     /// JsonReaderException is thrown while loading, not when the command runs.
     /// </summary>
-    private ExecuteCommand ParseSingle(string s) {
-        var match = _regex.Match(s);
+    private ExecuteCommand ParseSingle(string command) {
+        var match = _regex.Match(command);
         var target = match.Groups["target"].Value;
         target = !string.IsNullOrEmpty(target) ? target : "Actor";
         var method = match.Groups["method"].Value;

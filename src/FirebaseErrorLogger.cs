@@ -23,7 +23,7 @@ public class FirebaseErrorLogger : MonoBehaviour
 		Syritro.Log.GrabUnityUncaughtLogsAndExceptions();
 		Syritro.Log.RegisterCallback(OnLogEvent);
 		
-		SceneManager.activeSceneChanged += (scene, newScene) =>
+		SceneManager.activeSceneChanged += (oldScene, newScene) =>
 		                                   {
 			                                   FirebaseAnalytics.SetCurrentScreen(newScene.name, null);
 		                                   };

@@ -23,8 +23,7 @@ public class GetSaveDataTask<T> : ActionTask where T : IConvertible
         yield return App.IsReady();
         // Always reads a float. Convert.ChangeType then converts it to the variable's type,
         // rounding for integers: 3.7 becomes 4 for an int.
-        var elapsedTime = App.Instance.SaveData.GetFloat(SaveDataKey.Key);
-        SaveIndexAs.value = (T) Convert.ChangeType(elapsedTime, SaveIndexAs.varType);
+        SaveIndexAs.value = (T) Convert.ChangeType(App.Instance.SaveData.GetFloat(SaveDataKey.Key), SaveIndexAs.varType);
         EndAction();
     }
 }
