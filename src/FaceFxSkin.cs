@@ -17,7 +17,7 @@ public class FaceFxSkin : MonoBehaviour {
     private const int boneCount = 160;
     public FaceFxSkeletonData FaceFxSkelData;
 
-    private List<int>[] _childList;
+    private List<int>[] _childLists;
     /// <summary>
     /// Renderer bone index to local bone index, or -1 where the renderer bone has no local
     /// counterpart (IndexOf miss).
@@ -28,10 +28,10 @@ public class FaceFxSkin : MonoBehaviour {
     private Matrix4x4 _headNodeTm;
     private Matrix4x4 _RendererTm;
     private Matrix4x4[] _localTms;
-    private Quaternion[] _localBpRotation;
-    private Quaternion[] _localRotation;
-    private Vector3[] _localBpPosition;
-    private Vector3[] _localPosition;
+    private Quaternion[] _localBpRotations;
+    private Quaternion[] _localRotations;
+    private Vector3[] _localBpPositions;
+    private Vector3[] _localPositions;
 
     private Matrix4x4[] _absTms;
     private Matrix4x4[] _skinMatrices;
@@ -128,7 +128,7 @@ public class FaceFxSkin : MonoBehaviour {
         // BoneRemaps doubles as the local-to-renderer map; the list copy is only used for the
         // reverse lookup below.
         List<int> remapList = new List<int>(FaceFxSkelData.BoneRemaps);
-        _childList = new List<int>[FaceFxSkelData.BoneRemaps.Length];
+        _childLists = new List<int>[FaceFxSkelData.BoneRemaps.Length];
         // Children are found by scanning the parent list, so a bone whose parent is -1 is nobody's
         // child and is only reached if it is the head bone.
         for (int localBone = 0; localBone < _localToRenderer.Length; localBone++) {
@@ -138,13 +138,13 @@ public class FaceFxSkin : MonoBehaviour {
                     childList.Add(childBone);
                 }
             }
-            _childList[localBone] = childList;
+            _childLists[localBone] = childList;
         }
         _localTms = new Matrix4x4[_localToRenderer.Length];
-        _localBpPosition = new Vector3[_localToRenderer.Length];
-        _localBpRotation = new Quaternion[_localToRenderer.Length];
-        _localRotation = new Quaternion[_localToRenderer.Length];
-        _localPosition = new Vector3[_localToRenderer.Length];
+        _localBpPositions = new Vector3[_localToRenderer.Length];
+        _localBpRotations = new Quaternion[_localToRenderer.Length];
+        _localRotations = new Quaternion[_localToRenderer.Length];
+        _localPositions = new Vector3[_localToRenderer.Length];
         _absTms = new Matrix4x4[_localToRenderer.Length];
         _boneAnimAmounts = new float[BoneAnims.Length];
 
@@ -165,10 +165,10 @@ public class FaceFxSkin : MonoBehaviour {
                 Matrix4x4 parentBindPose = FaceFxSkelData.BindPoses[FaceFxSkelData.ParentList[i]];
                 _localTms[i] = parentBindPose * bindPose.inverse;
             }
-            _localRotation[i] = Quaternion.identity;
-            _localPosition[i] = Vector3.zero;
-            _localBpRotation[i] = BoneRefValues[i].Rotation;
-            _localBpPosition[i] = BoneRefValues[i].Position;
+            _localRotations[i] = Quaternion.identity;
+            _localPositions[i] = Vector3.zero;
+            _localBpRotations[i] = BoneRefValues[i].Rotation;
+            _localBpPositions[i] = BoneRefValues[i].Position;
         }
         // Uploads identity matrices so the shader has valid data before the first animated frame.
         UpdateSkin();
@@ -241,8 +241,8 @@ public class FaceFxSkin : MonoBehaviour {
     private void UpdateAnimation() {
         // Each frame starts again from the reference pose, so channel offsets never accumulate
         // across frames.
-        System.Array.Copy(_localBpPosition, _localPosition, _localBpPosition.Length);
-        System.Array.Copy(_localBpRotation, _localRotation, _localBpRotation.Length);
+        System.Array.Copy(_localBpPositions, _localPositions, _localBpPositions.Length);
+        System.Array.Copy(_localBpRotations, _localRotations, _localBpRotations.Length);
         for (int i = 0; i < BoneAnims.Length; i++) {
             BoneAnim boneAnim = BoneAnims[i];
             float amount = _boneAnimAmounts[i];
@@ -254,20 +254,20 @@ public class FaceFxSkin : MonoBehaviour {
                     BoneAnimTransform tm = boneAnim.BoneTransforms[j];
                     int boneId = tm.boneId;
                     _dirtybones.Add(boneId);
-                    _localPosition[boneId] += tm.maxPos * amount;
+                    _localPositions[boneId] += tm.maxPos * amount;
                     // Rotations compose in channel order, so the result depends on BoneAnims order
                     // when several channels move one bone.
-                    _localRotation[boneId] *= Quaternion.Lerp(Quaternion.identity, tm.maxRot, amount);
+                    _localRotations[boneId] *= Quaternion.Lerp(Quaternion.identity, tm.maxRot, amount);
                 }
             } else {
                 for (int j = 0; j < boneAnim.BoneTransforms.Length; j++) {
                     int boneId = boneAnim.BoneTransforms[j].boneId;
-                    _localTms[boneId].SetTRS(_localBpPosition[boneId], _localBpRotation[boneId], Vector3.one);
+                    _localTms[boneId].SetTRS(_localBpPositions[boneId], _localBpRotations[boneId], Vector3.one);
                 }
             }
         }
         foreach (int boneId in _dirtybones) {
-            _localTms[boneId].SetTRS(_localPosition[boneId], _localRotation[boneId], Vector3.one);
+            _localTms[boneId].SetTRS(_localPositions[boneId], _localRotations[boneId], Vector3.one);
         }
         // Copied to a list because AppendChildrenToDirty adds to _dirtybones while iterating.
         List<int> dirtyEnum = _dirtybones.ToList();
@@ -281,7 +281,7 @@ public class FaceFxSkin : MonoBehaviour {
     /// </summary>
     private void AppendChildrenToDirty(int boneId) {
         _dirtybones.Add(boneId);
-        foreach (int childId in _childList[boneId]) {
+        foreach (int childId in _childLists[boneId]) {
             AppendChildrenToDirty(childId);
         }
     }
@@ -291,7 +291,7 @@ public class FaceFxSkin : MonoBehaviour {
         // The head bone anchors the hierarchy, expressed in the renderer's local space; only bones
         // under it are updated.
         _absTms[FaceFxSkelData.HeadBoneId] = _RendererTm.inverse * _headNodeTm;
-        List<int> childList = _childList[FaceFxSkelData.HeadBoneId];
+        List<int> childList = _childLists[FaceFxSkelData.HeadBoneId];
         foreach (int childId in childList) {
             UpdateAbsoluteTms(childId);
         }
@@ -299,7 +299,7 @@ public class FaceFxSkin : MonoBehaviour {
 
     private void UpdateAbsoluteTms(int bone) {
         _absTms[bone] = _absTms[FaceFxSkelData.ParentList[bone]] * _localTms[bone];
-        List<int> childList = _childList[bone];
+        List<int> childList = _childLists[bone];
         foreach (int childId in childList) {
             UpdateAbsoluteTms(childId);
         }
