@@ -22,6 +22,6 @@ public class CharacterAttachment : MonoBehaviour
     public bool IsAttachment(Transform testObj)
     {
         // Throws if testObj is null; an empty attachment array always gives false.
-        return Array.Find(_attachmentList, obj => obj == testObj.transform) != null;
+        return Array.Find(_attachmentList, attachment => attachment == testObj.transform) != null;
     }
 }

@@ -152,19 +152,18 @@ public class CharacterModule : MonoBehaviour
 
         if (graph)
         {
-            var fsmOwnerOverride = character.gameObject.GetComponent<BehaviourTreeOwner>();
-            if (fsmOwnerOverride != null)
+            var existingTreeOwner = character.gameObject.GetComponent<BehaviourTreeOwner>();
+            if (existingTreeOwner != null)
             {
-                Destroy(fsmOwnerOverride);
+                Destroy(existingTreeOwner);
             }
         }
         else
         {
             // The blackboard asset is cloned so that its variables can be copied without touching
             // the shared asset; the clone's GameObject is destroyed once they are copied.
-            var instance = Instantiate(_gunPlayBlackboard);
-            var graphOwner = character.gameObject.GetComponent<BehaviourTreeOwner>();
-            graph = graphOwner;
+            var blackboardClone = Instantiate(_gunPlayBlackboard);
+            graph = character.gameObject.GetComponent<BehaviourTreeOwner>();
             if (!graph)
             {
                 graph = character.gameObject.AddComponent<BehaviourTreeOwner>();
@@ -178,11 +177,11 @@ public class CharacterModule : MonoBehaviour
 
             // Variables, behaviour and blackboard are all assigned before StartBehaviour, so the
             // tree starts with the gun-play data in place.
-            blackBoard.variables = instance.variables;
+            blackBoard.variables = blackboardClone.variables;
             (graph as BehaviourTreeOwner).behaviour = _gunPlayBehaviour;
             graph.blackboard = blackBoard;
             graph.StartBehaviour();
-            Destroy(instance.gameObject);
+            Destroy(blackboardClone.gameObject);
         }
 
         var messageRouter = character.GetComponent<MessageRouter>();
@@ -207,18 +206,18 @@ public class CharacterModule : MonoBehaviour
             controller.EvaluateAnimatorSupport();
             // Root motion is turned off, presumably so that reaction animations do not move the
             // character away from its placed position.
-            var animator = ((Component)controller).gameObject.GetComponent<Animator>();
+            var animator = controller.gameObject.GetComponent<Animator>();
             if (animator)
             {
                 animator.applyRootMotion = false;
             }
         }
 
-        var gunCollider = collider.AddComponent<GunplayCollissionHandler>();
+        var collisionHandler = collider.AddComponent<GunplayCollissionHandler>();
 
 
         // Index 0 is the head sphere and index 1 is the body box.
-        gunCollider.HitColliders = new Collider[2];
+        collisionHandler.HitColliders = new Collider[2];
         var head = new GameObject();
         head.name = "GP_HeadCollider";
         head.layer = character.layer;
@@ -230,38 +229,37 @@ public class CharacterModule : MonoBehaviour
         sphereCollider.center = new Vector3(0, 0.1f, 0);
         sphereCollider.radius = 0.16f;
         var pointer = head.AddComponent<GunToolPointerDownTrigger>();
-        var casUnityEvent = new DollyPointerUnityEvent();
-        casUnityEvent.AddListener((data) =>
+        var shotEvent = new DollyPointerUnityEvent();
+        shotEvent.AddListener((data) =>
         {
             // When head support is off, a head shot is reported as a body shot.
             graph.SendEvent(headSupport ? "ShotHead" : "ShotBody");
         });
-        pointer.Trigger = casUnityEvent;
-        gunCollider.HitColliders[0] = sphereCollider;
+        pointer.Trigger = shotEvent;
+        collisionHandler.HitColliders[0] = sphereCollider;
 
 
 
         //set Body Reciever
-        var parentBone = rootBone;
         // The head variable is reused for the body object; the head object is already parented to
         // its bone and stays in place.
         head = new GameObject();
         head.name = "GP_BodyCollider";
         head.layer = character.layer;
-        head.transform.SetParent(parentBone, false);
+        head.transform.SetParent(rootBone, false);
         visual = head.AddComponent<GunHitVisual>();
         visual.HitType = HitType.Flesh;
         var boxCollider = head.AddComponent<BoxCollider>();
         boxCollider.size = new Vector3(1, 1.2f, 1f);
-        gunCollider.HitColliders[1] = boxCollider;
+        collisionHandler.HitColliders[1] = boxCollider;
 
         pointer = head.AddComponent<GunToolPointerDownTrigger>();
-        casUnityEvent = new DollyPointerUnityEvent();
-        casUnityEvent.AddListener((data) =>
+        shotEvent = new DollyPointerUnityEvent();
+        shotEvent.AddListener((data) =>
         {
             graph.SendEvent("ShotBody");
         });
-        pointer.Trigger = casUnityEvent;
+        pointer.Trigger = shotEvent;
 
 
 
@@ -277,7 +275,7 @@ public class CharacterModule : MonoBehaviour
                 var gun = Instantiate(_gunPrefab);
                 var enemyGun = gun.GetComponent<EnemyGun>();
                 gun.transform.SetParent(controller.PropBoneRight, false);
-                var animEvReciever = ((Component)controller).gameObject.AddComponent<GunPlayAnimEvReciever>();
+                var animEvReciever = controller.gameObject.AddComponent<GunPlayAnimEvReciever>();
                 animEvReciever.Gun = enemyGun;
             }
         }
@@ -298,7 +296,7 @@ public class CharacterModule : MonoBehaviour
     public void RemoveGunPlayModule(GameObject character)
     {
         var controller = character.GetComponent<CharController>();
-        var gunPlayerReciever = controller ? ((Component)controller).gameObject.GetComponent<GunPlayAnimEvReciever>() : null;
+        var gunPlayerReciever = controller ? controller.gameObject.GetComponent<GunPlayAnimEvReciever>() : null;
         if (gunPlayerReciever)
         {
             if (gunPlayerReciever.Gun)
@@ -338,10 +336,10 @@ public class CharacterModule : MonoBehaviour
         SetConversationColliderActive(character, true);
 
         var collider = GetConversationCollider(character);
-        var gunCol = collider ? collider.GetComponent<GunplayCollissionHandler>() : null;
-        if (gunCol)
+        var collisionHandler = collider ? collider.GetComponent<GunplayCollissionHandler>() : null;
+        if (collisionHandler)
         {
-            Destroy(gunCol);
+            Destroy(collisionHandler);
         }
 
         var behaviour = character.GetComponent<BehaviourTreeOwner>();
@@ -361,9 +359,9 @@ public class CharacterModule : MonoBehaviour
     /// </summary>
     private void DeleteCollider(Transform parent, string colliderName)
     {
-        var casCount = parent.childCount;
+        var count = parent.childCount;
 
-        for (int i = 0; i < casCount; i++)
+        for (int i = 0; i < count; i++)
         {
             var child = parent.GetChild(i);
             if (child.name == colliderName)
@@ -386,15 +384,15 @@ public class CharacterModule : MonoBehaviour
         collider.center = new Vector3(0, 2f, 0);
 
         GazeEnterTrigger pointer = attackerGazeModule.AddComponent<GazeEnterTrigger>();
-       DollyGazeUnityEvent casUnityEvent = new DollyGazeUnityEvent();
-        casUnityEvent.AddListener((data) =>
+       DollyGazeUnityEvent gazeEvent = new DollyGazeUnityEvent();
+        gazeEvent.AddListener((data) =>
         {
             // The receiver and event name are captured in the closure, so each gaze entry sends
             // the same event.
             reciever.SendEvent(attackerEvent);
         });
  
-        pointer.Trigger = casUnityEvent;
+        pointer.Trigger = gazeEvent;
     }
 
 
@@ -424,7 +422,7 @@ public class CharacterModule : MonoBehaviour
     private ConversationTool CreateConverstationTool(Transform character)
     {
         //instantiate
-        ConversationTool interactable = null;
+        ConversationTool conversationTool = null;
         var conversationPrefab = Instantiate(_conversationPrefabVK);
         var count = conversationPrefab.transform.childCount;
         // The count is taken once, before children are reparented; SetParent moves each child out
@@ -436,12 +434,12 @@ public class CharacterModule : MonoBehaviour
             var conversation = child.GetComponent<ConversationTool>();
             if (conversation)
             {
-                interactable = conversation;
+                conversationTool = conversation;
             }
         }
         Destroy(conversationPrefab);
 
-        return interactable;
+        return conversationTool;
     }
 
     /// <summary>
@@ -449,7 +447,7 @@ public class CharacterModule : MonoBehaviour
     /// </summary>
     private ConversationTool GetConversationTool(Transform character)
     {
-        ConversationTool interactable = null;
+        ConversationTool conversationTool = null;
         var count = character.transform.childCount;
         for (int i = 0; i < count; i++)
         {
@@ -457,14 +455,14 @@ public class CharacterModule : MonoBehaviour
             ConversationTool conversation = child.GetComponent<ConversationTool>();
             if (conversation != null)
             {
-                interactable = conversation;
+                conversationTool = conversation;
 
                 break;
             }
 
         }
 
-        return interactable;
+        return conversationTool;
     }
 
 
