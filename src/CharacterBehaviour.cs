@@ -195,8 +195,6 @@ public class CharacterBehaviour : MonoBehaviour, IGazeEnterHandler, IGazeExitHan
             return;
         }
 
-        bool isListening = _charController.IsListening;
-
         // Priority order: Talking beats conversation, which beats the player being in the node;
         // otherwise Idle.
         BehaviorState nextState = BehaviorState.Idle;

@@ -265,41 +265,41 @@ public class CharacterFaceFx : MonoBehaviour
             {
                 AnimationEvent[] animEvents = _currentAnimation.events;
 
-                List<AnimationEvent> animationEvents = new List<AnimationEvent>();
+                List<AnimationEvent> dueEvents = new List<AnimationEvent>();
                 // _numEventsPerformed counts events already fired, so each event runs once even
                 // though this is called every frame.
                 for (int i = _numEventsPerformed; i < animEvents.Length; ++i)
                 {
-                    AnimationEvent anim = animEvents[i];
-                    if (anim.time < evalTime)
+                    AnimationEvent animEvent = animEvents[i];
+                    if (animEvent.time < evalTime)
                     {
-                        animationEvents.Add(anim);
+                        dueEvents.Add(animEvent);
                     }
                 }
 
-                foreach (AnimationEvent anim in animationEvents)
+                foreach (AnimationEvent animEvent in dueEvents)
                 {
                     // Parameter type is inferred: a nonzero float wins, then a non-empty string,
                     // then an object, else the int.
-                    if (Mathf.Abs(anim.floatParameter) > Mathf.Epsilon)
+                    if (Mathf.Abs(animEvent.floatParameter) > Mathf.Epsilon)
                     {
-                        SendMessage(anim.functionName, anim.floatParameter, anim.messageOptions);
+                        SendMessage(animEvent.functionName, animEvent.floatParameter, animEvent.messageOptions);
                     }
-                    else if (anim.stringParameter != string.Empty)
+                    else if (animEvent.stringParameter != string.Empty)
                     {
-                        SendMessage(anim.functionName, anim.stringParameter, anim.messageOptions);
+                        SendMessage(animEvent.functionName, animEvent.stringParameter, animEvent.messageOptions);
                     }
-                    else if (anim.objectReferenceParameter != null)
+                    else if (animEvent.objectReferenceParameter != null)
                     {
-                        SendMessage(anim.functionName, anim.objectReferenceParameter, anim.messageOptions);
+                        SendMessage(animEvent.functionName, animEvent.objectReferenceParameter, animEvent.messageOptions);
                     }
                     else
                     {
-                        SendMessage(anim.functionName, anim.intParameter, anim.messageOptions);
+                        SendMessage(animEvent.functionName, animEvent.intParameter, animEvent.messageOptions);
                     }
                 }
 
-                _numEventsPerformed += animationEvents.Count;
+                _numEventsPerformed += dueEvents.Count;
             }
         }
 
@@ -337,11 +337,11 @@ public class CharacterFaceFx : MonoBehaviour
             float oldAnimationTime = _animationTime;
 
             bool useAnim = _currentAnimation != null;
-            float eventTrackCurrentTime = useAnim ? _currentAnimation.length : 0;
+            float clipLength = useAnim ? _currentAnimation.length : 0;
 
             // Without a clip the audio length sets the end; _soundDuration is in ms, so 3000
             // becomes 3 seconds.
-            float animLength = useAnim ? eventTrackCurrentTime : (_soundActive ? _soundDuration / 1000.0f : 0.0f);
+            float animLength = useAnim ? clipLength : (_soundActive ? _soundDuration / 1000.0f : 0.0f);
 
             _animationTime += Time.deltaTime;
 
@@ -439,9 +439,9 @@ public class CharacterFaceFx : MonoBehaviour
     /// <summary>
     /// Only false does anything: it zeroes every pose value and pushes the zeros to the skin.
     /// </summary>
-    private void SetBoneAnimsActive(bool set)
+    private void SetBoneAnimsActive(bool active)
     {
-        if (!set)
+        if (!active)
         {
             ResetValues();
 
@@ -537,8 +537,8 @@ public class CharacterFaceFx : MonoBehaviour
         var headBone = animator ? animator.GetBoneTransform(HumanBodyBones.Head) : null;
         // Sound is emitted from the head bone when the Animator has one, else from this object.
         var audioEmitter = headBone? headBone.gameObject: this.gameObject;
-        uint flags = 0x00100009;
-        this._currentSoundEvId = AkSoundEngine.PostEvent(this._soundEvent, audioEmitter, flags,
+        this._currentSoundEvId = AkSoundEngine.PostEvent(this._soundEvent, audioEmitter,
+            (uint)(AkCallbackType.AK_EnableGetSourcePlayPosition | AkCallbackType.AK_Duration | AkCallbackType.AK_EndOfEvent),
             (in_cookie, in_type, in_info) =>
             {
                 OnSoundEvent(in_type, in_info, this.animation_name);
