@@ -53,7 +53,7 @@ public class CharacterTest : MonoBehaviour {
 
     private string current_line;
 
-    private int _postureCount;
+    private int _lastPostureIndex;
 
     /// <summary>
     /// Current manually setted look at direction
@@ -100,11 +100,11 @@ public class CharacterTest : MonoBehaviour {
         _camOrigPos = Camera.main.transform.position;
 
         // Add a character target
-        List<Transform> tlist = new List<Transform>(Targets);
+        List<Transform> targetList = new List<Transform>(Targets);
         // The main camera is appended as the last look target, so the "<<" and ">>" buttons also
         // reach the camera after the scene targets.
-        tlist.Add(Camera.main.transform);
-        Targets = tlist.ToArray();
+        targetList.Add(Camera.main.transform);
+        Targets = targetList.ToArray();
 
         emotions = (CharController.ConversationEmotion[])Enum.GetValues(typeof(CharController.ConversationEmotion));
 
@@ -280,8 +280,8 @@ public class CharacterTest : MonoBehaviour {
             dropdownData.Add(item.name);
         }
 
-        _dropDowns[0].list = dropdownData.ToArray();
-        _dropDowns[0].OnChanged = (name, index) => OnParamIndexSelected(index);
+        _dropDowns[(int)DropDowns.Parameters].list = dropdownData.ToArray();
+        _dropDowns[(int)DropDowns.Parameters].OnChanged = (name, index) => OnParamIndexSelected(index);
     }
     private void OnParamIndexSelected(int index)
     {
@@ -313,8 +313,6 @@ public class CharacterTest : MonoBehaviour {
 
     private void OnLookAtDefChanged(int index)
     {
-        var s = (CharController.LookDirection)index;  
-
         // Index 0 is the "Default" entry and clears the look-at definition. Other indices map to
         // LookAtDefs[index - 1].
         if(index == 0)
@@ -329,8 +327,6 @@ public class CharacterTest : MonoBehaviour {
 
     private void OnLookDirectionChanged(int index)
     {
-        var s = (CharController.LookDirection)index;
-   
         _currentLookAtDirection = index;
         UpdateTarget();
     }
@@ -407,19 +403,19 @@ public class CharacterTest : MonoBehaviour {
                 _dropDowns[(int)DropDowns.Lines].list = new string[] { string.Empty };
             }
 
-            List<string> carClips = AnimationClips.Select(x => x.name).ToList();
+            List<string> clipNames = AnimationClips.Select(x => x.name).ToList();
 
             if (_faceFx)
             {
-                carClips.AddRange(_faceFx.FBCNames);
+                clipNames.AddRange(_faceFx.FBCNames);
             }
 
-            for (int i = 0; i < carClips.Count; i++)
+            for (int i = 0; i < clipNames.Count; i++)
             {
                 // Every name is shifted down by one slot past the empty entry, and its first
                 // "Default_".Length characters are cut off. Substring throws if any clip or FBC
                 // name is shorter than that prefix.
-                _dropDowns[(int)DropDowns.Lines].list[i + 1] = carClips[i].Substring("Default_".Length);
+                _dropDowns[(int)DropDowns.Lines].list[i + 1] = clipNames[i].Substring("Default_".Length);
             }
 
             //Init to default
@@ -450,11 +446,11 @@ public class CharacterTest : MonoBehaviour {
                 // IndexOf returns -1 when the character's own parameters are not in the list.
                 // Adding one then lands on the empty entry 0. A match at position i shows as entry
                 // i + 1.
-                _dropDowns[0].indexNumber = parameterList.IndexOf(charParam) + 1;
+                _dropDowns[(int)DropDowns.Parameters].indexNumber = parameterList.IndexOf(charParam) + 1;
             }
             else
             {
-                _dropDowns[0].indexNumber = 0;
+                _dropDowns[(int)DropDowns.Parameters].indexNumber = 0;
             }
 
             // These run after the controller is wired, so the IK flag, look target, gesture and
@@ -530,7 +526,7 @@ public class CharacterTest : MonoBehaviour {
             animComponent.AddClip(clip, clip.name);
         }
 
-        Type[] behaviourToDestroy = new Type[]
+        Type[] behavioursToDestroy = new Type[]
         {
             typeof(CharacterFaceFx),
             typeof(FaceFxSkin),
@@ -543,7 +539,7 @@ public class CharacterTest : MonoBehaviour {
             typeof(Blackboard)
         };
 
-        foreach (Type type in behaviourToDestroy)
+        foreach (Type type in behavioursToDestroy)
         {
             var comp = _animEventObj.GetComponent(type);
             if (comp)
@@ -570,16 +566,16 @@ public class CharacterTest : MonoBehaviour {
             // enumerator is not changed while it is iterated. The component then ends up holding
             // exactly the conversation and event clips.
             System.Collections.IEnumerator animenum = animcomp.GetEnumerator();
-            List<AnimationClip> removeclips = new List<AnimationClip>();
+            List<AnimationClip> clipsToRemove = new List<AnimationClip>();
             while (animenum.MoveNext())
             {
                 AnimationState curstate = animenum.Current as AnimationState;
-                removeclips.Add(curstate.clip);
+                clipsToRemove.Add(curstate.clip);
             }
 
-            foreach (var removeclip in removeclips)
+            foreach (var clip in clipsToRemove)
             {
-                animcomp.RemoveClip(removeclip);
+                animcomp.RemoveClip(clip);
             }
 
             // add the full body conversations
@@ -601,36 +597,36 @@ public class CharacterTest : MonoBehaviour {
         //Idle gesture
         var idleCount = _charController.GetLastAvailableIdleGestureIndex() + 1;
 
-        List<string> idleGestDD = new List<string>();
+        List<string> idleGestures = new List<string>();
         for (int i = 0; i < idleCount; i++)
         {
-            idleGestDD.Add(string.Format("Idle:{0}", i));
+            idleGestures.Add(string.Format("Idle:{0}", i));
         }
 
-        // _postureCount holds a last index rather than a count. For that reason the posture loop
-        // below uses <=, so a last index of 2 gives three postures.
-        _postureCount = _charController.GetLastAvailablePostureIndex();
+        // The posture loop below uses <= because this is a last index, so a last index of 2 gives
+        // three postures.
+        _lastPostureIndex = _charController.GetLastAvailablePostureIndex();
 
-        // Dropdown 2 is DropDowns.Gestures. An empty list is replaced with one empty entry so the
-        // dropdown always has an item at index 0.
-        _dropDowns[2].list = idleGestDD.Count > 0 ? idleGestDD.ToArray() : new string[] { string.Empty } ;
-        _dropDowns[2].indexNumber = 0;
+        // An empty list is replaced with one empty entry so the dropdown always has an item at
+        // index 0.
+        _dropDowns[(int)DropDowns.Gestures].list = idleGestures.Count > 0 ? idleGestures.ToArray() : new string[] { string.Empty } ;
+        _dropDowns[(int)DropDowns.Gestures].indexNumber = 0;
 
         //Idle head gesture 
         var headGestureCount = _charController.GetLastAvailableHeadGestureIndex() + 1;
-        List<string> gestures = new List<string>();
+        List<string> headGestures = new List<string>();
         for (int i = 0; i < headGestureCount; i++)
         {
-            gestures.Add(string.Format("Gesture:{0}", i));
+            headGestures.Add(string.Format("Gesture:{0}", i));
         }
 
-        _dropDowns[(int)DropDowns.HeadGestures].list = gestures.Count > 0 ? gestures.ToArray() : new string[] { string.Empty }; ;
+        _dropDowns[(int)DropDowns.HeadGestures].list = headGestures.Count > 0 ? headGestures.ToArray() : new string[] { string.Empty }; ;
         _dropDowns[(int)DropDowns.HeadGestures].indexNumber = 0;
 
         // Postures
         List<string> postures = new List<string>();
 
-        for(int i = 0; i <= _postureCount; i++)
+        for(int i = 0; i <= _lastPostureIndex; i++)
         {
             postures.Add(string.Format("Posture:{0}", i));
         }
@@ -845,9 +841,7 @@ public class CharacterTest : MonoBehaviour {
 
             // Instantiate names the instance after the prefab with "(Clone)" added, so the match
             // is on the spawned name.
-            var posture = GetCharacterDefaultPosture(_charController.gameObject.name);
-
-            _charController.SetPostureIndex(posture);
+            _charController.SetPostureIndex(GetCharacterDefaultPosture(_charController.gameObject.name));
 
             UpdateCameraPosition();
             UpdateIdle();
@@ -1007,8 +1001,7 @@ public class CharacterTest : MonoBehaviour {
         string currentBehaviourState = "Behavior Deactivated";
         if(charBehaviour && charBehaviour.BehaviorActive)
         {
-            var bState = _charController.GetComponent<CharacterBehaviour>().CurrentState;
-            currentBehaviourState = string.Format("State: {0}", bState);
+            currentBehaviourState = string.Format("State: {0}", _charController.GetComponent<CharacterBehaviour>().CurrentState);
         }
 
         GUI.Label(new Rect(150, 630, 200, 100), currentBehaviourState);
@@ -1034,9 +1027,9 @@ public class CharacterTest : MonoBehaviour {
     /// The name is matched against the spawned instance name, including the "(Clone)" suffix.
     /// Unknown names use posture 0.
     /// </summary>
-    private int GetCharacterDefaultPosture(string Character)
+    private int GetCharacterDefaultPosture(string instanceName)
     {
-        switch(Character)
+        switch(instanceName)
         {
             case "Chef(Clone)":
                 return 1;
