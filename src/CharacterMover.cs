@@ -91,24 +91,24 @@ public class CharacterMover : MonoBehaviour
 		_movementClip.SampleAnimation(gameObject, _localTime);
 		float speedModifier = _speedCurve.Evaluate(_localTime);
 		
-		Vector3[] rots = new Vector3[_animNodes.Count];
-		Vector3[] poss = new Vector3[_animNodes.Count];
+		Vector3[] standRotations = new Vector3[_animNodes.Count];
+		Vector3[] standPositions = new Vector3[_animNodes.Count];
 
 		// Samples the stand pose first and stores it, since sampling walk overwrites the same
 		// nodes.
 		StandAnim.SampleAnimation(Character, (_localTime * StandPlaybackSpeed) % StandAnim.length);
 		for (int i = 0; i < _animNodes.Count; i++)
 		{
-			rots[i] = _animNodes[i].localEulerAngles;
-			poss[i] = _animNodes[i].localPosition;
+			standRotations[i] = _animNodes[i].localEulerAngles;
+			standPositions[i] = _animNodes[i].localPosition;
 		}
 
 		WalkAnim.SampleAnimation(Character, (_localTime * WalkPlaybackSpeed) % WalkAnim.length);
 		for (int i = 0; i < _animNodes.Count; i++)
 		{
 			// Blends from stand to walk by the curve value, so 0 stands still and 1 walks fully.
-			_animNodes[i].localRotation = Quaternion.Lerp(Quaternion.Euler(rots[i]), _animNodes[i].localRotation, speedModifier);
-			_animNodes[i].localPosition = Vector3.Lerp(poss[i], _animNodes[i].localPosition, speedModifier);
+			_animNodes[i].localRotation = Quaternion.Lerp(Quaternion.Euler(standRotations[i]), _animNodes[i].localRotation, speedModifier);
+			_animNodes[i].localPosition = Vector3.Lerp(standPositions[i], _animNodes[i].localPosition, speedModifier);
 		}
 
 		// Keeps the skeleton's own height while following the root's x and z.

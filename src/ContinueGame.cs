@@ -77,6 +77,6 @@ public class ContinueGame : MonoBehaviour
     {
         Intent intent = new Intent(scene);
         intent.Add("Checkpoint", true);
-        ((Syritro.App)App.Instance).StartScene(intent, true);
+        App.Instance.StartScene(intent, true);
     }
 }
