@@ -63,7 +63,7 @@ public class ConversationItem : ConversationTarget
         yield return new WaitUntil(() => _currentSoundEvId == 0);
 
         // Callback flag mask passed to the sound engine; OnSoundEvent only acts on end-of-event.
-        uint flags = 1048585u;
+        uint flags = (uint)(AkCallbackType.AK_EnableGetSourcePlayPosition | AkCallbackType.AK_Duration | AkCallbackType.AK_EndOfEvent);
         _currentSoundEvId = AkSoundEngine.PostEvent(soundEvent, this.gameObject, flags, (cookie, type, info) => OnSoundEvent(type, info), null);
 
         if(_currentSoundEvId == 0)
